@@ -1,0 +1,7 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class CardDatabaseData : ScriptableObject
+{
+    public PlayerCardData[] cards;
+}

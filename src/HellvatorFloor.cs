@@ -1,0 +1,11 @@
+using UnityEngine;
+using TMPro;
+
+public class HellvatorFloor : MonoBehaviour
+{
+    public TextMeshPro text;
+    void Start()
+    {
+        text.text = gameObject.name;
+    }
+}

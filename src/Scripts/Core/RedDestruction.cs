@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class RedDestruction : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class Billboard : MonoBehaviour {
+	void Update () {
+		transform.LookAt(RM.mechController.playerCamera.transform);
+	}
+}
