@@ -74,7 +74,7 @@ public class IceBlock : Breakable
         }
     }
 
-    public void SetState(IceBlockState s, bool force)
+    public void SetState(IceBlockState s, bool force = false)
     {
         if (!_setup)
         {

@@ -13,7 +13,7 @@ public class LeaderboardsAndLevelInfo : MonoBehaviour
     }
 
     //isnewscore used to allow a delay before viewing the leaderboards etc.
-    public void SetLevel(LevelData level, bool fromStore, bool isNewScore, bool skipNewScoreInitalDelay, bool justRequestingScores)
+    public void SetLevel(LevelData level, bool fromStore, bool isNewScore = false, bool skipNewScoreInitalDelay = false, bool justRequestingScores = true)
     {
         insightInfoRef.SetLevel(level);
         levelInfoRef.SetLevel(level, fromStore, isNewScore, skipNewScoreInitalDelay);

@@ -80,7 +80,7 @@ public class PostProcessingAnimator : MonoBehaviour
         _paused = MainMenu.Instance().GetCurrentState() == MainMenu.State.Pause;
     }
 
-    public void SetWeight(float weight, bool animate)
+    public void SetWeight(float weight, bool animate = true)
     {
         if(animate)
         {

@@ -40,7 +40,7 @@ public class CampaignStats {
         return _farthestMission;
     }
 
-    public void SetFarthestMission(int value, bool checkForNewContent, bool saveGame = true)
+    public void SetFarthestMission(int value, bool checkForNewContent = true, bool saveGame = true)
     {
         _farthestMission = value;
 

@@ -1,5 +1,6 @@
 using eToile;
 using UnityEngine;
+using Debug = UnityEngine.Debug;
 
 public static class LevelRush
 {

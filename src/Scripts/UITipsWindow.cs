@@ -27,7 +27,7 @@ public class UITipsWindow : MonoBehaviour {
 	public TextMeshProUGUI tipText;
 	public TorvaBexLocalizedText tipText_Localized;
 
-	SpringFloat _tipAlphaSpring = new SpringFloat(speed:10, initVal:1, snapWhenReachTarget:true);
+	SpringFloat _tipAlphaSpring = new SpringFloat(10, 1, 1, 1, true);
 	int _currentTipIndex = 0;
 	List<UITip> _currentAvailableTips = new List<UITip>();
 

@@ -174,7 +174,7 @@ public static class Achievements
         achievementProgress[ID] = val;
     }
 
-    public static void IncrementVendingMachineUses(bool storeStats, bool force = false)
+    public static void IncrementVendingMachineUses(bool storeStats = true, bool force = false)
     {
         if (!force && achievementProgress[A_VENDING_MACHINE_ID] == true)
             return;
@@ -245,7 +245,7 @@ public static class Achievements
         }
     }
     
-    public static void IncrementAceMedals(bool storeStats, bool force = false)
+    public static void IncrementAceMedals(bool storeStats = true, bool force = false)
     {
         if (!force && achievementProgress[A_ALL_ACE_MEDALS_ID] == true)
             return;
@@ -421,7 +421,7 @@ public static class Achievements
         return completedAny;
     }
 
-    public static bool SyncBossKill(int index, bool storeStats)
+    public static bool SyncBossKill(int index, bool storeStats = true)
     {
         string[] BOSS_ACHIEVEMENT_SETS =
         {
@@ -492,7 +492,7 @@ public static class Achievements
         return completedAny;
     }
 
-    public static bool SyncGetCoinAchievement(bool storeStats)
+    public static bool SyncGetCoinAchievement(bool storeStats = true)
     {
         bool completedAny = false;
 
@@ -505,7 +505,7 @@ public static class Achievements
         return completedAny;
     }
 
-    public static bool SyncOffMapStompAchievement(bool storeStats)
+    public static bool SyncOffMapStompAchievement(bool storeStats = true)
     {
         bool completedAny = false;
 
@@ -584,7 +584,7 @@ public static class Achievements
         return completedAny;
     }
     
-    public static bool SyncFistsAchievement(bool storeStats)
+    public static bool SyncFistsAchievement(bool storeStats = true)
     {
         bool completedAny = false;
         if (GameDataManager.saveData.playerAchievementData.fistsCard)
@@ -596,7 +596,7 @@ public static class Achievements
         return completedAny;
     }
 
-    public static bool SyncAmmoDeathAchievement(bool storeStats)
+    public static bool SyncAmmoDeathAchievement(bool storeStats = true)
     {
         bool completedAny = false;
         if (GameDataManager.saveData.playerAchievementData.deathByNoAmmo)
@@ -831,7 +831,7 @@ public static class Achievements
         return completedAny;
     }
 
-    public static bool Sync100PercentAchievement(bool storeStats)
+    public static bool Sync100PercentAchievement(bool storeStats = true)
     {
         bool completedAny = false;
         if (MenuScreenGlobalNeonScore.GetGlobalCompletionPercentage() >= 100f)

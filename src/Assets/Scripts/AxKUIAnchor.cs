@@ -115,7 +115,7 @@ public class AxKUIAnchor : MonoBehaviour
         {
             anchorPos = new Vector3( anchorPos.x, anchorPos.y, transform.position.z );
             transform.position = cam.ViewportToWorldPoint( anchorPos );
-            Vector3 pos = transform.localPosition;
+            pos = transform.localPosition;
             pos.z = depth;
             transform.localPosition = pos;
         }

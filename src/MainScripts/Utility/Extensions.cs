@@ -157,10 +157,10 @@ public static class Extensions
         return retList;
     }
 
-    public static void SetLoop(this ParticleSystem p, bool loop)
+    public static void SetLoop(this ParticleSystem p, bool state)
     {
         var main = p.main;
-        main.loop = loop;
+        main.loop = state;
     }
 
     public static bool EqualsIgnoreCase(this string s, string other) => string.Equals(s, other, System.StringComparison.OrdinalIgnoreCase);

@@ -421,7 +421,7 @@ public class PlayerUI : MonoBehaviour
         killConfirmTimer = 0f;
     }
 
-    public void SetZiplineUI(bool active, bool targetAvailable, float amount, float amount2, float dist, Vector3 position)
+    public void SetZiplineUI(bool active, bool targetAvailable, float amount, float amount2 = 0, float dist = 0, Vector3 position = default)
     {
         _ziplineIndicator.SetIndicatorUI(active, targetAvailable, amount, amount2, dist, position);
     }

@@ -251,7 +251,7 @@ public class MenuScreenDialogueActor : MonoBehaviour
 		this._actorImage.sprite = newPortraitSprite;
 	}
 
-	public void SetMode(MenuScreenDialogueActor.Mode newMode, bool force)
+	public void SetMode(MenuScreenDialogueActor.Mode newMode, bool force = false)
 	{
 		if (this._modeLocked)
 		{

@@ -8,7 +8,7 @@ public class MenuScreenDialogueShownItem : MonoBehaviour
 		this.shownItemAnimator.keepAnimatorControllerStateOnDisable = true;
 	}
 
-	public void ShowItem(ItemData item, bool animate)
+	public void ShowItem(ItemData item, bool animate = true)
 	{
 		this._currentItem = item;
 		this.shownItemImage.sprite = item.itemSprite;
@@ -19,7 +19,7 @@ public class MenuScreenDialogueShownItem : MonoBehaviour
 		}
 	}
 
-	public void HideItem(bool animate)
+	public void HideItem(bool animate = true)
 	{
 		this.shownItemAnimator.SetBool("SHOWN", false);
 		if (!animate)

@@ -19,7 +19,7 @@ public class MenuScreenDialogueStageMiniCG : MonoBehaviour
 		}
 	}
 
-	public void HideMiniCG(bool animate)
+	public void HideMiniCG(bool animate = true)
 	{
 		this.miniCGAnimator.SetBool("SHOWN", false);
 		if (!animate)

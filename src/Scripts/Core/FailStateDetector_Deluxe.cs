@@ -323,7 +323,7 @@ public class FailStateDetector_Deluxe : MonoBehaviour
 
         for (int i = 0; i < RM.mechController.GetCurrentHand().Count; i++)
         {
-            if(RM.mechController.GetCurrentHand()[i].data.discardAbility != DiscardAbility.None)
+            if(RM.mechController.GetCurrentHand()[i].data.discardAbility != PlayerCardData.DiscardAbility.None)
             {
                 for (int j = 0; j < RM.mechController.GetCurrentHand()[i].GetRank() + 1; j++)
                 {

@@ -34,7 +34,7 @@ public class MenuScreenOutroCard : MenuScreen
 		if ( titleText != null )
 		{
 			GameData gameData = Game.Instance.GetGameData();
-			int missionIndex = gameData.GetCurrentStoryMission(true);
+			string missionIndex = gameData.GetCurrentStoryMission(true);
 			var hubContent = gameData.GetMission(missionIndex).hubContentData;
 		}
 		_canvasGroup.alpha = 1.0f;

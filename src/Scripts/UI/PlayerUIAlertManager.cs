@@ -34,7 +34,7 @@ public class PlayerUIAlertManager : MonoBehaviour
         }
     }
 
-    public void ClearAlert(bool animate)
+    public void ClearAlert(bool animate = true)
     {
         uiAlertObject.SetAlertVisible(false, animate);
 

@@ -4,7 +4,7 @@ public class FollowSpring : MonoBehaviour
 {
 	public Transform transformToFollow;
 
-	public SpringVector3 spring = new SpringVector3(speed: 50, damp: 1.2f, controllerIndependant:false);
+	public SpringVector3 spring = new SpringVector3(50, 1.2f, false);
 	public bool followRotation = false;
 
 	const float SPRING_MAX_DISTANCE = 15.0f;

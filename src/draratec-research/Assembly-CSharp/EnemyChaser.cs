@@ -5,6 +5,7 @@ public class EnemyChaser : Enemy
     public enum ChaseState
     {
         None,
+        Deactivated = None,
         Waiting,
         Running,
         OutranPlayer,

@@ -64,7 +64,7 @@ public class ProjectileMine : ProjectileBase
 		base.transform.Translate(hit.normal * (ProjectileCollider.radius * 0.5f), Space.World);
 		AudioController.Play("IMPACT_PROJECTILE_MINE_STICK", base.transform.position);
 		AudioController.Play("MINE_ACTIVATE", base.transform.position);
-		SetNewTemporaryLifetime(_lifetimeAfterStick, isOffsetFromEndOfLifetime: true);
+		SetNewTemporaryLifetime(_lifetimeAfterStick, true);
 		_stuckHit = hit;
 	}
 

@@ -42,7 +42,7 @@ public class ResurrectionPortal : MonoBehaviour
 		base.transform.position = playerPosition - Vector3.up;
 		AudioController.Play("RESURRECT_PORTAL_OPEN");
 		RM.ui.screenFader.FadeScreen(UIScreenFader.FadeType.FadeIn, Color.red, 0.25f);
-		RM.ui.SetResurrectIndicator(b: true);
+		RM.ui.SetResurrectIndicator(true);
 	}
 
 	public void ResurrectPlayer()
@@ -56,6 +56,6 @@ public class ResurrectionPortal : MonoBehaviour
 		SetActive(active: false);
 		AudioController.Play("RESURRECT_PORTAL_USE");
 		RM.mechController.TriggerInvincibilityTimer();
-		RM.ui.SetResurrectIndicator(b: false);
+		RM.ui.SetResurrectIndicator(false);
 	}
 }

@@ -166,7 +166,7 @@ public class EnemyWave : MonoBehaviour
             /*Check to see if the enemies are going to be spawned by a boss, in which case the boss controls this. Currently we don't call
             this unless the player has the pico weapon, but if we add additional ways to access the wave we could do it here.
             */
-            if (_enemySpawner[i].spawnedByBossWeaponWave == EnemySpawner.SpawnedByBossWeaponSource.None)
+            if (_enemySpawner[i].spawnedByBossWeaponWave == EnemySpawner.BossWeaponWave.None)
             {
                 GameObject go;
                 if (delay > 0)

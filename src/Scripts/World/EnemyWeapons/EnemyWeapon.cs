@@ -43,6 +43,7 @@ public class EnemyWeapon : MonoBehaviour, IManagedFixedUpdateBehaviour
     public enum LineOfSight
     {
         UseEnemySetting = 0,
+        FollowDefault = UseEnemySetting,
         OverrideRequireLineOfSight = 10,
         OverrideDoesNotRequireLineOfSight = 20
     }

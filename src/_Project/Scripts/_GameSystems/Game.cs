@@ -33,6 +33,8 @@ public class Game : Singleton<Game>
 
     float _lastMusicTime = 0;
     
+    public enum Medal { None, Bronze, Silver, Gold, Ace }
+
     enum InitializationState {
         Uninitialized,
         Start,

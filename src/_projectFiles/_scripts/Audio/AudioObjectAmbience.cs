@@ -33,7 +33,7 @@ public class AudioObjectAmbience : MonoBehaviour, IManagedUpdateBehaviour, Gamep
 		if (_ambientAudioObject == null)
         {
 			_ambientAudioObject = GameplayAudioManager.SpawnGameplayAudioObject(_ambientSFX, transform, _ambientSFXRadiusOverride,
-				out _ambientSFXStartVol);
+				ref _ambientSFXStartVol);
 
 			if (_ambientAudioObject != null)
             {

@@ -6,6 +6,7 @@ using TMPro;
 using UnityEngine.SceneManagement;
 using UnityEngine.EventSystems;
 using eToile;
+using Debug = UnityEngine.Debug;
 
 public class MenuScreenResults : MenuScreen {
     public enum Mode {

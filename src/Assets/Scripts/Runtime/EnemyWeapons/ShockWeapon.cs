@@ -186,7 +186,7 @@ public class ShockWeapon : EnemyWeapon
 		RM.ui.screenFader.FadeScreen(UIScreenFader.FadeType.FadeIn, Color.white, 0.333f, TorvaBexEasing.EaseType.Linear);
 		if (_shockHurtsPlayer)
 		{
-			RM.mechController.OnHit(weaponDamage, base.transform.position, isShocker: true);
+			RM.mechController.OnHit(weaponDamage, base.transform.position, true);
 		}
 		RM.exploder.ShockerParticles(base.transform.position);
 		AudioController.Play("ENEMY_SHOCKER_FIRE");

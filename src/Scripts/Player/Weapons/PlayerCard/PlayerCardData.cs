@@ -139,6 +139,7 @@ public class PlayerCardData : ScriptableObject {
 
     public enum DiscardAbility {
         None = 0,
+        NoDiscard = None,
         Jump = 10,
         Flap = 15,
         Bomb = 20,
@@ -163,6 +164,7 @@ public class PlayerCardData : ScriptableObject {
 
     public enum ConsumableType {
         HealthUp,
+        Health = HealthUp,
         BoostUp,
         Suicide,
         Ammo,

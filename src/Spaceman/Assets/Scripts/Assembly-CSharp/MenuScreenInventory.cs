@@ -62,7 +62,7 @@ public class MenuScreenInventory : MenuScreen
 				_itemButtons.Add(component);
 				buttonsToLoad.Add(component);
 				component.SetCard(Singleton<Game>.Instance.GetGameData().GetCard(sidearmInventory[i]), _currentMode);
-				component.SetLocked(locked: false);
+				component.SetLocked(false);
 				if (GameDataManager.saveData.currentSidearm == sidearmInventory[i])
 				{
 					component.SetEquipped(equipped: true);
@@ -101,7 +101,7 @@ public class MenuScreenInventory : MenuScreen
 				_itemButtons.Add(component2);
 				buttonsToLoad.Add(component2);
 				component2.SetCard(list[k], _currentMode);
-				component2.SetLocked(locked: false);
+				component2.SetLocked(false);
 				component2.onClickEvent.AddListener(delegate
 				{
 					OnClickButton(component2.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
@@ -117,7 +117,7 @@ public class MenuScreenInventory : MenuScreen
 			}
 			_equipButton.SetActive(value: false);
 			_buyButton.SetActive(value: true);
-			MainMenu.Instance()._screenInspector.SetVisible(visible: false, animate: false, animateOptionsIn: true);
+			MainMenu.Instance()._screenInspector.SetVisible(false, false, true);
 			if (_itemButtons.Count > 0)
 			{
 				_firstNavElement = _itemButtons[0].gameObject;
@@ -240,10 +240,10 @@ public class MenuScreenInventory : MenuScreen
 				PlayerCardData card = MainMenu.Instance()._screenInspector.GetCard();
 				GameDataManager.saveData.ModifyMoney(-card.storePrice);
 				GameDataManager.saveData.AddToInventory(card.cardID);
-				MainMenu.Instance()._screenInspector.SetVisible(visible: false, animate: false, animateOptionsIn: true);
+				MainMenu.Instance()._screenInspector.SetVisible(false, false, true);
 				if (RM.mechController)
 				{
-					RM.mechController.ChangeSidearm(card.cardID, changeForLevel: false);
+					RM.mechController.ChangeSidearm(card.cardID, false);
 				}
 				GameDataManager.saveData.currentSidearm = card.cardID;
 				GameDataManager.SaveGame();
@@ -261,9 +261,9 @@ public class MenuScreenInventory : MenuScreen
 			{
 				LevelData sidequest = MainMenu.Instance()._screenInspector.GetSidequest();
 				GameDataManager.saveData.ModifyMoneySidequest(-sidequest.storePrice);
-				GameDataManager.saveData.SetHasBoughtSidequest(hasBought: true);
-				GameDataManager.levelStats[sidequest.levelID].SetForceUnlocked(value: true);
-				MainMenu.Instance()._screenInspector.SetVisible(visible: false, animate: false, animateOptionsIn: true);
+				GameDataManager.saveData.SetHasBoughtSidequest(true);
+				GameDataManager.levelStats[sidequest.levelID].SetForceUnlocked(true);
+				MainMenu.Instance()._screenInspector.SetVisible(false, false, true);
 				GameDataManager.SaveGame();
 				ResetButtons();
 				OnSetVisible(animate: true);

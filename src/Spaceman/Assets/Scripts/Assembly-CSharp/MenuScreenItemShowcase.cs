@@ -179,7 +179,7 @@ public class MenuScreenItemShowcase : MenuScreen
 		PlayerCard playerCard = new PlayerCard();
 		playerCard.data = data;
 		playerCard.currentAmmo = data.clipSize;
-		cardUI.SetCard(playerCard, animated: false, muteAudio: true);
+		cardUI.SetCard(playerCard, false, true);
 		cardUI.SetCardAmmo(playerCard);
 		cardUI.UICards[0].SetCollectible(collectible: true);
 		Texture2D mainTexture = ((playerCard.data.cardBGTextureOverride == null) ? defaultCardBGTex : playerCard.data.cardBGTextureOverride);

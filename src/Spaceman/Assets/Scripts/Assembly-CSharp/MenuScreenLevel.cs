@@ -27,11 +27,11 @@ public class MenuScreenLevel : MenuScreen
 			{
 				if (GameDataManager.GetLevelStats(levels[i].levelID).GetForceUnlocked())
 				{
-					component.SetLocked(locked: false);
+					component.SetLocked(false);
 				}
 				else
 				{
-					component.SetLocked(locked: true);
+					component.SetLocked(true);
 					component.gameObject.SetActive(value: false);
 				}
 				continue;
@@ -41,11 +41,11 @@ public class MenuScreenLevel : MenuScreen
 			bool flag2 = GameDataManager.GetFarthestMission() >= gameData.GetLevelInformation(levels[i]).mission;
 			if (flag || flag2 || GS.unlockLevels)
 			{
-				component.SetLocked(locked: false);
+				component.SetLocked(false);
 			}
 			else
 			{
-				component.SetLocked(locked: true);
+				component.SetLocked(true);
 			}
 		}
 		if (_levelButtons.Count > 0)
@@ -87,7 +87,7 @@ public class MenuScreenLevel : MenuScreen
 				if (j == num && _levelButtons[j].gameObject.activeSelf)
 				{
 					_firstNavElement = _levelButtons[j].gameObject;
-					MainMenu.Instance()._screenInspector.SetVisible(visible: true, animate: true, animateOptionsIn: true);
+					MainMenu.Instance()._screenInspector.SetVisible(true, true, true);
 					MainMenu.Instance()._screenInspector.SetLevel(_levelButtons[j], _levelButtons[j].GetLevelData());
 				}
 				else
@@ -124,7 +124,7 @@ public class MenuScreenLevel : MenuScreen
 				if (_levelButtons[i].gameObject.activeInHierarchy)
 				{
 					_firstNavElement = _levelButtons[i].gameObject;
-					MainMenu.Instance()._screenInspector.SetVisible(visible: true, animate: true, animateOptionsIn: true);
+					MainMenu.Instance()._screenInspector.SetVisible(true, true, true);
 					MainMenu.Instance()._screenInspector.SetLevel(_levelButtons[i], _levelButtons[i].GetLevelData());
 					break;
 				}

@@ -61,8 +61,8 @@ public class LevelData : ScriptableObject
     public DiscardLockData[] discardLockData;
 
     public int levelIntegerID;
-    public List<ParticlePrewarmPair> particlePrewarmCounts = new List<ParticlePrewarmPair>();
-    public List<PrefabPrewarmPair> prefabPrewarmCounts = new List<PrefabPrewarmPair>();
+    public ParticlePrewarmPair[] particlePrewarmCounts = new ParticlePrewarmPair[0];
+    public PrefabPrewarmPair[] prefabPrewarmCounts = new PrefabPrewarmPair[0];
 
     public const string LEVEL_ENVIRONMENT_PREFIX = "District: ";
 

@@ -4,6 +4,8 @@ using UnityEngine;
 [Serializable]
 public class LevelStats
 {
+    public static class TimeMedal { public const int MedalGold = 3; }
+
     [NonSerialized]
     public bool _newBest = false;
 

@@ -7,6 +7,7 @@ public class MissionData : ScriptableObject
     public enum MissionType
     {
         MainQuest,
+        Core = MainQuest,
         SideQuest
     }
 

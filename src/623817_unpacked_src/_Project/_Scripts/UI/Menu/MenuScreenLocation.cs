@@ -248,7 +248,7 @@ public class MenuScreenLocation : MenuScreen
         InitScrollNavigation();
     }
 
-    public void RefreshLocation(bool interactable)
+    public void RefreshLocation(bool interactable = true)
     {
         if (_currentLocation != null)
         {

@@ -128,7 +128,7 @@ public class MenuScreenMap : MenuScreen
 			else
 			{
 				MapButtonDict[hubContentData.locationData[j].location.locationID].transform.parent.gameObject.SetActive(hubContentData.locationData[j].state == HubContentLocationData.LocationState.Active);
-				MapButtonDict[hubContentData.locationData[j].location.locationID].SetLocked(isLocked: false);
+				MapButtonDict[hubContentData.locationData[j].location.locationID].SetLocked(false);
 			}
 		}
 		base.OnSetVisible(animate);

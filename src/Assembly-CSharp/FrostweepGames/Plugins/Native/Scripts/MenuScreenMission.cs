@@ -36,7 +36,7 @@ public class MenuScreenMission : MenuScreen
 			{
 				if (GS.unlockLevels || arr[i].GetHasUnlockedLevel())
 				{
-					menuButtonHolder.SetLocked(isLocked: false);
+					menuButtonHolder.SetLocked(false);
 				}
 				else
 				{
@@ -45,7 +45,7 @@ public class MenuScreenMission : MenuScreen
 			}
 			else if (i <= GameDataManager.campaignStats[Singleton<Game>.Instance.GetGameData().GetCurrentCampaign().campaignID].GetFarthestMission() || (GameDataManager.missionStats[arr[i].missionID].IsMissionInProgress() && GameDataManager.missionStats[arr[i].missionID].GetFarthestLevel() > -1) || GS.unlockLevels)
 			{
-				menuButtonHolder.SetLocked(isLocked: false);
+				menuButtonHolder.SetLocked(false);
 			}
 			else
 			{

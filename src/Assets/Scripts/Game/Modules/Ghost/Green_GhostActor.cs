@@ -13,6 +13,7 @@ public class Green_GhostActor : GhostActor
     }
 
     public GameObject halo;
+    public GameObject mikeyHack;
     private float m_actualAngle;
     Vector3 m_lastPosition;
     Quaternion m_rotation;

@@ -104,7 +104,7 @@ public class GhostRecorder : MonoBehaviour
         CreateBaseFrame();
     }
 
-    public void RecordFireAbility(GhostBullet.GhostBulletType bulletType, int bulletId, bool shootAnim)
+    public void RecordFireAbility(GhostBullet.GhostBulletType bulletType, int bulletId, bool shootAnim = false)
     {
         if (m_dontRecord)
             return;

@@ -51,7 +51,7 @@ public class InsightInfo : MonoBehaviour
       for (int a = 0; a < GhostPlaybackLord.i.ghostPlaybacks.Count; a++)
       {
 
-         if (GhostPlaybackLord.i.ghostPlaybacks[a].ghostType == GhostUtils.GhostType.Ghost)
+         if (GhostPlaybackLord.i.ghostPlaybacks[a].ghostType == GhostUtils.GhostType.LevelHint)
          {
             GhostPlaybackLord.i.ghostPlaybacks[a].Toggle();
          }

@@ -356,7 +356,7 @@ public class MenuScreenLevelRush : MenuScreen
 		AudioController.Play("UI_RELATIONSHIP_STATUS_WIPE");
 
 		//Setup the manual back button navigation because it's gonna be different than the automatic one
-		BackButtonAccessor.Instance.SetManualNavigation(shuffleToggle, navLeft: null, navRight: null, navUp: startRushButton);
+		BackButtonAccessor.Instance.SetManualNavigation(startRushButton, shuffleToggle);
 
 		//Now override SOME of the navigation settings of the currently visible buttons (dont touch the mechanics leaderboards buttons because other screens share it)
 		Navigation heavenToggleNav = heavenToggle.navigation;

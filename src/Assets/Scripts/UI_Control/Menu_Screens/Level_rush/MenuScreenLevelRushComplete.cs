@@ -59,7 +59,7 @@ public class MenuScreenLevelRushComplete : MenuScreen
 				_rushName.SetKey(stats.heavenRush ? "Interface/LEVELRUSH_26_MIKEY_TITLE_HEAVEN" : "Interface/LEVELRUSH_25_MIKEY_TITLE_HELL");
 			}
 
-			Achievements.SyncLevelRushAchievements(isCompleted:true);
+			Achievements.SyncLevelRushAchievements(true);
 
 			_leaderboardsRef.gameObject.SetActive(true);
 			_leaderboardsRef.SetModeLevelRush(LevelRush.GetCurrentLevelRushType(), false, !LevelRush.IsHellRush(), false);

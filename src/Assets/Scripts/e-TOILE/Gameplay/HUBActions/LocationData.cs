@@ -5,6 +5,7 @@ public class LocationData : ScriptableObject
 {
     public enum LocationAestheticsType {
         TextureBG = 0,
+        SplashScreen = TextureBG,
         IngameBG = 10
     }
 

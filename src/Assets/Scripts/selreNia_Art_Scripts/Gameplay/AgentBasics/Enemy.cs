@@ -830,10 +830,10 @@ public class Enemy : BaseDamageable, GameplayAudioManager.IGameplayAudioInstance
 			GameplayAudioManager.RegisterGameplayAudioInstance(this);
 		} else {
 			_ambientAudioObject = GameplayAudioManager.SpawnGameplayAudioObject(
-				eventRef: _ambientSFX,
-				parent: transform,
-				fadeOutDuration: -1,
-				volume: ref _ambientSFXStartVol
+				_ambientSFX,
+				transform,
+				-1,
+				ref _ambientSFXStartVol
 			);
 			if (_ambientAudioObject != null) {
 				GameplayAudioManager.RegisterGameplayAudioInstance(this);

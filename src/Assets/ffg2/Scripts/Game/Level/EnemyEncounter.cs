@@ -139,7 +139,7 @@ public class EnemyEncounter : MonoBehaviour
         return wave;
     }
 
-    public void DestroyActiveEnemies(bool dropCards)
+    public void DestroyActiveEnemies(bool dropCards = false)
     {
         List<Enemy> enemies = ObjectManager.Instance.GetAllEnemies(true);
         for(int i = 0; i < enemies.Count; ++i)

@@ -118,7 +118,7 @@ public class MenuPanelInventoryItem : MenuScreen
 		_playButton.transform.parent.gameObject.SetActive(false);
 	}
 
-    public void SetLevel(MenuButtonHolder buttonRef, LevelData level, bool justRequestingScores, bool fromStore = false)
+    public void SetLevel(MenuButtonHolder buttonRef, LevelData level, bool justRequestingScores = true, bool fromStore = false)
 	{
 		_cardPanel.SetActive(false);
 		

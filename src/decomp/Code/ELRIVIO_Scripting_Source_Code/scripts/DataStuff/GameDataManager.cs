@@ -8,6 +8,7 @@ using UnityEngine.Rendering;
 using UnityEngine.Rendering.Universal;
 using UnityEngine.UI;
 using eToile;
+using Debug = UnityEngine.Debug;
 
 public class GameDataManager
 {
@@ -262,7 +263,7 @@ public class GameDataManager
     }
 
     // Set the HubVariable
-    public static void SetHubVariable(string variableID, int value, bool saveGame = true)
+    public static void SetHubVariable(string variableID, int value = 1, bool saveGame = true)
     {
         if (hubVariables.ContainsKey(variableID))
         {

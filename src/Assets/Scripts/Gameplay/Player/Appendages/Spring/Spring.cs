@@ -16,14 +16,14 @@ public class SpringFloat
 		// Empty constructor for inspector settings.
 	}
 	
-	public SpringFloat(float angularFrequency, float dampingRatio, bool unscaledTime)
+	public SpringFloat(float angularFrequency, float dampingRatio = 1, bool unscaledTime = false)
 	{
 		AngularFrequency = angularFrequency;
 		DampingRatio = dampingRatio;
 		useUnscaledTime = unscaledTime;
 	}
 	
-	public SpringFloat(float angularFrequency, float dampingRatio, float targetValue, float currentValue, bool unscaledTime)
+	public SpringFloat(float angularFrequency, float dampingRatio, float targetValue, float currentValue, bool unscaledTime = false)
 	{
 		AngularFrequency = angularFrequency;
 		DampingRatio = dampingRatio;
@@ -62,14 +62,14 @@ public class SpringVector3
 		// Empty constructor for inspector settings.
 	}
 	
-	public SpringVector3(float angularFrequency, float dampingRatio, bool unscaledTime)
+	public SpringVector3(float angularFrequency, float dampingRatio, bool unscaledTime = false)
 	{
 		AngularFrequency = angularFrequency;
 		DampingRatio = dampingRatio;
 		useUnscaledTime = unscaledTime;
 	}
 	
-	public SpringVector3(float angularFrequency, float dampingRatio, Vector3 targetValue, Vector3 currentPos, bool unscaledTime)
+	public SpringVector3(float angularFrequency, float dampingRatio, Vector3 targetValue, Vector3 currentPos, bool unscaledTime = false)
 	{
 		AngularFrequency = angularFrequency;
 		DampingRatio = dampingRatio;

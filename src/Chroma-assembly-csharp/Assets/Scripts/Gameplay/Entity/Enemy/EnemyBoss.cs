@@ -262,7 +262,7 @@ public class EnemyBoss : Enemy
         return network[rndWaypoint];
     }
 
-    public void SetCrystalField(bool on, bool force)
+    public void SetCrystalField(bool on, bool force = false)
     {
         if (on)
         {
@@ -299,7 +299,7 @@ public class EnemyBoss : Enemy
         return shieldHolder.activeInHierarchy;
     }
 
-    public void SetPlatform(bool platformOn, bool sfx)
+    public void SetPlatform(bool platformOn, bool sfx = true)
     {
         if (platformHolder.activeInHierarchy && !platformOn)
         {

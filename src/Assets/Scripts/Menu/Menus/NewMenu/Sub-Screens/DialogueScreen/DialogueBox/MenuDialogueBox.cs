@@ -77,7 +77,7 @@ public class MenuDialogueBox : MonoBehaviour
         Visible = 10
     }
 
-    public void SetState(State newState, bool animate)
+    public void SetState(State newState, bool animate = true)
     {
         switch (newState)
         {
@@ -205,7 +205,7 @@ public class MenuDialogueBox : MonoBehaviour
         _pressedContinue = true;
     }
 
-    public void SetContinuePrompt(bool visible, bool animate)
+    public void SetContinuePrompt(bool visible, bool animate = true)
     {
         continueButtonAnimator.keepAnimatorControllerStateOnDisable = true;
         if (!animate && !visible)

@@ -1,0 +1,32 @@
+// The kinds of rows the options panels are built from.
+public enum OptionMenuSetting
+{
+    SubHeading,
+    Spacer,
+    MouseSensitivity,
+    MouseSmoothing,
+    InvertYAxis,
+    GamepadSensitivityHorizontal,
+    GamepadSensitivityVertical,
+    GamepadResponseCurve,
+    GyroSensitivityHorizontal,
+    GyroSensitivityVertical,
+    GyroDetachedSensitivityHorizontal,
+    GyroDetachedSensitivityVertical,
+    AimAssist,
+    LockOn,
+    FieldofView,
+    Fullscreen,
+    Resolution,
+    VSync,
+    FrameCap,
+    AntiAliasing,
+    AmbientOcclusion,
+    Shadows,
+    CRTEffect,
+    MasterVolume,
+    MusicVolume,
+    SFXVolume,
+    Language,
+    RebindControlsButton
+}

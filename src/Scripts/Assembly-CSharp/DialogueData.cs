@@ -1,0 +1,63 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// The story's assets: its actors, its dialogue stories and the locations scenes play in.
+public class DialogueData : ScriptableObject
+{
+    [System.Serializable]
+    public class StoryAsset
+    {
+        public string ID;
+        public TextAsset inkJSON;
+    }
+
+    public List<ActorData> actorData = new List<ActorData>();
+    public List<StoryAsset> storyAssets = new List<StoryAsset>();
+    public List<LocationData> locationData = new List<LocationData>();
+
+    private Dictionary<string, ActorData> _actors;
+
+    public void Initialize()
+    {
+        _actors = new Dictionary<string, ActorData>();
+        for (int i = 0; i < actorData.Count; i++)
+        {
+            if (actorData[i] != null && !string.IsNullOrEmpty(actorData[i].ID))
+            {
+                _actors[actorData[i].ID.ToUpperInvariant()] = actorData[i];
+            }
+        }
+    }
+
+    public ActorData GetActor(string actorID)
+    {
+        if (_actors == null)
+        {
+            Initialize();
+        }
+        if (string.IsNullOrEmpty(actorID))
+        {
+            return null;
+        }
+        _actors.TryGetValue(actorID.ToUpperInvariant(), out ActorData actor);
+        return actor;
+    }
+
+    public LocationData GetLocation(string locationID)
+    {
+        for (int i = 0; i < locationData.Count; i++)
+        {
+            if (locationData[i] != null && locationData[i].locationID == locationID)
+            {
+                return locationData[i];
+            }
+        }
+        return null;
+    }
+}
+
+// A visual effect a dialogue scene can show behind the text.
+public class DialogueEffectData : ScriptableObject
+{
+    public GameObject effectObject;
+}
