@@ -751,6 +751,7 @@ public class Game : Singleton<Game>
         _gameData = gameData;
         _dialogueData = dialogueData;
         _dialogueData.Initialize();
+        Initialize();
     }
 
     string _lastMusicID = "";

@@ -1,0 +1,170 @@
+// The program's start: what Unity's scenes held for the game. It registers with the engine a builder for
+// each scene of the game's own that the code loads by name; the host then loads FirstScene and runs frames.
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+public static class GameStart
+{
+    public const string FirstScene = "Menu";
+
+    public static void Register()
+    {
+        SceneManager.RegisterBuilder(FirstScene, scene => BuildFirstScene());
+        SceneManager.RegisterBuilder("MenuHolder", scene => BuildMenuHolder());
+        SceneManager.RegisterBuilder("Audio", scene => BuildAudio());
+        SceneManager.RegisterBuilder("Enemies", scene => BuildEnemies());
+    }
+
+    // The first scene: the DataHolder with the game's data assets, and the menu scene's Setup that brings
+    // the main menu to the title screen once the game is initialized.
+    static void BuildFirstScene()
+    {
+        DataHolder holder = new GameObject("DataHolder").AddComponent<DataHolder>();
+        holder.gameData = Resources.Load<GameData>("GameData");
+        holder.dialogueData = Resources.Load<DialogueData>("DialogueData");
+        Blank<Setup>("Setup").menuStartState = MainMenu.State.Title;
+    }
+
+    // MainMenu with every screen its fields name and what those screens hold, as the scene held them.
+    static void BuildMenuHolder()
+    {
+        Blank<EventSystem>("EventSystem");
+        MainMenu menu = new GameObject("MainMenu").AddComponent<MainMenu>();
+        foreach (FieldInfo field in typeof(MainMenu).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            Type type = field.Name == "_screenResults" ? typeof(MenuScreenResults) : field.FieldType;
+            if (IsGameBehaviour(type))
+            {
+                field.SetValue(menu, Child(menu.transform, field.Name, type));
+            }
+        }
+        Wire(menu.gameObject);
+
+        MenuScreenTitle title = menu._screenTitle;
+        title.continueGameButton.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.PlayCurrentLevelFromContinue());
+        title.levelRushButton.AddComponent<Button>().onClick.AddListener(() => MainMenu.Instance().SetState(MainMenu.State.LevelRush));
+    }
+
+    // The audio controllers, found by name: the master one, kept across scene loads with its parent, and
+    // the voice-over ones for everything, the hub and each mission.
+    static void BuildAudio()
+    {
+        GameObject controllers = new GameObject("AudioControllers");
+        Child(controllers.transform, "AudioController", typeof(AudioController));
+        List<string> ids = new List<string> { "Global", "Hub" };
+        foreach (CampaignData campaign in Singleton<Game>.Instance.GetGameData().campaigns)
+        {
+            ids.AddRange(campaign.missionData.ConvertAll(mission => mission.missionID));
+        }
+        foreach (string id in ids)
+        {
+            ((AudioController)Child(controllers.transform, "AudioController_Voiceover_" + id, typeof(AudioController))).isAdditionalAudioController = true;
+        }
+    }
+
+    // The enemy manager with one inactive template an enemy type, which the game clones.
+    static void BuildEnemies()
+    {
+        EnemyManager manager = new GameObject("EnemyManager").AddComponent<EnemyManager>();
+        foreach (FieldInfo field in typeof(EnemyManager).GetFields(BindingFlags.Public | BindingFlags.Instance))
+        {
+            if (field.FieldType == typeof(GameObject))
+            {
+                Type type = typeof(Enemy).Assembly.GetType("Enemy" + char.ToUpper(field.Name[0]) + field.Name.Substring(1));
+                Component enemy = Child(manager.transform, field.Name, type != null && typeof(Enemy).IsAssignableFrom(type) ? type : typeof(Enemy));
+                enemy.gameObject.SetActive(false);
+                field.SetValue(manager, enemy.gameObject);
+            }
+        }
+        Wire(manager.gameObject);
+    }
+
+    // Fills the still-null serialized fields of the game's own component types under root: with the
+    // component of that type placed under root before, or else a new child holding one, a few levels deep;
+    // menu screens get their canvas group; then the engine-typed fields get blanks.
+    static void Wire(GameObject root)
+    {
+        List<Component> placed = new List<Component>(root.GetComponentsInChildren<MonoBehaviour>(true));
+        List<(Component, int)> pending = placed.ConvertAll(c => (c, 0));
+        for (int i = 0; i < pending.Count; i++)
+        {
+            (Component component, int depth) = pending[i];
+            if (component is MenuScreen screen && screen._canvasGroup == null)
+            {
+                screen._canvasGroup = screen.gameObject.AddComponent<CanvasGroup>();
+            }
+            if (component is MenuButtonHolder && component.transform.childCount == 0)
+            {
+                Child(component.transform, "Button", typeof(Button)).gameObject.AddComponent<MenuButtonBase>();
+            }
+            if (component is MenuDialogueStage stage && stage.dialogueBoxes == null)
+            {
+                stage._choicePanel = Child(stage.transform, "ChoicePanel", typeof(Animator)).gameObject;
+                stage._choicePanel.AddComponent<CanvasGroup>();
+                stage.dialogueBoxes = new[] { (MenuDialogueBox)Child(stage.transform, "DialogueBox", typeof(MenuDialogueBox)) };
+                stage.dialogueBoxes[0].dialogueBoxID = "DEFAULT";
+                pending.Add((stage.dialogueBoxes[0], depth + 1));
+            }
+            for (Type t = component.GetType(); t != typeof(MonoBehaviour) && t != null; t = t.BaseType)
+            {
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+                {
+                    bool serialized = field.IsPublic || field.IsDefined(typeof(SerializeField), false);
+                    if (!serialized || field.IsInitOnly || field.IsNotSerialized || field.GetValue(component) is object value && !(value is UnityEngine.Object o && o == null))
+                    {
+                        continue;
+                    }
+                    if (!IsGameBehaviour(field.FieldType))
+                    {
+                        field.SetValue(component, SerializedDefault(field.FieldType));
+                        continue;
+                    }
+                    Component found = placed.Find(c => field.FieldType.IsInstanceOfType(c));
+                    if (found == null && depth < 3)
+                    {
+                        found = Child(component.transform, field.Name, field.FieldType);
+                        pending.Add((found, depth + 1));
+                    }
+                    field.SetValue(component, found);
+                }
+            }
+        }
+        EngineLoop.FillBlanks(root);
+    }
+
+    // What Unity's serializer leaves in a field that the scene gave no value: an empty array or list, or
+    // a new instance of a serializable class.
+    static object SerializedDefault(Type type)
+    {
+        if (type.IsArray)
+        {
+            return Array.CreateInstance(type.GetElementType(), 0);
+        }
+        bool serializableClass = type.IsClass && type.IsSerializable && !typeof(Delegate).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null;
+        return serializableClass && !typeof(UnityEngine.Object).IsAssignableFrom(type) && type != typeof(string) ? Activator.CreateInstance(type) : null;
+    }
+
+    static bool IsGameBehaviour(Type type)
+    {
+        return typeof(MonoBehaviour).IsAssignableFrom(type) && !type.IsAbstract && type.Assembly == typeof(GameStart).Assembly;
+    }
+
+    static T Blank<T>(string name) where T : Component
+    {
+        T component = new GameObject(name).AddComponent<T>();
+        EngineLoop.FillBlanks(component.gameObject);
+        return component;
+    }
+
+    static Component Child(Transform parent, string name, Type type)
+    {
+        GameObject go = new GameObject(name);
+        go.transform.SetParent(parent, false);
+        return go.AddComponent(type);
+    }
+}
