@@ -2,13 +2,14 @@
 // each scene of the game's own that the code loads by name; the host then loads FirstScene and runs frames.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 
-public static class GameStart
+public static partial class GameStart
 {
     public const string FirstScene = "Menu";
 
@@ -18,6 +19,17 @@ public static class GameStart
         SceneManager.RegisterBuilder("MenuHolder", scene => BuildMenuHolder());
         SceneManager.RegisterBuilder("Audio", scene => BuildAudio());
         SceneManager.RegisterBuilder("Enemies", scene => BuildEnemies());
+        SceneManager.RegisterBuilder("Player", scene => BuildPlayer());
+        foreach (string name in new[] { "DialogueScene", "MissionCompleteScene" })
+        {
+            SceneManager.RegisterBuilder(name, scene => Blank<Setup>("Setup"));
+        }
+        GameData data = Resources.Load<GameData>("GameData");
+        foreach (LevelData level in data.GetLevelData().Concat(data.unlistedLevels))
+        {
+            SceneManager.RegisterBuilder(level.levelScene.SceneName, scene => Blank<Setup>("Setup"));
+            SceneManager.RegisterBuilder(level.environmentScene.SceneName, scene => Blank<Setup>("Setup"));
+        }
     }
 
     // The first scene: the DataHolder with the game's data assets, and the menu scene's Setup that brings
@@ -33,8 +45,10 @@ public static class GameStart
     // MainMenu with every screen its fields name and what those screens hold, as the scene held them.
     static void BuildMenuHolder()
     {
-        Blank<EventSystem>("EventSystem");
         MainMenu menu = new GameObject("MainMenu").AddComponent<MainMenu>();
+        menu.gameObject.AddComponent<Canvas>();
+        menu.gameObject.AddComponent<RectTransform>();
+        Child(menu.transform, "EventSystem", typeof(EventSystem));
         foreach (FieldInfo field in typeof(MainMenu).GetFields(BindingFlags.Public | BindingFlags.Instance))
         {
             Type type = field.Name == "_screenResults" ? typeof(MenuScreenResults) : field.FieldType;
@@ -44,6 +58,12 @@ public static class GameStart
             }
         }
         Wire(menu.gameObject);
+
+        MenuScreenLoading loading = menu._screenLoading;
+        foreach (GameObject element in new[] { loading.progressBar, loading.progressDot, loading.crossHair })
+        {
+            element.AddComponent<Image>();
+        }
 
         MenuScreenTitle title = menu._screenTitle;
         title.continueGameButton.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.PlayCurrentLevelFromContinue());
@@ -82,6 +102,28 @@ public static class GameStart
             }
         }
         Wire(manager.gameObject);
+    }
+
+    // The player rig: the body with its movement, mech and ghost recorder, the camera, and the HUD.
+    static void BuildPlayer()
+    {
+        GameObject player = new GameObject("Player");
+        player.tag = "Player";
+        player.AddComponent<Rigidbody>().isKinematic = true;
+        player.AddComponent<CapsuleCollider>();
+        player.AddComponent<FirstPersonDrifter>();
+        player.AddComponent<MechController>();
+        player.AddComponent<GhostRecorder>();
+        Camera camera = (Camera)Child(player.transform, "PlayerCamera", typeof(Camera));
+        camera.tag = "MainCamera";
+        camera.gameObject.AddComponent<PlayerCamera>();
+        camera.gameObject.AddComponent<MouseLook>();
+        Child(player.transform, "TimeManager", typeof(TimeManager));
+        Child(player.transform, "Exploder", typeof(Exploder));
+        PlayerUI ui = (PlayerUI)Child(player.transform, "PlayerUI", typeof(PlayerUI));
+        Child(ui.transform, "CardHUD", typeof(PlayerUICardHUD));
+        Child(ui.transform, "AlertManager", typeof(PlayerUIAlertManager));
+        Wire(player);
     }
 
     // Fills the still-null serialized fields of the game's own component types under root: with the
@@ -164,6 +206,10 @@ public static class GameStart
     static Component Child(Transform parent, string name, Type type)
     {
         GameObject go = new GameObject(name);
+        if (parent is RectTransform)
+        {
+            go.AddComponent<RectTransform>();
+        }
         go.transform.SetParent(parent, false);
         return go.AddComponent(type);
     }

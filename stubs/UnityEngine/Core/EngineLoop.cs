@@ -442,6 +442,10 @@ namespace UnityEngine
                 return Resources.Blank(t, name);
             }
             var go = new GameObject(name);
+            if (owner is RectTransform)
+            {
+                go.AddComponent<RectTransform>();
+            }
             go.transform.SetParent(owner, false);
             return t == typeof(GameObject) ? go : go.AddComponent(Resources.Concrete(t));
         }

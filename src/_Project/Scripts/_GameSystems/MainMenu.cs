@@ -105,6 +105,7 @@ public class MainMenu : MonoBehaviour
     private void Awake()
     {
         _instance = this;
+        DontDestroyOnLoad(gameObject);
     }
 
     private void OnDestroy()
