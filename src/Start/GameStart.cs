@@ -20,10 +20,8 @@ public static partial class GameStart
         SceneManager.RegisterBuilder("Audio", scene => BuildAudio());
         SceneManager.RegisterBuilder("Enemies", scene => BuildEnemies());
         SceneManager.RegisterBuilder("Player", scene => BuildPlayer());
-        foreach (string name in new[] { "DialogueScene", "MissionCompleteScene" })
-        {
-            SceneManager.RegisterBuilder(name, scene => Blank<Setup>("Setup"));
-        }
+        SceneManager.RegisterBuilder("DialogueScene", scene => Blank<Setup>("Setup"));
+        SceneManager.RegisterBuilder("MissionCompleteScene", scene => BuildMissionComplete());
         GameData data = Resources.Load<GameData>("GameData");
         foreach (LevelData level in data.GetLevelData().Concat(data.unlistedLevels))
         {
@@ -57,7 +55,15 @@ public static partial class GameStart
                 field.SetValue(menu, Child(menu.transform, field.Name, type));
             }
         }
+        BuildOptions(menu);
+        BuildRebind(menu);
         Wire(menu.gameObject);
+        BuildStore(menu);
+        BuildCredits(menu);
+        BuildTips(menu);
+        BuildLeaderboards(menu);
+        BuildMenuButtons(menu);
+        BuildLocationButtons(menu);
 
         MenuScreenLoading loading = menu._screenLoading;
         foreach (GameObject element in new[] { loading.progressBar, loading.progressDot, loading.crossHair })
@@ -68,6 +74,11 @@ public static partial class GameStart
         MenuScreenTitle title = menu._screenTitle;
         title.continueGameButton.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.PlayCurrentLevelFromContinue());
         title.levelRushButton.AddComponent<Button>().onClick.AddListener(() => MainMenu.Instance().SetState(MainMenu.State.LevelRush));
+
+        BuildStory(menu);
+        BuildLevelRush(menu);
+        PlaceStaging(menu);
+        BuildGhostSettings(menu);
     }
 
     // The audio controllers, found by name: the master one, kept across scene loads with its parent, and
@@ -95,13 +106,13 @@ public static partial class GameStart
         {
             if (field.FieldType == typeof(GameObject))
             {
-                Type type = typeof(Enemy).Assembly.GetType("Enemy" + char.ToUpper(field.Name[0]) + field.Name.Substring(1));
-                Component enemy = Child(manager.transform, field.Name, type != null && typeof(Enemy).IsAssignableFrom(type) ? type : typeof(Enemy));
+                Component enemy = PlaceEnemy(manager.transform, field.Name);
                 enemy.gameObject.SetActive(false);
                 field.SetValue(manager, enemy.gameObject);
             }
         }
         Wire(manager.gameObject);
+        UnpairEnemies(manager);
     }
 
     // The player rig: the body with its movement, mech and ghost recorder, the camera, and the HUD.
@@ -114,22 +125,27 @@ public static partial class GameStart
         player.AddComponent<FirstPersonDrifter>();
         player.AddComponent<MechController>();
         player.AddComponent<GhostRecorder>();
+        PlaceGhosts();
         Camera camera = (Camera)Child(player.transform, "PlayerCamera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.gameObject.AddComponent<PlayerCamera>();
         camera.gameObject.AddComponent<MouseLook>();
         Child(player.transform, "TimeManager", typeof(TimeManager));
         Child(player.transform, "Exploder", typeof(Exploder));
+        Child(player.transform, "ScannerEffect", typeof(ScannerEffect));
         PlayerUI ui = (PlayerUI)Child(player.transform, "PlayerUI", typeof(PlayerUI));
         Child(ui.transform, "CardHUD", typeof(PlayerUICardHUD));
         Child(ui.transform, "AlertManager", typeof(PlayerUIAlertManager));
+        PlacePlayer(player, ui);
+        PlacePlayerAim(player.GetComponent<MechController>());
         Wire(player);
+        PlaceChaseUI(ui);
     }
 
     // Fills the still-null serialized fields of the game's own component types under root: with the
     // component of that type placed under root before, or else a new child holding one, a few levels deep;
     // menu screens get their canvas group; then the engine-typed fields get blanks.
-    static void Wire(GameObject root)
+    public static void Wire(GameObject root)
     {
         List<Component> placed = new List<Component>(root.GetComponentsInChildren<MonoBehaviour>(true));
         List<(Component, int)> pending = placed.ConvertAll(c => (c, 0));
@@ -139,6 +155,8 @@ public static partial class GameStart
             if (component is MenuScreen screen && screen._canvasGroup == null)
             {
                 screen._canvasGroup = screen.gameObject.AddComponent<CanvasGroup>();
+                screen._canvasGroup.alpha = 0f;
+                screen._canvasGroup.interactable = false;
             }
             if (component is MenuButtonHolder && component.transform.childCount == 0)
             {

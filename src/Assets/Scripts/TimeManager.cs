@@ -16,12 +16,11 @@ public class TimeManager : MonoBehaviour
         RM.time = this;
     }
 
+    // Once its scene is unloaded the clock holds no pause; as with any Unity object, RM.time still takes the
+    // calls made right after a scene change (a mission's ending sets the timescale back once the dialogue scene is in).
     void OnDestroy()
     {
-        if (RM.time == this)
-        {
-            RM.time = null;
-        }
+        _paused = false;
     }
 
     void Update()
@@ -32,6 +31,7 @@ public class TimeManager : MonoBehaviour
         }
         _currentTimescale = Mathf.MoveTowards(_currentTimescale, _targetTimescale, changeSpeed * Time.unscaledDeltaTime);
         Apply();
+        GameplayAudioManager.UpdateTime();
     }
 
     public void SetTargetTimescale(float target, bool instant = false)

@@ -1,3 +1,5 @@
+VAR demons_cleared = 0
+VAR doubts = 0
 -> M1_INTRO
 
 === M1_INTRO ===
@@ -5,4 +7,31 @@
 MIKEY: You made it. Welcome to Heaven. # loc: M1_INTRO_001
 RED: Don't get comfortable. Your trial starts now. # loc: M1_INTRO_002
 MIKEY: Clear the demons and reach the goal. Faster is better. # loc: M1_INTRO_003
+-> END
+
+=== M1_DEBRIEF ===
+# actors: MIKEY, , RED
+~ demons_cleared = demons_cleared + 12
+RED: You cleared {demons_cleared} demons. # loc: M1_DEBRIEF_001
+# emotion: RED, HAPPY
+MIKEY: Ready for the next one? # loc: M1_DEBRIEF_002
+* [<loc_key=M1_DEBRIEF_CHOICE_YES>]
+  RED: Good. Then go. # loc: M1_DEBRIEF_003
+* [<loc_key=M1_DEBRIEF_CHOICE_NO>]
+  ~ doubts = doubts + 1
+  RED: Then rest, but not for long. # loc: M1_DEBRIEF_004
+-
+MIKEY: See you at the gate. # loc: M1_DEBRIEF_005
+-> END
+
+=== RED_GIFT ===
+# actors: , , RED
+RED: For me? # loc: RED_GIFT_001
+# gift: RED
+RED: Thank you. # loc: RED_GIFT_002
+-> END
+
+=== mission12_normal_end_epilogue ===
+# actors: MIKEY, , RED
+MIKEY: It is over. Rest now. # loc: EPILOGUE_001
 -> END

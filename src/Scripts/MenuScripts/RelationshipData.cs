@@ -8,9 +8,10 @@ public class RelationshipData
     public int[] relationshipXP = new int[] { 0 };
     public List<RelationshipReward> relationshipRewards = new List<RelationshipReward>();
 
+    // Side quests given: in all, unlocked, and unlocked but not yet played to the end (unread).
     public int[] GetSidequestCount()
     {
-        int[] count = new int[2];
+        int[] count = new int[3];
         for (int i = 0; i < relationshipRewards.Count; i++)
         {
             if (relationshipRewards[i].IsSidequest() && relationshipRewards[i].rewardSidequest != null)
@@ -19,6 +20,10 @@ public class RelationshipData
                 if (GameDataManager.levelStats.TryGetValue(relationshipRewards[i].rewardSidequest.levelID, out LevelStats stats) && stats.GetForceUnlocked())
                 {
                     count[1]++;
+                    if (!stats.GetCompleted())
+                    {
+                        count[2]++;
+                    }
                 }
             }
         }
@@ -45,20 +50,23 @@ public class RelationshipData
         return count;
     }
 
+    // All of the character's side quests completed; a character without side quests has none completed.
     public bool CompletedAllSideQuests()
     {
+        int sidequests = 0;
         for (int i = 0; i < relationshipRewards.Count; i++)
         {
             if (!relationshipRewards[i].IsSidequest() || relationshipRewards[i].rewardSidequest == null)
             {
                 continue;
             }
+            sidequests++;
             if (!GameDataManager.levelStats.TryGetValue(relationshipRewards[i].rewardSidequest.levelID, out LevelStats stats) || !stats.GetCompleted())
             {
                 return false;
             }
         }
-        return true;
+        return sidequests > 0;
     }
 }
 

@@ -381,9 +381,13 @@ namespace UnityEngine
 
         public static void Reset()
         {
-            foreach (GameObject go in GameObject.s_live.Where(g => g.transform.parent == null).ToList())
+            // Objects that an OnDestroy creates (a singleton looked up again) are destroyed in the next pass.
+            for (int pass = 0; pass < 5 && GameObject.s_live.Count > 0; pass++)
             {
-                Object.DestroyNow(go);
+                foreach (GameObject go in GameObject.s_live.Where(g => g.transform.parent == null).ToList())
+                {
+                    Object.DestroyNow(go);
+                }
             }
             GameObject.s_live.Clear();
             Object.s_pendingDestroy.Clear();

@@ -320,7 +320,8 @@ namespace UnityEngine
 
         public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
 
-        public T GetComponentInChildren<T>(bool includeInactive) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
+        // As Unity does, the object's own components are found even while it is inactive.
+        public T GetComponentInChildren<T>(bool includeInactive) => GetComponent<T>() is T self && self != null ? self : GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 

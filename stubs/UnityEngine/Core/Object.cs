@@ -368,6 +368,10 @@ namespace UnityEngine
                     return newList;
             }
             Type type = value.GetType();
+            if (value is Delegate call && call.Target is Object target && map.TryGetValue(target, out object clone))
+            {
+                return Delegate.CreateDelegate(type, clone, call.Method);
+            }
             if (type.IsPrimitive || type.IsEnum || depth > 8 || typeof(Delegate).IsAssignableFrom(type))
             {
                 return value;
@@ -383,7 +387,7 @@ namespace UnityEngine
                 {
                     if (!f.IsStatic)
                     {
-                        f.SetValue(copy, CopyValue(f.GetValue(value), map, depth + 1));
+                        f.SetValue(copy, f.IsNotSerialized && value is UnityEngine.Events.UnityEventBase ? Activator.CreateInstance(f.FieldType) : CopyValue(f.GetValue(value), map, depth + 1));
                     }
                 }
                 return copy;

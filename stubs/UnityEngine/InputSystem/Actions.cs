@@ -201,6 +201,11 @@ namespace UnityEngine.InputSystem
             AddBindingInternal(new InputBinding(path, name, groups, processors, interactions));
         }
 
+        public void AddBinding(InputBinding binding)
+        {
+            AddBindingInternal(binding);
+        }
+
         public CompositeSyntax AddCompositeBinding(string composite, string interactions = null, string processors = null)
         {
             AddBindingInternal(new InputBinding(composite, name, null, processors, interactions) { isComposite = true });

@@ -12,7 +12,16 @@ namespace UnityEngine.Events
     [Serializable]
     public abstract class UnityEventBase
     {
-        private readonly List<Delegate> _listeners = new List<Delegate>();
+        // Listeners added at run time, which Instantiate leaves behind as Unity does; the persistent ones
+        // (set in the scene) are copied to the clone and re-pointed to its objects.
+        [NonSerialized]
+        private List<Delegate> _listeners = new List<Delegate>();
+        private readonly List<Delegate> _persistent = new List<Delegate>();
+
+        internal void AddPersistent(Delegate call)
+        {
+            _persistent.Add(call);
+        }
 
         protected void AddDelegate(Delegate call)
         {
@@ -33,7 +42,9 @@ namespace UnityEngine.Events
 
         protected Delegate[] Snapshot()
         {
-            return _listeners.ToArray();
+            List<Delegate> all = new List<Delegate>(_persistent);
+            all.AddRange(_listeners);
+            return all.ToArray();
         }
 
         public void RemoveAllListeners()
@@ -99,6 +110,21 @@ namespace UnityEngine.Events
             {
                 ((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);
             }
+        }
+    }
+}
+
+namespace UnityEditor.Events
+{
+    using UnityEngine.Events;
+
+    // Stand-in for the editor's UnityEventTools: a listener set in the scene (persistent), as the scene
+    // content in the start wires it.
+    public static class UnityEventTools
+    {
+        public static void AddPersistentListener(UnityEvent unityEvent, UnityAction call)
+        {
+            unityEvent.AddPersistent(call);
         }
     }
 }

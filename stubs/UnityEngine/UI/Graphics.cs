@@ -19,9 +19,15 @@ namespace UnityEngine.UI
 
         public virtual Material material
         {
-            get { return m_Material; }
+            get { return m_Material != null ? m_Material : defaultMaterial; }
             set { m_Material = value; }
         }
+
+        private static Material s_defaultGraphicMaterial;
+
+        public static Material defaultGraphicMaterial => s_defaultGraphicMaterial ??= new Material { name = "Default UI Material" };
+
+        public virtual Material defaultMaterial => defaultGraphicMaterial;
 
         public RectTransform rectTransform => GetComponent<RectTransform>();
 

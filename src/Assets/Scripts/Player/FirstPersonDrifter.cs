@@ -316,6 +316,10 @@ public class FirstPersonDrifter : MonoBehaviour
 
     private void SetGrounded(bool grounded)
     {
+        if (grounded && !_isGrounded && RM.ghostRecorder != null)
+        {
+            RM.ghostRecorder.RecordLand();
+        }
         _timeSinceGrounded = grounded ? 0f : _timeSinceGrounded + Time.deltaTime;
         _isGrounded = grounded;
     }

@@ -64,12 +64,16 @@ namespace RewiredConsts
             asset.AddActionMap(ui);
         }
 
+        // Button bindings keep the same ids from run to run, as the generated asset's did, so that saved
+        // binding overrides find them again.
         static void AddButton(InputActionMap map, string name, params string[] bindings)
         {
             InputAction action = map.AddAction(name, InputActionType.Button);
             foreach (string binding in bindings)
             {
-                action.AddBinding(binding);
+                string key = map.name + "/" + name + "/" + action.bindings.Count;
+                byte[] hash = System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(key));
+                action.AddBinding(new InputBinding(binding) { id = new System.Guid(hash) });
             }
         }
 

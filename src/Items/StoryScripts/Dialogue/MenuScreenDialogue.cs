@@ -124,7 +124,8 @@ public class MenuScreenDialogue : MenuScreen
         EndDialogue();
     }
 
-    // Tags: "loc: KEY", "actors: L, L2, R, R2", "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
+    // Tags: "loc: KEY", "actors: L, L2, R, R2", "emotion: ACTOR, EMOTION", "cutin: ACTOR, EMOTION", "gift: ACTOR",
+    // "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
     private IEnumerator ApplyTag(string tag, Action<string> setLocKey)
     {
         int colon = tag.IndexOf(':');
@@ -145,6 +146,17 @@ public class MenuScreenDialogue : MenuScreen
                 }
                 yield return StartCoroutine(_stage.SetActors(ids[0], ids[1], ids[2], ids[3], ActorMode(ids[0]), ActorMode(ids[1]), ActorMode(ids[2]), ActorMode(ids[3])));
                 break;
+            case "emotion":
+            case "cutin":
+                string[] args = value.Split(',');
+                if (args.Length == 2 && Enum.TryParse(args[1].Trim(), true, out Emotion emotion))
+                {
+                    _stage.SetEmotion(emotion, args[0].Trim().ToUpperInvariant(), name == "cutin");
+                }
+                break;
+            case "gift":
+                yield return StartCoroutine(GiveGift(value.ToUpperInvariant()));
+                break;
             case "box":
                 _stage.SetDialogueBox(value);
                 break;
@@ -161,6 +173,24 @@ public class MenuScreenDialogue : MenuScreen
                 yield return StartCoroutine(_stage.FadeOutFullscreenBlack(TorvaBexEasing.EaseType.Linear));
                 break;
         }
+    }
+
+    // A gift given to a character in conversation: one gift waiting spent for one relationship XP, shown on
+    // the relationship screen; nothing is given without a gift waiting or once the relationship is maxed.
+    private IEnumerator GiveGift(string actorID)
+    {
+        ActorData actor = Singleton<Game>.Instance.GetDialogueData().GetActor(actorID);
+        if (actor == null || !GameDataManager.GetGiftAvailable(actorID) || GameDataManager.IsRelationshipMaxed(actorID))
+        {
+            yield break;
+        }
+        MenuCharacterRelationship screen = MainMenu.Instance()._screenRelationship;
+        screen.gameObject.SetActive(true);
+        screen.SetActor(actor, false);
+        GameDataManager.OnGiftSpend(actorID);
+        bool levelUp = GameDataManager.ModifyRelationshipXP(actorID, 1);
+        yield return StartCoroutine(screen.SetRelationshipVisible(true, true, MenuCharacterRelationship.ScreenMode.Relationship, levelUp));
+        yield return StartCoroutine(screen.SetRelationshipVisible(false, true, MenuCharacterRelationship.ScreenMode.Relationship));
     }
 
     private static MenuScreenDialogueActor.Mode ActorMode(string actorID)

@@ -218,13 +218,22 @@ public class MainMenu : MonoBehaviour
         {
             _screenOptions.LastScreen = _currentState;
         }
+        if (newState == State.Campaign && _screenCampaigns != null)
+        {
+            _screenCampaigns.ResetButtons();
+            _screenCampaigns.Setup(Singleton<Game>.Instance.GetGameData().campaigns.ToArray());
+        }
+        if (newState == State.Location && _screenLocation != null)
+        {
+            _screenLocation.RefreshLocation();
+        }
         if (newState == State.LevelRushCompleteFailed && _screenLevelRushComplete != null)
         {
             _screenLevelRushComplete.Failed();
         }
         if (IsGameplayState(newState))
         {
-            _lastPlayFromArchive = fromArchive;
+            _lastPlayFromArchive = fromArchive || Singleton<Game>.Instance.IsLevelPlayedFromArchive();
         }
 
         if (target != null && (changed || force || !target.GetIsVisible()))
@@ -331,6 +340,8 @@ public class MainMenu : MonoBehaviour
         if (RM.time != null)
         {
             RM.time.SetPause(pause);
+            Singleton<AudioMixController>.Instance.TransitionToSnapshot(pause ? AudioMixController.Snapshot.Pause : AudioMixController.Snapshot.Default,
+                pause ? AudioMixController.SNAPSHOT_TRANSITION_PAUSE_IN : AudioMixController.SNAPSHOT_TRANSITION_PAUSE_OUT);
         }
         Singleton<Game>.Instance.SetCursorLock(!pause);
     }
@@ -349,6 +360,11 @@ public class MainMenu : MonoBehaviour
             return;
         }
         bool popupActive = _popup != null && _popup.GetIsPopupActive();
+        if (popupActive && input.GetButtonDown(GameInput.GameActions.UICancel, GameInput.InputType.Menu))
+        {
+            _popup.OnGamepadCancel();
+            return;
+        }
         if (_hasBackButtonState && !popupActive && !GetIsPlayingDialogue() && input.GetButtonDown(GameInput.GameActions.UICancel, GameInput.InputType.Menu))
         {
             OnPressBackButton();
@@ -401,8 +417,9 @@ public class MainMenu : MonoBehaviour
         }
         _lastMissionID = missionID;
         _screenLevel.ResetButtons();
-        _screenLevel.Setup(mission.levels.ToArray());
+        // shown before its buttons are set up: showing a screen makes all its selectables interactable, and the locks come after
         SetState(isSidequest ? State.LevelSidequest : State.Level, !animate);
+        _screenLevel.Setup(mission.levels.ToArray());
     }
 
     public void SelectLevel(string levelID, bool playLevel = true)
@@ -460,8 +477,9 @@ public class MainMenu : MonoBehaviour
     public void ReturnToHub()
     {
         Game game = Singleton<Game>.Instance;
-        foreach (LevelData level in game.GetGameData().GetLevelData())
+        foreach (string levelID in game.GetGameData().GetLevelDataIDsList(true))
         {
+            LevelData level = game.GetGameData().GetLevelData(levelID);
             if (level != null && level.type == LevelData.LevelType.Hub)
             {
                 game.PlayLevel(level.levelID, false);

@@ -104,6 +104,7 @@ public class InsightXpGems : MonoBehaviour
             bool done = true;
             for (int i = 0; i < this.m_insightParticles.Count; i++)
             {
+                if (this.m_insightParticles[i].state == InsightXpGems.InsightParticle.InsightParticleState.WaitingToDeposit) continue;
                 this.m_insightParticles[i].time += Time.unscaledDeltaTime * 2f; ;
                 this.m_insightParticles[i].particle.localPosition = Vector3.Lerp(this.m_insightParticles[i].startPos, this.m_insightParticles[i].waitPos, TorvaBexEasing.EaseOutQuad(0f, 1f, Mathf.Clamp01(this.m_insightParticles[i].time)));
                 if (this.m_insightParticles[i].time > 1.3f)

@@ -231,7 +231,7 @@ public class MenuScreenInventory : MenuScreen
 
 	public void OnPressBuyButton()
 	{
-		if (_currentMode == MenuScreenInventory.Mode.Inventory)
+		if (_currentMode == MenuScreenInventory.Mode.Store)
 		{
 			string text = "Do you want to purchase " + MainMenu.Instance()._screenInspector.GetCard().cardName + " for $";
 			int num = MainMenu.Instance()._screenInspector.GetCard().storePrice;

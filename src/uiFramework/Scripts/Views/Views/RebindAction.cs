@@ -12,7 +12,16 @@ namespace allaVia.Narrativee.DataModels
     public class RebindAction : MonoBehaviour
     {
         public InputActionReference actionReference;
-        public string bindingId;
+        [SerializeField] string _bindingId;
+        public string bindingId
+        {
+            get { return _bindingId; }
+            set
+            {
+                _bindingId = value;
+                UpdateBindingDisplay();
+            }
+        }
         public TextMeshProUGUI bindingText;
         public GameInput.InputDeviceClass deviceClass;
         public InputBinding.DisplayStringOptions displayStringOptions;

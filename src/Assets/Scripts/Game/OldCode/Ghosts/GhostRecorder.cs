@@ -176,7 +176,7 @@ public class GhostRecorder : MonoBehaviour
         if (Mathf.Abs(f) < 0.00001f)
             return string.Empty;
 
-        if (Mathf.Abs(f) >= 1f)
+        if (Mathf.Abs(CoolTruncate(f, digits)) >= 1f)
             return f.ToString("F3", Culture.NumberFormat);
 
         bool isNegative = f < 0;

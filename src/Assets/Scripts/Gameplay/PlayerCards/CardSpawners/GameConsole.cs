@@ -5,12 +5,6 @@ public class GameConsole : MonoBehaviour
 {
     static bool _isOpen;
 
-    public static void OpenConsole()
-    {
-        _isOpen = true;
-        RM.acceptInputConsole = false;
-    }
-
     public static void CloseConsole()
     {
         _isOpen = false;

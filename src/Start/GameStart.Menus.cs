@@ -1,0 +1,111 @@
+// The program's start, the menus' part: the button templates that the campaign, mission and level screens
+// clone, each in its screen's list and held by its own MenuButtonHolder, with its button wired to its
+// handler as the scene wired it; the pause screen's buttons, the story cards' own texts, the rank-up
+// display's clip events; the mission-complete scene.
+using System;
+using System.Collections;
+using UnityEditor.Events;
+using UnityEngine;
+using UnityEngine.Playables;
+using UnityEngine.UI;
+
+public static partial class GameStart
+{
+    static void BuildMenuButtons(MainMenu menu)
+    {
+        MenuButtonCampaign campaign = menu._screenCampaigns._campaignButtonTemplate;
+        UnityEventTools.AddPersistentListener(campaign._button.onClick, campaign.DoPlayCampaign);
+
+        menu._screenMission._missionMenuButtonTemplate = NewHolder(menu._screenMission.transform, "MissionButton");
+        MenuButtonMission mission = HeldButton<MenuButtonMission>(menu._screenMission._missionMenuButtonTemplate);
+        UnityEventTools.AddPersistentListener(mission.ButtonHolder.onClickEvent, mission.DoPlayMission);
+
+        menu._screenLevel._levelButtonTemplate = NewHolder(menu._screenLevel.transform, "LevelButton");
+        MenuButtonLevel level = HeldButton<MenuButtonLevel>(menu._screenLevel._levelButtonTemplate);
+        UnityEventTools.AddPersistentListener(level.ButtonHolder.onClickEvent, level.DoPlayLevel);
+
+        MenuScreenPause pause = menu._screenPause;
+        pause._buttonRestartLevel.AddComponent<Button>().onClick.AddListener(menu.OnPressButtonResetLevel);
+        pause._buttonReturnToHub.AddComponent<Button>().onClick.AddListener(menu.ReturnToHub);
+        pause._buttonArchive.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.QuitToLastLevelSelected());
+        pause._buttonPlayNextLevel.AddComponent<Button>().onClick.AddListener(menu.OnPressButtonNextLevel);
+        pause._buttonCompleteMission.AddComponent<Button>().onClick.AddListener(pause.CompleteMission);
+
+        MenuScreenTitleCard titleCard = menu._screenTitleCard;
+        titleCard.titleText_Localized = LocalizedText(titleCard.transform, "TitleText");
+        titleCard.titleTextEcho_Localized = LocalizedText(titleCard.transform, "TitleTextEcho");
+        titleCard.neonsRemainingText_Localized = LocalizedText(titleCard.transform, "NeonsRemainingText");
+        titleCard.neonsRemainingTextEcho_Localized = LocalizedText(titleCard.transform, "NeonsRemainingTextEcho");
+
+        MenuScreenRankUpDisplay rankUp = ((MenuScreenResults)menu._screenResults).rankDisplay;
+        rankUp.textHeader_Localized = LocalizedText(rankUp.transform, "Header");
+        rankUp.textDescription_Localized = LocalizedText(rankUp.transform, "Description");
+        MenuNeonRankDisplay rank = rankUp.rankDisplay;
+        ClipEvents(rankUp.animator, ("RANKUP", rankUp.OnDisplayRevealed), ("OUT", rankUp.OnHidden));
+        ClipEvents(rank.animator, ("RANKUP", () => { rank.OnRankNumberChangeEvent(); rank.OnAnimationCompleteEvent(); }));
+    }
+
+    // An animator's clips with the events they call, each called as its clip starts.
+    static void ClipEvents(Animator animator, params (string clip, Action call)[] events)
+    {
+        ClipEventCaller caller = ScriptableObject.CreateInstance<ClipEventCaller>();
+        caller.events = events;
+        animator.runtimeAnimatorController = new RuntimeAnimatorController { behaviours = { caller } };
+    }
+
+    public class ClipEventCaller : StateMachineBehaviour
+    {
+        public (string clip, Action call)[] events;
+
+        public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
+        {
+            foreach ((string clip, Action call) in events)
+            {
+                if (clip == animator.currentStateName)
+                {
+                    call();
+                }
+            }
+        }
+    }
+
+    // The mission-complete cutscene: the Setup, and the manager with its timeline, whose last clip activates
+    // the end marker once the timeline has played through.
+    static void BuildMissionComplete()
+    {
+        Blank<Setup>("Setup");
+        MissionCompleteManager manager = new GameObject("MissionCompleteManager").AddComponent<MissionCompleteManager>();
+        manager.director = manager.gameObject.AddComponent<PlayableDirector>();
+        manager.director.duration = 4.0;
+        manager.activationEndMarker = Child(manager.transform, "EndMarker", typeof(RectTransform)).gameObject;
+        manager.StartCoroutine(Timeline(manager.director, manager.activationEndMarker));
+    }
+
+    static IEnumerator Timeline(PlayableDirector director, GameObject endMarker)
+    {
+        yield return new WaitUntil(() => director.state == PlayState.Playing);
+        yield return new WaitWhile(() => director.state == PlayState.Playing);
+        endMarker.SetActive(true);
+    }
+
+    // A button template of its own in a list under the screen: the holder with its button child.
+    static MenuButtonHolder NewHolder(Transform screen, string name)
+    {
+        Transform list = Child(screen, name + "List", typeof(RectTransform)).transform;
+        Transform holder = Child(list, name + "Holder", typeof(RectTransform)).transform;
+        Child(holder, name, typeof(Button)).gameObject.AddComponent<MenuButtonBase>();
+        MenuButtonHolder held = holder.gameObject.AddComponent<MenuButtonHolder>();
+        Wire(holder.gameObject);
+        return held;
+    }
+
+    // The button under a holder template, with its own part (mission, level ...) and that part's fields.
+    static T HeldButton<T>(MenuButtonHolder holder) where T : MenuButtonLockable
+    {
+        GameObject button = holder.transform.GetChild(0).gameObject;
+        T lockable = button.AddComponent<T>();
+        lockable._button = button.GetComponent<Button>();
+        Wire(button);
+        return lockable;
+    }
+}

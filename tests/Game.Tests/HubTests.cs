@@ -1,0 +1,426 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using BezierSolution;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class HubTests
+{
+    static HubAction Action(string id, HubAction.ActionType type, params HubActionConditions[] conditions)
+    {
+        return new HubAction { ID = id, actionType = type, conditions = conditions };
+    }
+
+    static HubActionConditions When(HubAction.ActionState goal, HubActionConditions.Operation op, params (string id, int value)[] conditions)
+    {
+        return new HubActionConditions { goalState = goal, operation = op, conditions = conditions.Select(c => new HubActionCondition { variableID = c.id, value = c.value }).ToArray() };
+    }
+
+    static GameObject Body(string name, Vector3 position, string tag = "Untagged")
+    {
+        GameObject go = new GameObject(name);
+        go.tag = tag;
+        go.transform.position = position;
+        go.AddComponent<BoxCollider>().isTrigger = tag != "Player";
+        if (tag == "Player")
+        {
+            go.AddComponent<Rigidbody>().isKinematic = true;
+        }
+        return go;
+    }
+
+    [Fact]
+    public void HubPlaysItsPlaylistEntersALocationAndOpensTheGateOnceTheMissionIsAccepted()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        Game game = Singleton<Game>.Instance;
+        HubContentData hub = game.GetGameData().GetMission("M_MISSION1").hubContentData;
+        HubAction lore = Action("A_LORE", HubAction.ActionType.Money);
+        lore.moneyLoreDelta = 2;
+        HubAction skipped = Action("A_SKIPPED", HubAction.ActionType.Money, When(HubAction.ActionState.Hidden, HubActionConditions.Operation.And, ("H_INTRO", 1)));
+        skipped.moneyLoreDelta = 100;
+        HubAction intro = Action("A_INTRO", HubAction.ActionType.SetHubVariable);
+        intro.hubVar = "H_INTRO";
+        intro.hubVariableValue = 1;
+        hub.actionPlaylist.actionPlaylist = new[] { intro, skipped, lore };
+
+        LocationData office = ScriptableObject.CreateInstance<LocationData>();
+        office.locationID = "LOC_OFFICE";
+        office.background = new Sprite();
+        HubAction talk = Action("A_TALK", HubAction.ActionType.SetHubVariable);
+        talk.hubVar = "H_TALKED";
+        talk.hubVariableValue = 3;
+        hub.locationData = new[] { new HubContentLocationData { location = office, locationActions = new[] { talk } } };
+
+        HubGate gate = null;
+        GameObject player = null;
+        SceneManager.RegisterBuilder("HUB_HEAVEN", scene =>
+        {
+            new GameObject("Setup").AddComponent<Setup>();
+            gate = Body("HubGate", Vector3.zero).AddComponent<HubGate>();
+            Body("OfficeDoor", new Vector3(50, 0, 0)).AddComponent<TriggerEnterLocation>()._location = office;
+            player = Body("PlayerBody", new Vector3(-50, 0, 0), "Player");
+            EngineLoop.FillBlanks(gate.transform.parent == null ? gate.gameObject : gate.transform.root.gameObject);
+            gate.unlockedColor = Color.green;
+            gate.lockedColor = Color.red;
+        });
+
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && GameDataManager.GetHubVariable("A_LORE") == 1 && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        Assert.Equal(1, GameDataManager.GetHubVariable("H_INTRO"));
+        Assert.Equal(0, GameDataManager.GetHubVariable("A_SKIPPED"));
+        Assert.Equal(Color.red, gate.gateRenderer.material.GetColor("_Color"));
+
+        player.transform.position = new Vector3(50, 0, 0);
+        MenuButtonHubAction button = null;
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && button._button.interactable, 600);
+        Assert.Same(office, MainMenu.Instance().GetCurrentLocation());
+        Assert.Equal(MainMenu.State.Location, MainMenu.Instance().GetCurrentState());
+        Assert.True(button._button.interactable);
+        button._button.onClick.Invoke();
+        Assert.Equal(3, GameDataManager.GetHubVariable("H_TALKED"));
+
+        player.transform.position = Vector3.zero;
+        EngineLoop.Run(5);
+        Assert.True(gate.gateRenderer.enabled);
+        game.AcceptCurrentMission();
+        Assert.Equal(Color.green, gate.gateRenderer.material.GetColor("_Color"));
+        GameHarness.RunUntil(() => !gate || !gate.gateRenderer.enabled, 60);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Dialogue);
+        Assert.Equal("TUT_MOVEMENT", game.GetGameData().GetCurrentStoryLevel());
+    }
+
+    // Starts a level through the game's own setup with the content a level designer placed in its scene,
+    // and plays past the staging screen as its play button does.
+    static LevelData StartLevel(string levelID, System.Action place)
+    {
+        Game game = Singleton<Game>.Instance;
+        LevelData level = game.GetGameData().GetLevelData(levelID);
+        SceneManager.RegisterBuilder(level.levelScene.SceneName, scene =>
+        {
+            new GameObject("Setup").AddComponent<Setup>();
+            place();
+        });
+        game.PlayLevel(level, false);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging && game.GetCurrentLevel() == level);
+        MainMenu.Instance()._screenStaging.OnPressButtonPlay();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput, 600);
+        return level;
+    }
+
+    static LevelData SidequestFor(string actorID)
+    {
+        Game game = Singleton<Game>.Instance;
+        LevelData level = game.GetGameData().GetLevelData("GRID_PORT");
+        level.isSidequest = true;
+        level.sidequestGiver = game.GetDialogueData().GetActor(actorID);
+        level.sidequestGiver.relationshipData.relationshipRewards.Add(new RelationshipReward { reward = RelationshipReward.RewardType.Sidequest, rewardSidequest = level });
+        return level;
+    }
+
+    [Fact]
+    public void WinningASidequestRecordsItForItsGiver()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        LevelData level = SidequestFor("RED");
+        GameObject goal = null;
+        StartLevel(level.levelID, () =>
+        {
+            goal = Body("WinTrigger", new Vector3(0, 0, 30));
+            goal.AddComponent<PlayerWinTrigger>();
+        });
+        Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
+        EngineLoop.Run(30);
+        RM.mechController.transform.position = goal.transform.position;
+        GameHarness.RunUntil(() => GameDataManager.GetLevelStats(level.levelID).HasCompletedConversationAfter(), 600);
+        Assert.Equal(MainMenu.State.Results, MainMenu.Instance().GetCurrentState());
+        Assert.False(goal.activeSelf);
+        Assert.True(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
+        Assert.True(GameDataManager.saveData.playerAchievementData.quests[0]);
+    }
+
+    [Fact]
+    public void ASidequestIsLostInItsDeathTriggerAndNotWonAfterwards()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        LevelData level = SidequestFor("RED");
+        GameObject goal = null, pit = null;
+        StartLevel(level.levelID, () =>
+        {
+            pit = Body("DieTrigger", new Vector3(0, 0, -30));
+            pit.AddComponent<PlayerDieTrigger>();
+            goal = Body("WinTrigger", new Vector3(0, 0, 30));
+            goal.AddComponent<PlayerWinTrigger>();
+        });
+        EngineLoop.Run(30);
+        RM.mechController.transform.position = pit.transform.position;
+        EngineLoop.Run(3);
+        Assert.False(RM.mechController.GetIsAlive());
+        RM.mechController.transform.position = goal.transform.position;
+        EngineLoop.Run(30);
+        Assert.True(goal.activeSelf);
+        Assert.NotEqual(MainMenu.State.Results, MainMenu.Instance().GetCurrentState());
+        Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
+    }
+
+    // A boss level as a level designer places it, in a new launch of the program (the achievements' static
+    // state starts over): the floor, the boss encounter with its data, and the enemy encounter holding the
+    // boss spawner, the waypoint set the boss flies between in front of the player, and the crystal wave.
+    static BossData BossFight(int health, params int[] stageDamage)
+    {
+        foreach (System.Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
+        {
+            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
+            {
+                field.SetValue(null, System.Activator.CreateInstance(field.FieldType));
+            }
+            type.TypeInitializer.Invoke(null, null);
+        }
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        LevelData level = Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT");
+        level.isBossFight = true;
+        BossData data = ScriptableObject.CreateInstance<BossData>();
+        data.bossMaxHealth = health;
+        data.initialHiddenTime = 0.2f;
+        data.introductionTime = 0.2f;
+        data.defeatedWinDelay = 0.5f;
+        data.deathBlowFlyTime = 0.2f;
+        data.deathBlowWaypointID = "BOSS";
+        data.attackWaves = stageDamage.Select(d => new BossData.Wave { moveToWaypointID = "BOSS" }).ToArray();
+        data.crystalWaves = stageDamage.Select(d => new BossData.Wave { waveID = "CRYSTAL", vulnerableStateMaxDamage = d, vulnerableStateMaxTime = 0.5f }).ToArray();
+        StartLevel(level.levelID, () =>
+        {
+            GameObject floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+            floor.transform.position = new Vector3(0f, -1.5f, 0f);
+            BossEncounter fight = new GameObject("BossEncounter").AddComponent<BossEncounter>();
+            fight._bossData = data;
+            fight.handofGodController = new GameObject("HandOfGod").AddComponent<HandofGodController>();
+            fight._bossEvents = new[] { new GameObject("BossEvent").AddComponent<BossEvent>() };
+            Transform encounter = new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>().transform;
+            GameObject spawner = new GameObject("BossSpawner");
+            spawner.SetActive(false);
+            spawner.transform.SetParent(encounter);
+            spawner.transform.position = new Vector3(0f, 0f, 3f);
+            encounter.GetComponent<EnemyEncounter>()._boss = spawner.AddComponent<EnemySpawner>();
+            encounter.GetComponent<EnemyEncounter>()._boss.validTypes = new[] { Enemy.Type.bossBasic };
+            spawner.SetActive(true);
+            EnemyWaypointSet set = new GameObject("Waypoints").AddComponent<EnemyWaypointSet>();
+            set.waypointSetID = "BOSS";
+            set.transform.SetParent(encounter);
+            GameObject waypoint = new GameObject("Waypoint");
+            waypoint.transform.SetParent(set.transform);
+            waypoint.transform.position = new Vector3(0f, 0f, 3f);
+            waypoint.AddComponent<EnemyWaypoint>();
+            EnemyWave wave = new GameObject("CrystalWave").AddComponent<EnemyWave>();
+            wave.waveID = "CRYSTAL";
+            wave.transform.SetParent(encounter);
+            GameObject guard = new GameObject("Guard");
+            guard.SetActive(false);
+            guard.transform.SetParent(wave.transform);
+            guard.transform.position = new Vector3(20f, 0f, 40f);
+            guard.AddComponent<EnemySpawner>().validTypes = new[] { Enemy.Type.jock };
+            guard.SetActive(true);
+        });
+        return data;
+    }
+
+    [Fact]
+    public void ABossFightRunsItsStagesToTheDeathBlowAndItsDeathWinsTheLevel()
+    {
+        BossData data = BossFight(6, 3, 3, 3);
+        BossEncounter fight = RM.bossEncounter;
+        data.crystalWaves[0].handOfGodState = HandofGodController.State.C_Boss_Chase;
+        data.crystalWaves[0].triggerEvent_OnWaveStart = "COLLAPSE";
+        GameObject hand = new GameObject("Hand"), pillar = new GameObject("Pillar"), collapse = new GameObject("Collapse");
+        hand.SetActive(false);
+        collapse.SetActive(false);
+        collapse.AddComponent<TurnOffObject>().gameObjectsToTurnOff = new[] { pillar };
+        fight.handofGodController.stateData.Add(new HandofGodController.HGState { _state = HandofGodController.State.C_Boss_Chase, activeGameObjects = new[] { hand } });
+        BossEvent bossEvent = fight._bossEvents[0];
+        bossEvent.EventID = "COLLAPSE";
+        bossEvent.EventsToTrigger = new[] { new UnityEngine.Events.UnityEvent() };
+        bossEvent.EventsToTrigger[0].AddListener(() => collapse.SetActive(true));
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Crystal, 600);
+        EnemyBoss boss = fight.Boss;
+        Assert.True(boss.GetShield());
+        Assert.True(hand.activeSelf);
+        EngineLoop.Step();
+        Assert.False(pillar.activeSelf);
+        Assert.Single(RM.enemyEncounter.GetEnemyWave("CRYSTAL").GetSpawners());
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Vulnerable, 600);
+        Assert.False(boss.GetShield());
+        boss.OnHit(boss.transform.position, 5);
+        Assert.Equal(3, boss.CurrentHealth);
+        EngineLoop.Run(30);
+        Assert.Equal(0.5f, RM.ui.bossUI.barRenderer.material.GetFloat("_Cutoff"), 1);
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Vulnerable && fight.BossDataContainer.currentWaveIndex == 2, 600);
+        boss.OnHit(boss.transform.position, 5);
+        Assert.True(boss.isInDeathBlowMode);
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.DeathBlow, 600);
+        boss.OnHit(boss.transform.position, 1);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 600);
+        Assert.True(GameDataManager.saveData.playerAchievementData.bossKills[0]);
+        Steamworks.SteamUserStats.GetAchievement("BOSS_CLOCKTOWER", out bool achieved);
+        Assert.True(achieved);
+    }
+
+    // A chase level as a level designer places it: the enemy encounter with its first wave and its chase
+    // controller, the chaser held by the wave until it spawns, the paths it runs, each from where it
+    // stands to a wait point, and the runner's timeline.
+    static EnemyChaser ChaseLevel(float waitTime, params Vector3[] waitPoints)
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        LevelData level = Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT");
+        level.type = LevelData.LevelType.Level_Chase;
+        EnemyChaser chaser = null;
+        StartLevel(level.levelID, () =>
+        {
+            GameObject floor = new GameObject("Floor");
+            floor.AddComponent<BoxCollider>().size = new Vector3(400f, 1f, 400f);
+            floor.transform.position = new Vector3(0f, -1.5f, 0f);
+            GameObject encounter = new GameObject("Enemy Encounter");
+            EnemyWaveSpecificObject waveObject = new GameObject("WaveObject").AddComponent<EnemyWaveSpecificObject>();
+            waveObject.transform.SetParent(encounter.transform);
+            GameObject body = new GameObject("Chaser");
+            body.SetActive(false);
+            body.transform.SetParent(waveObject.transform);
+            body.transform.position = new Vector3(0f, 0f, 10f);
+            waveObject.holder = body;
+            body.AddComponent<CapsuleCollider>().height = 2f;
+            chaser = body.AddComponent<EnemyChaser>();
+            chaser._damageableType = BaseDamageable.DamageableType.Enemy;
+            chaser.weapons = new List<EnemyWeapon>();
+            chaser.flyingAvatar = new GameObject("Avatar");
+            chaser.flyingAvatar.transform.SetParent(body.transform);
+            EngineLoop.FillBlanks(body);
+            GameObject spawner = new GameObject("Spawner");
+            spawner.SetActive(false);
+            spawner.transform.SetParent(encounter.transform);
+            spawner.transform.position = new Vector3(0f, 0f, 150f);
+            spawner.AddComponent<EnemySpawner>().validTypes = new[] { Enemy.Type.jock };
+            spawner.SetActive(true);
+            ChaseController controller = encounter.AddComponent<ChaseController>();
+            controller.chaser = chaser;
+            controller.chasePaths = new List<ChasePath>();
+            Vector3 from = body.transform.position;
+            foreach (Vector3 to in waitPoints)
+            {
+                ChasePath path = new GameObject("ChasePath").AddComponent<ChasePath>();
+                path.spline = path.gameObject.AddComponent<BezierSpline>();
+                path.spline.points.Add(new BezierPoint(to, to, to));
+                path.spline.points.Add(new BezierPoint(from, from, from));
+                path.waitPosition = new GameObject("WaitPosition").transform;
+                path.waitPosition.position = to;
+                path.waitPositionRadius = 5f;
+                path.chasePathTime = 0.5f;
+                path.chaseWaitTime = waitTime;
+                controller.chasePaths.Add(path);
+                from = to;
+            }
+            encounter.AddComponent<EnemyEncounter>();
+            CharacterRunner runner = new GameObject("Runner").AddComponent<CharacterRunner>();
+            runner.playableDir = runner.gameObject.AddComponent<UnityEngine.Playables.PlayableDirector>();
+            runner.playableDir.duration = 60;
+        });
+        return chaser;
+    }
+
+    [Fact]
+    public void OutrunningTheChaserAlongItsPathsWinsTheChase()
+    {
+        EnemyChaser chaser = ChaseLevel(3f, new Vector3(0f, 0f, 40f), new Vector3(30f, 0f, 60f));
+        ChaseUI ui = RM.ui.GetComponentInChildren<ChaseUI>();
+        GameHarness.RunUntil(() => chaser.GetCurrentChaseState() == EnemyChaser.ChaseState.Running && ui.chaseTarget == chaser, 600);
+        EngineLoop.Step();
+        Assert.True(ui.chaseUIRenderer.enabled);
+        Assert.Equal(UnityEngine.Playables.PlayState.Playing, Object.FindObjectOfType<CharacterRunner>().playableDir.state);
+        Assert.False(ui.waitUIRenderer.enabled);
+        GameHarness.RunUntil(() => chaser.GetCurrentChaseState() == EnemyChaser.ChaseState.Waiting, 600);
+        EngineLoop.Run(30);
+        Assert.False(ui.chaseUIRenderer.enabled);
+        Assert.True(ui.waitUIRenderer.enabled);
+        Assert.InRange(ui.waitUIRenderer.material.GetFloat("_Amount"), 0.7f, 0.9f);
+        Assert.Equal(0.1f + 0.9f * (100f - 40f) / 90f, ui.chaseUI.localScale.x, 2);
+        Assert.Equal(new Vector2(0f, 40f), new Vector2(chaser.transform.position.x, chaser.transform.position.z));
+        RM.mechController.transform.position = new Vector3(0f, 0f, 37f);
+        GameHarness.RunUntil(() => chaser.GetCurrentChaseState() == EnemyChaser.ChaseState.Running, 600);
+        GameHarness.RunUntil(() => chaser.GetCurrentChaseState() == EnemyChaser.ChaseState.Waiting, 600);
+        Assert.Equal(new Vector2(30f, 60f), new Vector2(chaser.transform.position.x, chaser.transform.position.z));
+        OnRegion finish = new GameObject("FinishRegion").AddComponent<OnRegion>();
+        finish.transform.position = new Vector3(30f, 0f, 70f);
+        finish.transform.localScale = new Vector3(10f, 10f, 10f);
+        GameObject goal = Body("WinTrigger", finish.transform.position);
+        goal.SetActive(false);
+        goal.AddComponent<PlayerWinTrigger>();
+        finish.objectsToEnable = new[] { goal };
+        finish.monoBehavioursToEnable = new MonoBehaviour[0];
+        RM.mechController.transform.position = new Vector3(28f, 0f, 58f);
+        GameHarness.RunUntil(() => !chaser.GetIsAlive(), 600);
+        Assert.True(RM.mechController.GetIsAlive());
+        EngineLoop.Run(30);
+        Assert.False(goal.activeSelf);
+        RM.mechController.transform.position = new Vector3(30f, 0f, 70f);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 600);
+        Assert.False(finish.enabled);
+    }
+
+    // While the chaser waits, the player is in time only within its wait radius or by hitting it; otherwise
+    // the wait runs out, the chaser has outrun the player and the player dies.
+    [Theory]
+    [InlineData(4.5f, false, true)]
+    [InlineData(5.5f, false, false)]
+    [InlineData(5.5f, true, true)]
+    public void TheChaserWaitsForThePlayerOnlyWithinItsRadius(float distance, bool hit, bool playerLives)
+    {
+        EnemyChaser chaser = ChaseLevel(1f, new Vector3(0f, 0f, 40f));
+        GameHarness.RunUntil(() => chaser.GetCurrentChaseState() == EnemyChaser.ChaseState.Waiting, 600);
+        RM.mechController.transform.position = new Vector3(chaser.transform.position.x + distance, 0f, 40f);
+        if (hit)
+        {
+            chaser.OnHit(chaser.transform.position, 1);
+        }
+        GameHarness.RunUntil(() => !chaser.GetIsAlive(), 120);
+        Assert.Equal(playerLives, RM.mechController.GetIsAlive());
+    }
+
+    // Each crystal stage caps the damage the vulnerable boss takes; reaching the cap shields it and ends
+    // the stage at once.
+    [Theory]
+    [InlineData(5, 2, 2, 6, false)]
+    [InlineData(5, 4, 4, 5, true)]
+    [InlineData(3, 5, 1, 7, true)]
+    public void AVulnerableBossTakesDamageUpToItsStageCap(int cap, int firstHit, int secondHit, int health, bool stageEnds)
+    {
+        BossFight(10, cap, cap, cap);
+        BossEncounter fight = RM.bossEncounter;
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Vulnerable, 600);
+        fight.Boss.OnHit(fight.Boss.transform.position, firstHit);
+        fight.Boss.OnHit(fight.Boss.transform.position, secondHit);
+        Assert.Equal(health, fight.Boss.CurrentHealth);
+        EngineLoop.Run(2);
+        Assert.Equal(stageEnds, fight.CurrentState != BossEncounter.State.Vulnerable);
+        Assert.Equal(stageEnds, fight.Boss.GetShield());
+    }
+
+    // A killing hit on the last crystal stage only brings the boss to its death blow; before that stage it
+    // kills the boss outright, which counts as the early kill.
+    [Theory]
+    [InlineData(2, true)]
+    [InlineData(3, false)]
+    public void AKillingHitBringsTheDeathBlowOnlyOnTheLastStage(int stages, bool deathBlow)
+    {
+        BossData data = BossFight(3, Enumerable.Repeat(3, stages).ToArray());
+        BossEncounter fight = RM.bossEncounter;
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Vulnerable, 600);
+        fight.Boss.OnHit(fight.Boss.transform.position, 3);
+        Assert.Equal(deathBlow, fight.Boss.isInDeathBlowMode);
+        Assert.Equal(deathBlow, fight.Boss.GetIsAlive());
+        Assert.Equal(deathBlow ? data.deathBlowHP : 0, fight.Boss.CurrentHealth);
+        Assert.True(GameDataManager.saveData.playerAchievementData.earlyGreenKillTemple);
+        EngineLoop.Run(2);
+        Assert.Equal(deathBlow ? BossEncounter.State.DeathPerformance : BossEncounter.State.Defeated, fight.CurrentState);
+    }
+}

@@ -1,0 +1,333 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class PlayTests
+{
+    // Boots (in the given data folder, or a new one), places the level's content as a level designer
+    // would (a floor, the finish gate 30 m ahead, an enemy encounter that place may fill), starts the level
+    // through Game.PlayLevel and confirms staging with the start button: frames run until play has begun.
+    internal static LevelGate PlayLevel(Action<Transform> place = null, string levelID = "GRID_PORT", string dataFolder = null)
+    {
+        LevelGate gate = null;
+        GameHarness.Boot(dataFolder ?? GameHarness.NewDataFolder());
+        if (LevelRush.IsLevelRush())
+        {
+            LevelRush.OnQuitLevelRush(); // a rush an earlier test left running in this process; a new program has none
+        }
+        SceneManager.RegisterBuilder(levelID, scene =>
+        {
+            EngineLoop.FillBlanks(new GameObject("Setup").AddComponent<Setup>().gameObject);
+            BoxCollider floor = new GameObject("Floor").AddComponent<BoxCollider>();
+            floor.size = new Vector3(200f, 1f, 200f);
+            floor.transform.position = new Vector3(0f, -1.5f, 0f);
+            gate = new GameObject("LevelGate").AddComponent<LevelGate>();
+            gate.transform.position = new Vector3(0f, 0f, 30f);
+            gate.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+            gate._collider = new GameObject("Barrier").AddComponent<BoxCollider>();
+            gate._collider.transform.SetParent(gate.transform, false);
+            EngineLoop.FillBlanks(gate.gameObject);
+            Transform encounter = new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>().transform;
+            place?.Invoke(encounter);
+        });
+        Singleton<Game>.Instance.PlayLevel(levelID, false);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging);
+        Act(GameInput.GameActions.Start).Press();
+        EngineLoop.Step();
+        Act(GameInput.GameActions.Start).Release();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+        return gate;
+    }
+
+    internal static InputAction Act(GameInput.GameActions action)
+    {
+        return Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
+    }
+
+    // An enemy spawner of the encounter, placed as a designer would.
+    internal static EnemySpawner Enemy(Transform encounter, Enemy.Type type, Vector3 position)
+    {
+        GameObject go = new GameObject("Spawner_" + type);
+        go.SetActive(false);
+        go.transform.SetParent(encounter);
+        go.transform.position = position;
+        EnemySpawner spawner = go.AddComponent<EnemySpawner>();
+        spawner.validTypes = new[] { type };
+        go.SetActive(true);
+        return spawner;
+    }
+
+    // Holds the fire button for a few frames once the drawn card is ready.
+    internal static void Fire(int frames = 10)
+    {
+        GameHarness.RunUntil(() => RM.mechController.GetCurrentHand().Count > 0 && !(bool)typeof(MechController)
+            .GetField("_isWeaponReloading", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(RM.mechController));
+        Act(GameInput.GameActions.FireCard).Press();
+        EngineLoop.Run(frames);
+        Act(GameInput.GameActions.FireCard).Release();
+        EngineLoop.Step();
+    }
+
+    // Turns the view by the given degrees with one frame of mouse movement.
+    internal static void Look(float degrees)
+    {
+        Act(GameInput.GameActions.LookHorizontal).SetValue(degrees);
+        EngineLoop.Step();
+        Act(GameInput.GameActions.LookHorizontal).SetValue(0f);
+        EngineLoop.Run(2);
+    }
+
+    [Fact]
+    public void PlaysALevelFromStagingToTheResultsAndKeepsTheBestTime()
+    {
+        string data = GameHarness.NewDataFolder();
+        EnemySpawner spawner = null;
+        LevelGate gate = PlayLevel(encounter => spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(0f, 0f, 3f)), dataFolder: data);
+        Enemy enemy = spawner.GetSpawnedEnemy();
+        Assert.Equal(1, enemy.CurrentHealth);
+        Assert.False(gate.Unlocked);
+        Assert.Equal(Vector3.zero, RM.drifter.transform.position, new Vector3Comparer(0.05f));
+        Assert.True(RM.drifter.GetIsGrounded());
+
+        Fire();
+        Assert.False(enemy.GetIsAlive());
+        EngineLoop.Run(2);
+        Assert.True(gate.Unlocked);
+
+        Look(30f);
+        Assert.Equal(30f, RM.drifter.transform.eulerAngles.y, 1f);
+        Look(-30f);
+        Assert.Equal(0f, RM.drifter.transform.forward.x, 3);
+
+        Act(GameInput.GameActions.Jump).Press();
+        EngineLoop.Run(10);
+        Act(GameInput.GameActions.Jump).Release();
+        Assert.True(RM.drifter.transform.position.y > 0.5f && !RM.drifter.GetIsGrounded());
+        GameHarness.RunUntil(() => RM.drifter.GetIsGrounded(), 200);
+        Assert.Equal(0f, RM.drifter.transform.position.y, 1);
+
+        Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        EngineLoop.Run(20);
+        Assert.True(RM.drifter.transform.position.z > 1f && RM.drifter.GetIsGrounded());
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 300);
+        Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+
+        LevelStats stats = GameDataManager.levelStats["GRID_PORT"];
+        long time = stats.GetTimeLastMicroseconds();
+        MenuScreenResults results = (MenuScreenResults)MainMenu.Instance()._screenResults;
+        Assert.InRange(time, 1000000, 5000000);
+        Assert.Equal(time, stats.GetTimeBestMicroseconds());
+        Assert.Equal(4, stats.GetMedalAchieved());
+        Assert.Equal(Game.GetTimerFormatted(time), results._resultsScreenLevelTime.text);
+        Assert.Equal("Interface/RESULTS_MEDAL_ACE", results._levelCompleteMedalText_Localized.key);
+        Assert.Equal("Interface/RESULTS_MEDAL_ACE_INSIGHT", results._insightEarned_Localized.key);
+        Assert.True(stats.IsNewBest());
+
+        GameHarness.Boot(data);
+        Assert.Equal(time, GameDataManager.levelStats["GRID_PORT"].GetTimeBestMicroseconds());
+        Assert.Equal(4, GameDataManager.levelStats["GRID_PORT"].GetMedalAchieved());
+    }
+
+    // A card pickup placed in the level, spawned by its spawner at the given spot.
+    static void Pickup(string cardID, Vector3 position)
+    {
+        CardPickupSpawner spawner = new GameObject("CardSpawner").AddComponent<CardPickupSpawner>();
+        spawner.card = Resources.Load<PlayerCardData>("Cards/" + cardID);
+        spawner.transform.position = position;
+    }
+
+    static void Walk(float forward, int frames)
+    {
+        Act(GameInput.GameActions.MoveVertical).SetValue(forward);
+        EngineLoop.Run(frames);
+        Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+    }
+
+    static void Discard()
+    {
+        Act(GameInput.GameActions.FireCardAlt).Press();
+        EngineLoop.Step();
+        Act(GameInput.GameActions.FireCardAlt).Release();
+        EngineLoop.Run(5);
+    }
+
+    static string Hand()
+    {
+        return string.Join(",", RM.mechController.GetCurrentHand().ConvertAll(c => c.data.cardID + ":" + c.currentAmmo));
+    }
+
+    [Fact]
+    public void PicksUpACardFiresItsAmmoAndDiscardsItForItsAbility()
+    {
+        EnemySpawner spawner = null;
+        PlayLevel(encounter =>
+        {
+            Pickup("PISTOL", new Vector3(0f, -1f, 5f));
+            spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(0f, 0f, 20f));
+        });
+        Assert.Equal("KATANA:10", Hand());
+
+        Walk(1f, 25);
+        Assert.Equal("PISTOL:3,KATANA:10", Hand());
+        Assert.True(MainMenu.Instance()._screenItemShowcase.GetIsVisible());
+        EngineLoop.Run(100);
+        MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        Assert.Equal(1f, Time.timeScale);
+
+        Fire(3);
+        Assert.Equal("PISTOL:2,KATANA:10", Hand());
+        Assert.False(spawner.GetSpawnedEnemy().GetIsAlive());
+
+        float y = RM.drifter.transform.position.y;
+        Discard();
+        Assert.Equal("KATANA:10", Hand());
+        Assert.True(RM.drifter.transform.position.y > y + 0.5f);
+    }
+
+    [Fact]
+    public void AnEmptiedSidearmFallsBackToTheFistsCard()
+    {
+        PlayLevel();
+        for (int shot = 0; shot < 10; shot++)
+        {
+            Fire(1);
+        }
+        Assert.Equal("FISTS:" + Resources.Load<PlayerCardData>("Cards/FISTS").clipSize, Hand());
+    }
+
+    [Fact]
+    public void TheLevelsDiscardLockKeepsTheCardAndItsAbility()
+    {
+        PlayLevel(encounter =>
+        {
+            Pickup("PISTOL", new Vector3(0f, -1f, 5f));
+            Singleton<Game>.Instance.GetCurrentLevel().discardLockData = new[]
+            {
+                new DiscardLockData { cards = new List<PlayerCardData> { Resources.Load<PlayerCardData>("Cards/PISTOL") }, condition = DiscardLockData.Condition.AlwaysLocked },
+            };
+        });
+        Walk(1f, 25);
+        EngineLoop.Run(100);
+        MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        EngineLoop.Run(30);
+        Assert.Equal("PISTOL:3,KATANA:10", Hand());
+        float y = RM.drifter.transform.position.y;
+        Discard();
+        Assert.Equal("PISTOL:3,KATANA:10", Hand());
+        Assert.Equal(y, RM.drifter.transform.position.y, 2);
+    }
+
+    [Fact]
+    public void DyingShowsTheRestartAndRestartingReplaysFromStagingWithAFreshTimer()
+    {
+        PlayLevel();
+        EngineLoop.Run(60);
+        RM.mechController.OnHit(1, new Vector3(0f, 0f, 5f));
+        Assert.False(RM.mechController.GetIsAlive());
+        EngineLoop.Run(30);
+        long stopped = Singleton<Game>.Instance.GetCurrentLevelTimerMicroseconds();
+        EngineLoop.Run(30);
+        Assert.Equal(stopped, Singleton<Game>.Instance.GetCurrentLevelTimerMicroseconds());
+        Assert.Equal("Interface/PLAYERUI_RESTART", RM.ui.failure_Localized.key);
+
+        Act(GameInput.GameActions.Restart).Press();
+        EngineLoop.Step();
+        Act(GameInput.GameActions.Restart).Release();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging);
+        Act(GameInput.GameActions.Start).Press();
+        EngineLoop.Step();
+        Act(GameInput.GameActions.Start).Release();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+        Assert.True(RM.mechController.GetIsAlive());
+        Assert.InRange(Singleton<Game>.Instance.GetCurrentLevelTimerMicroseconds(), 0, 100000);
+
+        Walk(-1f, 450);
+        Assert.Equal(MainMenu.State.Staging, MainMenu.Instance().GetCurrentState());
+    }
+
+    // Walks into the open gate with the level timer held at the given time, as a run of that length ends.
+    static void WinAt(float seconds)
+    {
+        LevelPlaythrough playthrough = (LevelPlaythrough)typeof(Game).GetField("_currentPlaythrough", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Singleton<Game>.Instance);
+        Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() =>
+        {
+            playthrough.OverrideLevelTimerMicroseconds(Utils.ConvertSeconds_FloatToMicroseconds(seconds));
+            return MainMenu.Instance().GetCurrentState() == MainMenu.State.Results;
+        }, 300);
+        Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+    }
+
+    [Theory]
+    [InlineData(25.9f, 4)]
+    [InlineData(26.1f, 3)]
+    [InlineData(34.9f, 3)]
+    [InlineData(35.1f, 2)]
+    [InlineData(49.9f, 2)]
+    [InlineData(50.1f, 1)]
+    public void TheMedalIsTheBestWhoseTimeTheRunBeats(float seconds, int medal)
+    {
+        PlayLevel();
+        WinAt(seconds);
+        Assert.Equal(medal, GameDataManager.levelStats["GRID_PORT"].GetMedalAchieved());
+        Assert.Equal("Interface/RESULTS_MEDAL_" + ((Game.Medal)medal).ToString().ToUpperInvariant(), ((MenuScreenResults)MainMenu.Instance()._screenResults)._levelCompleteMedalText_Localized.key);
+    }
+
+    [Fact]
+    public void TheBestTimeAndMedalAreKeptUnlessARunBeatsThem()
+    {
+        PlayLevel();
+        WinAt(30f);
+        MenuScreenResults results = (MenuScreenResults)MainMenu.Instance()._screenResults;
+        LevelStats stats = GameDataManager.levelStats["GRID_PORT"];
+        foreach ((float seconds, float best, bool newBest) in new[] { (40f, 30f, false), (20f, 20f, true) })
+        {
+            Singleton<Game>.Instance.PlayLevel(Singleton<Game>.Instance.GetCurrentLevel(), false, true);
+            GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging);
+            Singleton<Game>.Instance.SetWaitForStaging(false);
+            GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+            WinAt(seconds);
+            Assert.Equal(Utils.ConvertSeconds_FloatToCentiseconds(best), Utils.ConvertMicrosecondsToCentiseconds(stats.GetTimeBestMicroseconds()));
+            Assert.Equal(newBest, stats.IsNewBest());
+            Assert.Equal(newBest, results._levelCompleteNewBestText.activeSelf);
+            Assert.Equal(newBest ? 4 : 3, stats.GetMedalAchieved());
+        }
+        Assert.Equal(Game.GetTimerFormatted(stats.GetTimeLastMicroseconds()), results._resultsScreenLevelTime.text);
+    }
+
+    // Dash carries the player forward at the dash speed; the bomb flies ahead and its explosion kills the
+    // enemy it lands by, while the player stays put.
+    [Theory]
+    [InlineData("RIFLE", 9.5f, 10.5f, true)]
+    [InlineData("MACHINEGUN", 0f, 0.1f, false)]
+    public void ADiscardedCardUsesItsAbility(string cardID, float minForward, float maxForward, bool enemySurvives)
+    {
+        EnemySpawner spawner = null;
+        PlayLevel(encounter =>
+        {
+            Pickup(cardID, new Vector3(0f, -1f, 5f));
+            spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(0f, 0f, 16f));
+        });
+        Walk(1f, 25);
+        EngineLoop.Run(100);
+        MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        EngineLoop.Run(30);
+        Vector3 start = RM.drifter.transform.position;
+        Discard();
+        EngineLoop.Run(80);
+        Assert.Equal("KATANA:10", Hand());
+        Assert.InRange(RM.drifter.transform.position.z - start.z, minForward, maxForward);
+        Assert.Equal(enemySurvives, spawner.GetSpawnedEnemy().GetIsAlive());
+    }
+
+    class Vector3Comparer : IEqualityComparer<Vector3>
+    {
+        readonly float _tolerance;
+        public Vector3Comparer(float tolerance) { _tolerance = tolerance; }
+        public bool Equals(Vector3 a, Vector3 b) => (a - b).magnitude <= _tolerance;
+        public int GetHashCode(Vector3 v) => 0;
+    }
+}
