@@ -122,6 +122,7 @@ public static class LeaderboardIntegrationSteam
         else if (globalNeonRanking)
         {
             LeaderboardScoreCalculation.GetGlobalNeonScoreData(leaderboardEntry.m_nScore, details[0], out scoreMilliseconds);
+            scoreMilliseconds *= 10;
         }
         else
         {

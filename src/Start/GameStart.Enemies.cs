@@ -1,7 +1,7 @@
 // The enemy prefabs that the Enemies scene's EnemyManager holds, as the scene held them: each kind's body
 // with its class, kind, collider and line-of-sight mask, and the forcefield's, shocker's, tripwire's and
-// mimic's own weapons, the barnacle's projectile, the boxer's fist and the ringer's particles, the rollerball's
-// demon ball's and the ufo's bodies; the player rig's aim masks.
+// mimic's own weapons, the barnacle's projectile, the boxer's fist and the ringer's particles, the rollerball's,
+// demon ball's and ufo's bodies; the player rig's layer, aim masks and zipline.
 using System;
 using System.Collections.Generic;
 using UnityEngine;

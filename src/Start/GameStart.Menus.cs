@@ -1,6 +1,6 @@
 // The program's start, the menus' part: the button templates that the campaign, mission and level screens
 // clone, each in its screen's list and held by its own MenuButtonHolder, with its button wired to its
-// handler as the scene wired it; the pause screen's buttons, the story cards' own texts, the rank-up
+// handler as the scene wired it; the pause and staging screens' buttons, the story cards' own texts, the rank-up
 // display's clip events; the mission-complete scene.
 using System;
 using System.Collections;
@@ -30,6 +30,12 @@ public static partial class GameStart
         pause._buttonArchive.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.QuitToLastLevelSelected());
         pause._buttonPlayNextLevel.AddComponent<Button>().onClick.AddListener(menu.OnPressButtonNextLevel);
         pause._buttonCompleteMission.AddComponent<Button>().onClick.AddListener(pause.CompleteMission);
+
+        MenuScreenStaging staging = menu._screenStaging;
+        staging.completeMissionButton = NewHolder(staging.transform, "CompleteMissionButton");
+        UnityEventTools.AddPersistentListener(staging.completeMissionButton.onClickEvent, staging.CompleteMission);
+        staging.nextLevelButton = NewHolder(staging.transform, "NextLevelButton");
+        UnityEventTools.AddPersistentListener(staging.nextLevelButton.onClickEvent, menu.OnPressButtonNextLevel);
 
         MenuScreenTitleCard titleCard = menu._screenTitleCard;
         titleCard.titleText_Localized = LocalizedText(titleCard.transform, "TitleText");

@@ -1,6 +1,7 @@
 // The level-play part of the start: the player rig's content that the game's code reads (the body's health,
-// weapon masks, movement modes, head, mouse looks and target assist; the HUD's renderers, card template and
-// hand slots), as the Player scene held it, and what the staging, results and showcase screens need in play.
+// invincibility time, weapon masks, movement modes, head, mouse looks and target assist; the resurrection
+// portal beside the rig; the HUD's renderers, card template and hand slots), as the Player scene held it,
+// and what the staging, results and showcase screens need in play.
 using UnityEngine;
 
 public static partial class GameStart
@@ -29,6 +30,9 @@ public static partial class GameStart
         MechController mech = player.GetComponent<MechController>();
         mech.maxHealth = mech.currentHealth = 1;
         mech.maxHumanHealth = mech.currentHumanHealth = 1;
+        mech.invincibilityTime = 1f;
+        mech.resurrectionPortal = new GameObject("ResurrectionPortal").AddComponent<ResurrectionPortal>();
+        Wire(mech.resurrectionPortal.gameObject);
         mech.telefragLayerMask = Physics.DefaultRaycastLayers;
 
         FirstPersonDrifter drifter = player.GetComponent<FirstPersonDrifter>();

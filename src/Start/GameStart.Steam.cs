@@ -1,5 +1,6 @@
 // The leaderboards' scene content that the game's code reads: each board's score row prefab, its own
-// localized texts, its page and filter buttons wired to their handlers, and the buttons' navigation helpers.
+// localized texts, its page and filter buttons wired to their handlers, and the buttons' navigation helpers;
+// the global neon score screen's actor displays, each showing its own actor.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +36,18 @@ public static partial class GameStart
                 SetField(helper, "_friendsButton", board.friendsButton);
             }
         }
+        BuildGlobalNeonScore(menu);
+    }
+
+    static void BuildGlobalNeonScore(MainMenu menu)
+    {
+        MenuScreenGlobalNeonScore screen = menu._screenGlobalNeonScore;
+        DialogueData dialogue = Singleton<Game>.Instance.GetDialogueData();
+        screen.redActorDisplay.forceDisplayActor = dialogue.GetActor("Red");
+        screen.yellowActorDisplay.forceDisplayActor = dialogue.GetActor("Yellow");
+        screen.violetActorDisplay.forceDisplayActor = dialogue.GetActor("Violet");
+        screen.razActorDisplay.forceDisplayActor = dialogue.GetActor("Raz");
+        screen.mikeyActorDisplay.forceDisplayActor = dialogue.GetActor("Mikey");
     }
 
     // The score row prefab: rank, avatar, name, medal and time; it lives outside the scene's hierarchy.

@@ -227,4 +227,142 @@ public class GhostsTests
         Assert.False(GameDataManager.saveData._seeGhosts);
         Assert.False(Playback().gameObject.activeSelf);
     }
+
+    // A ghost of the given kind placed in the level as a designer would, over a stretch of its shipped recording.
+    static Action<Transform> Place(GhostUtils.GhostType type, GhostPlayback.Actor actor, Vector2 timeRange)
+    {
+        return level =>
+        {
+            GhostPlayback playback = new GameObject(type + "Ghost").AddComponent<GhostPlayback>();
+            playback.ghostType = type;
+            playback.actor = actor;
+            playback.timeRange = timeRange;
+            playback.ghostActorTriggerTime = timeRange.x;
+        };
+    }
+
+    static GhostPlayback Placed(GhostUtils.GhostType type)
+    {
+        return GhostPlaybackLord.i.ghostPlaybacks.Single(p => p && p.ghostType == type);
+    }
+
+    static GhostHintOriginVFX Origin(GhostPlayback hint)
+    {
+        return (GhostHintOriginVFX)typeof(GhostPlayback).GetField("m_ghostHintOriginVFX", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(hint);
+    }
+
+    // Ships the recorded run as the level's file of the given kind (hint or actor), as the game's data holds it.
+    static string Ship(GhostUtils.GhostType type)
+    {
+        string path = "";
+        GhostUtils.GetPath("GRID_PORT", type, ref path);
+        Directory.CreateDirectory(path);
+        File.Copy(GhostFile(), Path.Combine(path, "0.phant"), true);
+        return Path.Combine(path, "0.phant");
+    }
+
+    // Holds the ghost against the recorded feet at its playback time for some frames, returning the farthest gap.
+    static float Follow(GhostPlayback playback, List<(float time, Vector3 feet)> recorded, int frames)
+    {
+        float farthest = 0f;
+        for (int frame = 0; frame < frames; frame++)
+        {
+            EngineLoop.Step();
+            farthest = Mathf.Max(farthest, (playback.GetGhostActor().transform.position - At(recorded, playback.GetPlaybackTime())).magnitude);
+        }
+        return farthest;
+    }
+
+    // The hint ghost runs hidden from the start of its stretch; walking into its origin shows it from that start, and
+    // after the cycles it plays once the player has left the origin it hides again.
+    [Fact]
+    public void WalkingIntoTheHintOriginShowsTheHintGhostRunningTheShippedFile()
+    {
+        PlayTests.PlayLevel(Place(GhostUtils.GhostType.LevelHint, GhostPlayback.Actor.White, new Vector2(1.1f, 1.6f)));
+        List<(float time, Vector3 feet)> recorded = RunToTheGate();
+        string shipped = Ship(GhostUtils.GhostType.LevelHint);
+        try
+        {
+            GameDataManager.saveData._seeHints = true;
+            GameDataManager.levelStats["GRID_PORT"]._insightXp = 3 * LevelStats.TRYS_PERLEVEL;
+            Replay();
+            GhostPlayback hint = Placed(GhostUtils.GhostType.LevelHint);
+            Transform eye = hint.GetGhostActor().GetComponent<GhostHintVFX>().eyeScalerTransform;
+            Vector3 origin = Origin(hint).transform.position;
+            Assert.InRange((origin - At(recorded, 1.1f)).magnitude, 0f, 0.02f);
+            EngineLoop.Run(5);
+            Assert.Equal(Vector3.zero, eye.localScale);
+
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+            GameHarness.RunUntil(() => eye.localScale == Vector3.one, 150);
+            Assert.InRange(hint.GetPlaybackTime(), 1.1f, 1.13f);
+            Assert.InRange(Follow(hint, recorded, 20), 0f, 0.02f);
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+
+            GameHarness.RunUntil(() => eye.localScale == Vector3.zero, 400);
+            Assert.Equal(1.6f, hint.GetPlaybackTime(), 3);
+        }
+        finally
+        {
+            File.Delete(shipped);
+        }
+    }
+
+    // An actor ghost waits at the start of its stretch until the player passes it, then runs its recording and vanishes.
+    [Theory]
+    [InlineData(GhostPlayback.Actor.Green)]
+    [InlineData(GhostPlayback.Actor.Mikey)]
+    public void AnActorGhostWaitsForThePlayerThenRunsItsRecordingAndVanishes(GhostPlayback.Actor who)
+    {
+        PlayTests.PlayLevel(Place(GhostUtils.GhostType.Actor, who, new Vector2(0.5f, 1.5f)));
+        List<(float time, Vector3 feet)> recorded = RunToTheGate();
+        string shipped = Ship(GhostUtils.GhostType.Actor);
+        try
+        {
+            GameDataManager.levelStats["GRID_PORT"]._insightXp = 0;
+            Replay();
+            GhostPlayback actor = Placed(GhostUtils.GhostType.Actor);
+            GhostActor ghost = actor.GetGhostActor();
+            Assert.IsType(who == GhostPlayback.Actor.Green ? typeof(Green_GhostActor) : typeof(Mikey_GhostActor), ghost);
+            EngineLoop.Run(10);
+            Assert.Equal(0.5f, actor.GetPlaybackTime());
+            Assert.InRange((ghost.transform.position - At(recorded, 0.5f)).magnitude, 0f, 0.02f);
+
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+            GameHarness.RunUntil(() => actor.GetPlaybackTime() > 0.5f, 60);
+            Assert.True(RM.drifter.GetFeetPosition().z > At(recorded, 0.5f).z);
+            Assert.Equal(who == GhostPlayback.Actor.Mikey, ghost.animator.GetBool("StartRunning"));
+            Assert.InRange(Follow(actor, recorded, 20), 0f, 0.02f);
+
+            GameHarness.RunUntil(() => !ghost.enabled, 120);
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+            Assert.False(ghost.meshRenderer.enabled);
+            Assert.True(ghost.teleportParticles.isPlaying);
+        }
+        finally
+        {
+            File.Delete(shipped);
+        }
+    }
+
+    // Hints show with the hint setting on at insight three; actors only on a level not yet seen through (insight 0).
+    [Theory]
+    [InlineData(GhostUtils.GhostType.LevelHint, true, 3, true)]
+    [InlineData(GhostUtils.GhostType.LevelHint, false, 3, false)]
+    [InlineData(GhostUtils.GhostType.LevelHint, true, 2, false)]
+    [InlineData(GhostUtils.GhostType.Actor, false, 0, true)]
+    [InlineData(GhostUtils.GhostType.Actor, true, 1, false)]
+    public void HintsAndActorsShowAsTheSettingAndInsightSay(GhostUtils.GhostType type, bool seeHints, int insight, bool shown)
+    {
+        PlayTests.PlayLevel(Place(type, GhostPlayback.Actor.Red, new Vector2(0f, 1f)));
+        GameDataManager.saveData._seeHints = seeHints;
+        GameDataManager.levelStats["GRID_PORT"]._insightXp = insight * LevelStats.TRYS_PERLEVEL;
+        Replay();
+        EngineLoop.Run(5);
+        Assert.Equal(shown, Placed(type).gameObject.activeSelf);
+        if (type == GhostUtils.GhostType.LevelHint)
+        {
+            Assert.Equal(shown, Origin(Placed(type)).gameObject.activeSelf);
+        }
+    }
 }

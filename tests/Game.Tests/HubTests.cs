@@ -423,4 +423,182 @@ public class HubTests
         EngineLoop.Run(2);
         Assert.Equal(deathBlow ? BossEncounter.State.DeathPerformance : BossEncounter.State.Defeated, fight.CurrentState);
     }
+
+    // The level's ground, its top at the given height.
+    static void Floor(float top)
+    {
+        GameObject floor = new GameObject("Floor");
+        floor.AddComponent<BoxCollider>().size = new Vector3(200f, 1f, 200f);
+        floor.transform.position = new Vector3(0f, top - 0.5f, 0f);
+    }
+
+    // The book of life ends its level: its gate when the player stands in it, the book itself when the player,
+    // near enough for it to open, telefrags into it with the book's own card.
+    [Theory]
+    [InlineData(false)]
+    [InlineData(true)]
+    public void TheBookOfLifeEndsItsLevel(bool telefrag)
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        GameObject gate = null;
+        BookOfLife book = null;
+        StartLevel("GRID_PORT", () =>
+        {
+            Floor(-1f);
+            gate = Body("BookOfLifeGate", new Vector3(0f, 0f, 60f));
+            gate.AddComponent<LevelGateBookOfLife>().bookOfLifeObject = new GameObject("Book").transform;
+            book = new GameObject("BookOfLife").AddComponent<BookOfLife>();
+            book.transform.position = new Vector3(0f, 1f, 30f);
+            book._damageableType = BaseDamageable.DamageableType.Enemy;
+            BoxCollider pages = book.gameObject.AddComponent<BoxCollider>();
+            pages.size = new Vector3(4f, 4f, 1f);
+            book._collider = pages;
+            EngineLoop.FillBlanks(book.gameObject);
+        });
+        EngineLoop.Run(30);
+        Assert.False(book._collider.enabled);
+        if (!telefrag)
+        {
+            RM.mechController.transform.position = gate.transform.position;
+        }
+        else
+        {
+            RM.mechController.transform.position = new Vector3(0f, 0f, 20f);
+            RM.mechController.OnPickupCard(Resources.Load<PlayerCardData>("Cards/BOOKOFLIFE"));
+            EngineLoop.Run(100);
+            Assert.True(book._collider.enabled);
+            Assert.True(book.bookAnimator.GetBool("Open"));
+            MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+            EngineLoop.Run(10);
+            PlayTests.Act(GameInput.GameActions.FireCardAlt).Press();
+            EngineLoop.Step();
+            PlayTests.Act(GameInput.GameActions.FireCardAlt).Release();
+            EngineLoop.Run(100);
+            MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        }
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 600);
+        Assert.True(GameDataManager.GetLevelStats("GRID_PORT").GetCompleted());
+        Assert.Equal(telefrag ? 30f : 60f, RM.drifter.transform.position.z, 0);
+    }
+
+    // Red's sniper locks on and shoots: a single-target sniper its first target, a predictive one the target
+    // the player runs towards; the shot target breaks, the finish object comes on and the sniper is gone.
+    [Theory]
+    [InlineData(RedSniper.RedSniperType.SingleTarget, 0)]
+    [InlineData(RedSniper.RedSniperType.Predictive, 1)]
+    public void RedsSniperBreaksItsTarget(RedSniper.RedSniperType type, int shot)
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        RedSniper sniper = null;
+        Breakable[] targets = null;
+        GameObject finish = null;
+        StartLevel("GRID_PORT", () =>
+        {
+            Floor(-1f);
+            targets = new[] { new Vector3(0f, 1f, -20f), new Vector3(0f, 1f, 40f) }.Select(p =>
+            {
+                Breakable breakable = Body("Target", p).AddComponent<Breakable>();
+                breakable.maxHealth = 3;
+                return breakable;
+            }).ToArray();
+            finish = new GameObject("Finish");
+            finish.SetActive(false);
+            sniper = new GameObject("RedSniper").AddComponent<RedSniper>();
+            sniper.transform.position = new Vector3(30f, 10f, 10f);
+            sniper.sniperType = type;
+            sniper.targets = targets.Select(t => t.transform).ToArray();
+            sniper.onFinishBreakable = new[] { targets[0] };
+            sniper.onFinishEnable = finish;
+            sniper.initalDelayLength = 0.5f;
+            sniper.onFinishDelayLength = 0.2f;
+            EngineLoop.FillBlanks(sniper.gameObject);
+        });
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() => !sniper, 600);
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+        Assert.True(finish.activeSelf);
+        Assert.Equal(new[] { shot != 0, shot != 1 }, targets.Select(t => t.GetIsAlive()).ToArray());
+    }
+
+    // The guardian range booster multiplies the alert and lose-target distances of the guardians its spawners
+    // hold, or, with none given, of every guardian in the level, from the base it first read.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void TheGuardianRangeIsMultipliedOnce(bool bySpawner)
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        EnemySpawner spawner = null;
+        StartLevel("GRID_PORT", () =>
+        {
+            GameObject encounter = new GameObject("Enemy Encounter");
+            GameObject go = new GameObject("GuardianSpawner");
+            go.SetActive(false);
+            go.transform.SetParent(encounter.transform);
+            go.transform.position = new Vector3(0f, 0f, 80f);
+            spawner = go.AddComponent<EnemySpawner>();
+            spawner.validTypes = new[] { Enemy.Type.guardian };
+            go.SetActive(true);
+            encounter.AddComponent<EnemyEncounter>();
+            IncreaseGuardianRange range = new GameObject("GuardianRange").AddComponent<IncreaseGuardianRange>();
+            range.mult = 2f;
+            range.spawners = bySpawner ? new[] { spawner } : new EnemySpawner[0];
+        });
+        EngineLoop.Run(30);
+        Assert.Equal(2f * 30f, spawner.GetSpawnedEnemy().alertDist);
+        Assert.Equal(2f * 40f, spawner.GetSpawnedEnemy().loseTargetDist);
+    }
+
+    // Red's ghost sets off the region it stands in (not one away from it), which brings on what it holds; Red
+    // escapes once the player drops below his ledge: the player dies, the view follows Red's ghost and the
+    // escape notice replaces the failure; Restart then restarts the level.
+    [Fact]
+    public void RedsGhostSetsOffItsRegionAndEscapesWhenThePlayerDropsBelowHisLedge()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        StartLevel("GRID_PORT", () => Floor(40f));
+        RM.mechController.transform.position = new Vector3(0f, 41.5f, 0f);
+        GhostPlayback red = new GameObject("RedGhost").AddComponent<GhostPlayback>();
+        red.ghostType = GhostUtils.GhostType.Actor;
+        red.actor = GhostPlayback.Actor.Red;
+        RedEscaped escape = new GameObject("RedEscaped").AddComponent<RedEscaped>();
+        escape.ghostActor = red;
+        GameObject chase = new GameObject("Chase"), gone = new GameObject("Gone");
+        gone.SetActive(false);
+        escape.turnOn = new[] { gone };
+        escape.turnOff = new[] { chase };
+        GameObject pillar = new GameObject("Pillar");
+        TurnOffObject collapse = new GameObject("Collapse").AddComponent<TurnOffObject>();
+        collapse.enabled = false;
+        collapse.gameObjectsToTurnOff = new[] { pillar };
+        OnRegion[] regions = new[] { Vector3.zero, new Vector3(0f, 0f, 50f) }.Select(p =>
+        {
+            OnRegion region = new GameObject("Region").AddComponent<OnRegion>();
+            region.transform.position = p;
+            region.transform.localScale = new Vector3(4f, 4f, 4f);
+            region.ghostPlayback = red;
+            region.objectsToEnable = new GameObject[0];
+            region.monoBehavioursToEnable = new MonoBehaviour[] { collapse };
+            return region;
+        }).ToArray();
+        EngineLoop.Run(30);
+        Assert.Equal(new[] { false, true }, regions.Select(r => r.enabled).ToArray());
+        Assert.True(collapse.enabled);
+        Assert.False(pillar.activeSelf);
+        Assert.True(RM.mechController.GetIsAlive());
+        Assert.False(gone.activeSelf);
+        RM.mechController.transform.position = new Vector3(0f, 30f, 0f);
+        EngineLoop.Run(5);
+        Assert.False(RM.mechController.GetIsAlive());
+        Assert.False(RM.drifter.enabled);
+        Assert.True(gone.activeSelf);
+        Assert.False(chase.activeSelf);
+        Assert.True(RM.ui.redEscaped.gameObject.activeSelf);
+        Assert.False(RM.ui.failure.gameObject.activeSelf);
+        Assert.Equal(red.GetGhostActor().feetCamera.position, RM.drifter.m_cameraHolder.position);
+        PlayTests.Act(GameInput.GameActions.Restart).Press();
+        EngineLoop.Step();
+        PlayTests.Act(GameInput.GameActions.Restart).Release();
+        GameHarness.RunUntil(() => !escape && RM.mechController.GetIsAlive(), 120);
+    }
 }

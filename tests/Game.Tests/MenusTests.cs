@@ -280,6 +280,34 @@ public class MenusTests
         Assert.Equal(Menu._screenMap, Menu.CurrentActiveMenuScreen);
     }
 
+    // Staging a mission's last level, once won, offers its ending while that is still to be seen, and else
+    // the next level; the ending's button plays it.
+    [Theory]
+    [InlineData(true)]
+    [InlineData(false)]
+    public void StagingOffersTheMissionsEndingOrTheNextLevel(bool endingPending)
+    {
+        BootToCampaigns(-1);
+        Game game = Singleton<Game>.Instance;
+        game.GetGameData().GetLevelData("TUT_SHOOTINGRANGE").conversationAfterLevel = "main.M1_DEBRIEF";
+        GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").UpdateTimeMicroseconds(20_000_000);
+        GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").SetHasCompletedConversationAfter(!endingPending);
+        game.AcceptCurrentMission();
+        PlaceFloor("TUT_SHOOTINGRANGE");
+        Menu.SelectLevel("TUT_SHOOTINGRANGE");
+        GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.Staging);
+        EngineLoop.Run(5);
+        MenuScreenStaging staging = Menu._screenStaging;
+        Assert.Equal(endingPending, staging.completeMissionButton.gameObject.activeSelf);
+        Assert.Equal(!endingPending, staging.nextLevelButton.gameObject.activeSelf);
+        if (endingPending)
+        {
+            staging.completeMissionButton.ButtonRef.onClick.Invoke();
+            GameHarness.RunUntil(() => Menu.GetIsPlayingDialogue(), 600);
+            Assert.Equal("DialogueScene", SceneManager.GetActiveScene().name);
+        }
+    }
+
     // The cancel input on a popup answers with its cancel action, else its no, else its yes, and closes it.
     [Theory]
     [InlineData(true, true, "cancel")]

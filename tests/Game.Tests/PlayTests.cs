@@ -220,13 +220,12 @@ public class PlayTests
         Assert.Equal(y, RM.drifter.transform.position.y, 2);
     }
 
+    // The boxer placed beside the start punches the player dead.
     [Fact]
     public void DyingShowsTheRestartAndRestartingReplaysFromStagingWithAFreshTimer()
     {
-        PlayLevel();
-        EngineLoop.Run(60);
-        RM.mechController.OnHit(1, new Vector3(0f, 0f, 5f));
-        Assert.False(RM.mechController.GetIsAlive());
+        PlayLevel(encounter => Enemy(encounter, global::Enemy.Type.boxer, new Vector3(0f, 0f, 2.5f)));
+        GameHarness.RunUntil(() => !RM.mechController.GetIsAlive(), 300);
         EngineLoop.Run(30);
         long stopped = Singleton<Game>.Instance.GetCurrentLevelTimerMicroseconds();
         EngineLoop.Run(30);
@@ -299,28 +298,133 @@ public class PlayTests
     }
 
     // Dash carries the player forward at the dash speed; the bomb flies ahead and its explosion kills the
-    // enemy it lands by, while the player stays put.
+    // enemy it lands by, while the player stays put; the stomp slams down and its blast kills what stands
+    // within its radius; the fireball carries the player forward like a dash that hurts nothing; the zipline
+    // pulls the player to the point looked at (the enemy) and stops short of it; the telefrag carries the
+    // player into the enemy, which dies, and gives the RAPTURE card.
     [Theory]
-    [InlineData("RIFLE", 9.5f, 10.5f, true)]
-    [InlineData("MACHINEGUN", 0f, 0.1f, false)]
-    public void ADiscardedCardUsesItsAbility(string cardID, float minForward, float maxForward, bool enemySurvives)
+    [InlineData("RIFLE", 16f, 9.5f, 10.5f, true, "KATANA:10")]
+    [InlineData("MACHINEGUN", 16f, 0f, 0.1f, false, "KATANA:10")]
+    [InlineData("STOMP", 8f, 0f, 0.1f, false, "KATANA:10")]
+    [InlineData("FIREBALL", 16f, 9.5f, 10.5f, true, "KATANA:10")]
+    [InlineData("DOMINION", 16f, 9f, 10.5f, true, "KATANA:10")]
+    [InlineData("BOOKOFLIFE", 16f, 10.5f, 11.5f, false, "RAPTURE:1,KATANA:10")]
+    public void ADiscardedCardUsesItsAbility(string cardID, float enemyZ, float minForward, float maxForward, bool enemySurvives, string hand)
     {
         EnemySpawner spawner = null;
         PlayLevel(encounter =>
         {
             Pickup(cardID, new Vector3(0f, -1f, 5f));
-            spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(0f, 0f, 16f));
+            spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(0f, 0f, enemyZ));
         });
+        TakePickup();
+        Vector3 start = RM.drifter.transform.position;
+        Discard();
+        EngineLoop.Run(80);
+        if (MainMenu.Instance()._screenItemShowcase.GetIsVisible())
+        {
+            MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke(); // the telefrag's RAPTURE card, first seen
+            EngineLoop.Run(80);
+        }
+        Assert.Equal(hand, Hand());
+        Assert.InRange(RM.drifter.transform.position.z - start.z, minForward, maxForward);
+        Assert.Equal(enemySurvives, spawner.GetSpawnedEnemy().GetIsAlive());
+    }
+
+    // Takes the card pickup placed ahead and closes the card's showcase that its first pickup brings up.
+    static void TakePickup()
+    {
         Walk(1f, 25);
         EngineLoop.Run(100);
         MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
         EngineLoop.Run(30);
-        Vector3 start = RM.drifter.transform.position;
+    }
+
+    // The floor ends in a ledge 10 m ahead over a pit floor 5 m down, which the level's fail-state detector
+    // watches: the plain one by the player's height, the deluxe one by the cards that could get the run out
+    // (PISTOL's Elevate) while the player stands in the pit's region.
+    [Theory]
+    [InlineData(false, null, true)]
+    [InlineData(true, null, true)]
+    [InlineData(true, "PISTOL", false)]
+    public void FallingIntoThePitRaisesTheRestartAlertUnlessACardCanGetTheRunOut(bool deluxe, string cardID, bool alert)
+    {
+        PlayLevel(encounter =>
+        {
+            GameObject.Find("Floor").GetComponent<BoxCollider>().size = new Vector3(10f, 1f, 20f);
+            BoxCollider pit = new GameObject("PitFloor").AddComponent<BoxCollider>();
+            pit.size = new Vector3(200f, 1f, 200f);
+            pit.transform.position = new Vector3(0f, -6.5f, 0f);
+            BoxCollider region = new GameObject("PitRegion").AddComponent<BoxCollider>();
+            region.isTrigger = true;
+            region.size = new Vector3(200f, 6f, 200f);
+            region.transform.position = new Vector3(0f, -5f, 0f);
+            if (cardID != null)
+            {
+                Pickup(cardID, new Vector3(0f, -1f, 5f));
+            }
+            GameObject detector = new GameObject("FailState Detector");
+            detector.SetActive(false);
+            if (deluxe)
+            {
+                FailStateDetector_Deluxe d = detector.AddComponent<FailStateDetector_Deluxe>();
+                d.neededCards = new[] { FailStateDetector_Deluxe.CardTypes.Elevate };
+                d.availableResources_Enemies = new EnemySpawner[0];
+                d.dontDestroy = new ObjectSpawner[0];
+                d.dontKill = d.dontTriggerIfEnemiesDead = new EnemySpawner[0];
+                d.dontTriggerIfDestroyed = new Breakable[0];
+                d.dontTriggerIfPlayerInRegion = new Collider[0];
+                d.onlyTriggerIfPlayerInRegion = new Collider[] { region };
+            }
+            else
+            {
+                detector.AddComponent<FailStateDetector>().conditions = new[]
+                {
+                    new FailStateDetector.FailStateCondition { conditionType = FailStateDetector.FailStateCondition.ConditionType.PlayerBelowHeight, belowHeightCheckY = -3f },
+                };
+            }
+            detector.SetActive(true);
+        });
+        if (cardID != null)
+        {
+            TakePickup();
+        }
+        PlayerUIAlert ui = RM.overlayUI.uiAlertObject;
+        EngineLoop.Run(200);
+        Assert.False(ui.internalHolder.gameObject.activeSelf);
+
+        Walk(1f, 60);
+        EngineLoop.Run(240);
+        Assert.True(RM.drifter.GetIsGrounded() && RM.drifter.transform.position.y < -4f && RM.mechController.GetIsAlive());
+        Assert.Equal(alert, ui.internalHolder.gameObject.activeSelf);
+        Assert.Equal(alert ? PlayerUIAlertManager.ALERT_TEXT_RESTART : null, ui.textBox_Localized.key);
+    }
+
+    // A discarded Resurrect card opens the portal where the player stands; the next death brings the player
+    // back to it alive, once: the portal closes, and a death after that is a death.
+    [Fact]
+    public void TheResurrectionPortalBringsTheKilledPlayerBackToItOnce()
+    {
+        PlayLevel(encounter => Pickup("RESURRECT", new Vector3(0f, -1f, 5f)));
+        TakePickup();
+        Vector3 portal = RM.drifter.transform.position;
         Discard();
-        EngineLoop.Run(80);
-        Assert.Equal("KATANA:10", Hand());
-        Assert.InRange(RM.drifter.transform.position.z - start.z, minForward, maxForward);
-        Assert.Equal(enemySurvives, spawner.GetSpawnedEnemy().GetIsAlive());
+        Assert.True(RM.mechController.resurrectionPortal.GetIsActive() && RM.ui.resurrectIndicatorHolder.activeSelf);
+        Walk(1f, 30);
+        Assert.True(RM.drifter.transform.position.z > portal.z + 3f);
+        Assert.Equal(portal - Vector3.up, RM.mechController.resurrectionPortal.transform.position, new Vector3Comparer(0.01f));
+
+        RM.mechController.OnHit(1, RM.drifter.transform.position + Vector3.forward);
+        EngineLoop.Run(2);
+        Assert.True(RM.mechController.GetIsAlive());
+        Assert.Equal(portal, RM.drifter.transform.position, new Vector3Comparer(0.1f));
+        Assert.False(RM.mechController.resurrectionPortal.GetIsActive() || RM.ui.resurrectIndicatorHolder.activeSelf);
+        RM.mechController.OnHit(1, RM.drifter.transform.position + Vector3.forward);
+        Assert.True(RM.mechController.GetIsAlive());
+
+        EngineLoop.Run(120);
+        RM.mechController.OnHit(1, RM.drifter.transform.position + Vector3.forward);
+        Assert.False(RM.mechController.GetIsAlive());
     }
 
     class Vector3Comparer : IEqualityComparer<Vector3>

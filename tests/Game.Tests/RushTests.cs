@@ -22,13 +22,17 @@ public class RushTests : IDisposable
     // Each boot is a new launch of the program: the game's static rush and Steam state start over.
     static void Relaunch()
     {
-        foreach (Type type in new[] { typeof(LevelRush), typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
+        foreach (Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
             {
                 field.SetValue(null, Activator.CreateInstance(field.FieldType));
             }
             type.TypeInitializer?.Invoke(null, null);
+        }
+        foreach (string name in new[] { "m_currentLevelRush", "m_completedLevelRushStats" })
+        {
+            typeof(LevelRush).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new LevelRushStats());
         }
     }
 
@@ -215,6 +219,10 @@ public class RushTests : IDisposable
         StartRedRush(menu, shuffle: false);
         foreach ((float first, float second, float best) in new[] { (10f, 12f, 22f), (15f, 15f, 22f), (8f, 8f, 16f) })
         {
+            if (menu.GetCurrentState() == MainMenu.State.LevelRushComplete)
+            {
+                complete.OnRestartButtonPressed();
+            }
             Stage(menu);
             WinAt(first);
             Stage(menu);
@@ -223,7 +231,6 @@ public class RushTests : IDisposable
             EngineLoop.Run(5);
             Assert.Equal(Game.GetTimerFormatted(Micro(first + second)), complete.timeText.text);
             Assert.Equal(Micro(best), LevelRush.GetLevelRushDataByType(LevelRush.LevelRushType.RedRush).bestTime_HeavenMicroseconds);
-            complete.OnRestartButtonPressed();
         }
     }
 
@@ -342,15 +349,5 @@ public class RushTests : IDisposable
         Assert.Equal("Interface/LEVELRUSH_09_RED_TITLE_HELL", rush.titleText.key);
         Assert.True(LevelRush.IsHellRushUnlocked(LevelRush.LevelRushType.WhiteRush));
         Assert.False(LevelRush.IsLevelRushUnlocked(LevelRush.LevelRushType.WhiteRush));
-    }
-}
-public class RushLeakProbe
-{
-    [Fact]
-    public void Probe()
-    {
-        Console.WriteLine("PROBE leak rush " + LevelRush.IsLevelRush() + " type " + LevelRush.GetCurrentLevelRushType());
-        GameHarness.Boot(GameHarness.NewDataFolder());
-        Console.WriteLine("PROBE leak rush after boot " + LevelRush.IsLevelRush() + " type " + LevelRush.GetCurrentLevelRushType());
     }
 }

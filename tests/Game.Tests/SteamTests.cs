@@ -12,6 +12,13 @@ public class SteamTests
     // Each boot is a new launch of the program: the game's static Steam state starts over as in a new process.
     static void Launch()
     {
+        NewProcess();
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        EngineLoop.Run(3);
+    }
+
+    static void NewProcess()
+    {
         foreach (Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
@@ -20,8 +27,25 @@ public class SteamTests
             }
             type.TypeInitializer.Invoke(null, null);
         }
-        GameHarness.Boot(GameHarness.NewDataFolder());
-        EngineLoop.Run(3);
+    }
+
+    // Plays GRID_PORT from staging and walks into the open gate; the results screen's routine shows the board.
+    static Leaderboards WinGridPort(Action whilePlaying)
+    {
+        NewProcess();
+        PlayTests.PlayLevel();
+        whilePlaying();
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 300);
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+        Leaderboards board = ((MenuScreenResults)MainMenu.Instance()._screenResults).leaderboardsAndLevelInfoRef.leaderboardsRef;
+        GameHarness.RunUntil(() => Rows(board).Length > 0, 1500);
+        return board;
+    }
+
+    static string BestTime(string levelID)
+    {
+        return Game.GetTimerFormattedMillisecond(Utils.ConvertMillisecondsToMicroseconds(Utils.ConvertMicrosecondsToMilliseconds(GameDataManager.levelStats[levelID].GetTimeBestMicroseconds())));
     }
 
     // What the win routine records for a finished run: the time, the medal with its insight, the ace count.
@@ -70,31 +94,56 @@ public class SteamTests
     [Fact]
     public void WinningUploadsTheTimeAndTheResultsBoardRanksTheFasterRunFirst()
     {
-        Launch();
-        SteamStandIn.AddUser(Rival, "Rival", false);
-        SteamStandIn.SetLeaderboardScore("GRID_PORT", Rival, 31250);
-        RecordWin("GRID_PORT", 24.5f);
-        Leaderboards board = ResultsBoard("GRID_PORT");
-
-        Assert.Equal(new[] { "1 Player 0:24.500 *" }, Rows(board));
+        Leaderboards board = WinGridPort(() =>
+        {
+            SteamStandIn.AddUser(Rival, "Rival", false);
+            SteamStandIn.SetLeaderboardScore("GRID_PORT", Rival, 1000);
+        });
+        string time = BestTime("GRID_PORT");
+        Assert.Equal(new[] { "1 Player " + time + " *" }, Rows(board));
         Assert.False(board.friendsButton.interactable);
 
         board.globalButton.onClick.Invoke();
         EngineLoop.Run(3);
-        Assert.Equal(new[] { "1 Player 0:24.500 *", "2 Rival 0:31.250" }, Rows(board));
-        Assert.Equal(1, board.GetUserRanking());
+        Assert.Equal(new[] { "1 Rival 0:01.000", "2 Player " + time + " *" }, Rows(board));
+        Assert.Equal(2, board.GetUserRanking());
         Assert.False(board.startButton.interactable);
         Assert.False(board.endButton.interactable);
+    }
+
+    // The neon score screen opens from a location's action in the hub, as its hub action does.
+    [Fact]
+    public void TheGlobalNeonScoreScreenUploadsTheSumOverCompletedLevelsAndRanksFullCompletionFirst()
+    {
+        WinGridPort(() =>
+        {
+            SteamStandIn.AddUser(Rival, "Rival", true);
+            SteamStandIn.SetLeaderboardScore("GlobalNeonRankings", Rival, 6000, new[] { 3 });
+        });
+        LocationData office = ScriptableObject.CreateInstance<LocationData>();
+        office.locationID = "LOC_OFFICE";
+        office.background = new Sprite();
+        HubAction neon = new HubAction { ID = "A_NEON", actionType = HubAction.ActionType.GlobalNeonScores, conditions = new HubActionConditions[0] };
+        Singleton<Game>.Instance.GetGameData().GetCurrentCampaign().hubContentRepeating.locationData = new[] { new HubContentLocationData { location = office, locationActions = new[] { neon } } };
+        MainMenu.Instance().EnterLocation(office);
+        MenuButtonHubAction button = null;
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && button._button.interactable, 600);
+        button._button.onClick.Invoke();
+        MenuScreenGlobalNeonScore screen = MainMenu.Instance()._screenGlobalNeonScore;
+        GameHarness.RunUntil(() => Rows(screen._leaderboardsRef).Length > 0, 100);
+
+        long centiseconds = Utils.ConvertMicrosecondsToCentiseconds(GameDataManager.levelStats["GRID_PORT"].GetTimeBestMicroseconds());
+        Assert.Equal(MainMenu.State.GlobalNeonScore, MainMenu.Instance().GetCurrentState());
+        Assert.Equal(new[] { "1 Rival 1:00.000", "2 Player " + Game.GetTimerFormattedMillisecond(Utils.ConvertCentisecondsToMicroseconds(centiseconds)) + " *" }, Rows(screen._leaderboardsRef));
+        Assert.Equal(("#2", "Player", "1/3"), (screen.ranking.text, screen.userName.text, screen.levelsCompletionPercentage.text));
+        Assert.Equal(Game.GetTimerFormatted(Utils.ConvertCentisecondsToMicroseconds(centiseconds)), screen.aggregateTimer.text);
     }
 
     [Fact]
     public void WinningWithAnAceTimeSetsTheAceAchievementsOnceTheirCountIsReached()
     {
-        Launch();
-        Assert.False(Achieved("ACE_FIRST") || Achieved("ALLMEMORIES") || Achieved("RED_RELATIONSHIP") || Achieved("RED_SIDEQUEST"));
-
-        RecordWin("GRID_PORT", 20f);
-        EngineLoop.Run(3);
+        WinGridPort(() => Assert.False(Achieved("ACE_FIRST") || Achieved("ALLMEMORIES") || Achieved("RED_RELATIONSHIP") || Achieved("RED_SIDEQUEST")));
+        Assert.Equal(4, GameDataManager.levelStats["GRID_PORT"].GetMedalAchieved());
         Assert.True(Achieved("ACE_FIRST"));
         Assert.False(Achieved("ACE_ALL"));
         SteamUserStats.GetStat("ACE_MEDALS", out int aces);

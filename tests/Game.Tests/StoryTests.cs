@@ -178,4 +178,34 @@ public class StoryTests
         Assert.Equal(1, GameDataManager.GetGiftCount("RED"));
         Assert.True(GameDataManager.levelStats["GRID_PORT"].HasCollectibleBeenFound());
     }
+
+    // The inventory lists the sidearms owned; equipping one away from staging asks to restart the level,
+    // and the restarted level deals it as the hand's sidearm.
+    [Fact]
+    public void ASidearmEquippedInTheInventoryIsDealtWhenTheLevelRestarts()
+    {
+        string data = GameHarness.NewDataFolder();
+        GameHarness.Boot(data);
+        GameDataManager.saveData.AddToInventory("PISTOL");
+        PlayTests.PlayLevel(dataFolder: data);
+        Assert.Equal("KATANA", RM.mechController.GetCurrentHand()[0].data.cardID);
+        MainMenu menu = MainMenu.Instance();
+        menu._screenStaging.OnPressButtonInventory();
+        EngineLoop.Run(30);
+        List<MenuButtonHolder> items = (List<MenuButtonHolder>)typeof(MenuScreenInventory).GetField("_itemButtons", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu._screenInventory);
+        Assert.Equal(new[] { "FISTS", "KATANA", "PISTOL" }, items.ConvertAll(b => b.GetCardData().cardID));
+        Assert.False(menu._screenInspector._equipButton.interactable);
+        items[2].ButtonRef.onClick.Invoke();
+        Assert.True(menu._screenInspector._equipButton.interactable);
+        menu._screenInventory._equipButton.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("PISTOL", GameDataManager.saveData.currentSidearm);
+        Assert.StartsWith("You must restart the current level", menu._popup.descriptionTextLocalizedText.textMeshProUGUI.text);
+        menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging, 600);
+        PlayTests.Act(GameInput.GameActions.Start).Press();
+        EngineLoop.Step();
+        PlayTests.Act(GameInput.GameActions.Start).Release();
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput, 600);
+        Assert.Equal("PISTOL", RM.mechController.GetCurrentHand()[0].data.cardID);
+    }
 }

@@ -16,11 +16,14 @@ public class TimeManager : MonoBehaviour
         RM.time = this;
     }
 
-    // Once its scene is unloaded the clock holds no pause; as with any Unity object, RM.time still takes the
-    // calls made right after a scene change (a mission's ending sets the timescale back once the dialogue scene is in).
+    // Once its scene is unloaded the clock runs normal time, with no pause or stun; as with any Unity object,
+    // RM.time still takes the calls made after a scene change (a mission's ending sets the timescale back once
+    // the dialogue scene is in).
     void OnDestroy()
     {
         _paused = false;
+        _stunTimer = 0f;
+        _targetTimescale = _currentTimescale = 1f;
     }
 
     void Update()

@@ -58,7 +58,7 @@ public class PlayerUI : MonoBehaviour
 
     public Camera hudCam;
 
-    GameObject resurrectIndicatorHolder;
+    public GameObject resurrectIndicatorHolder;
     Image[] restartIndicatorBars;
     Material[] _restartIndicatorMats;
     GameObject restartIndicatorHolder;

@@ -513,6 +513,9 @@ public class MechController : MonoBehaviour {
             }
             Singleton<Game>.Instance.PlayLevel(Singleton<Game>.Instance.GetCurrentLevel(), Singleton<Game>.Instance.IsLevelPlayedFromArchive(), true);
         }
+        else if (_isAlive && resurrectionPortal.GetIsActive()) {
+            resurrectionPortal.ResurrectPlayer();
+        }
         else {
             if (_isAlive) {
                 _isAlive = false;
