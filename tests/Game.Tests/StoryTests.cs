@@ -109,6 +109,30 @@ public class StoryTests
         Assert.True(Singleton<Game>.Instance.GetGameData().DoesPlayerHaveEnoughLoreMoneyForNextUnlock());
     }
 
+    // The story's tags show a mini CG, then an item, then a cut-in of the speaker, each hidden by the next line's tag.
+    [Fact]
+    public void AConversationShowsAndHidesAMiniCGAnItemAndACutInAsItsLinesGo()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
+        List<string> shown = new List<string>();
+        Assert.True(MainMenu.Instance().PlayDialogue("main.RED_KEY", null));
+        InputAction advance = Action(GameInput.GameActions.DialogueAdvance);
+        GameHarness.RunUntil(() =>
+        {
+            string line = stage.CurrentDialogueBox._dialogueText.text + "|"
+                + (stage.miniCGPanel.miniCGAnimator.GetBool("SHOWN") ? stage.miniCGPanel.miniCGImage.sprite.name : "") + "|"
+                + (stage.shownItemPanel.shownItemAnimator.GetBool("SHOWN") && stage.shownObjectCanvasGroup.alpha == 1f ? stage.shownItemPanel.shownItemImage.sprite.name : "") + "|"
+                + (stage.cutInRight.cutInAnimator.GetBool("VISIBLE") ? stage.cutInRight.cutInActorSprite.sprite.name : "");
+            if (stage.CurrentDialogueBox.IsWaiting && !shown.Contains(line)) shown.Add(line);
+            if (advance.IsPressed()) advance.Release(); else advance.Press();
+            return !MainMenu.Instance().GetIsPlayingDialogue();
+        }, 3000);
+        advance.Release();
+        Assert.Equal(new[] { "That is the gate to your next trial.|CG_HEAVEN_GATE||", "Take this key.||GATE_KEY|", "Don't lose it.|||RED_HAPPY", "Go.|||" }, shown);
+        Assert.False(stage.cutInLeft.cutInAnimator.GetBool("VISIBLE"));
+    }
+
     [Fact]
     public void HoldingFastForwardRunsTheLinesWithoutAdvancing()
     {

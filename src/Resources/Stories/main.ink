@@ -31,6 +31,20 @@ RED: For me? # loc: RED_GIFT_001
 RED: Thank you. # loc: RED_GIFT_002
 -> END
 
+=== RED_KEY ===
+# actors: MIKEY, , RED
+# minicg: CG_HEAVEN_GATE
+MIKEY: That is the gate to your next trial. # loc: RED_KEY_001
+# minicg: off
+# item: GATE_KEY
+RED: Take this key. # loc: RED_KEY_002
+# item: off
+# cutin: RED, HAPPY
+RED: Don't lose it. # loc: RED_KEY_003
+# cutin: off
+MIKEY: Go. # loc: RED_KEY_004
+-> END
+
 === mission12_normal_end_epilogue ===
 # actors: MIKEY, , RED
 MIKEY: It is over. Rest now. # loc: EPILOGUE_001

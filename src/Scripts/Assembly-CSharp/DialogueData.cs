@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The story's assets: its actors, its dialogue stories and the locations scenes play in.
+// The story's assets: its actors, its dialogue stories, the locations scenes play in, and the mini CGs and
+// items its conversations show.
 public class DialogueData : ScriptableObject
 {
     [System.Serializable]
@@ -14,6 +15,8 @@ public class DialogueData : ScriptableObject
     public List<ActorData> actorData = new List<ActorData>();
     public List<StoryAsset> storyAssets = new List<StoryAsset>();
     public List<LocationData> locationData = new List<LocationData>();
+    public List<MiniCGData> miniCGData = new List<MiniCGData>();
+    public List<ItemData> itemData = new List<ItemData>();
 
     private Dictionary<string, ActorData> _actors;
 
@@ -53,6 +56,16 @@ public class DialogueData : ScriptableObject
             }
         }
         return null;
+    }
+
+    public MiniCGData GetMiniCG(string imageID)
+    {
+        return miniCGData.Find(cg => cg != null && cg.imageID == imageID);
+    }
+
+    public ItemData GetItem(string itemID)
+    {
+        return itemData.Find(item => item != null && item.id == itemID);
     }
 }
 

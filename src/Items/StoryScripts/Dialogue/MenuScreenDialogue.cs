@@ -124,8 +124,8 @@ public class MenuScreenDialogue : MenuScreen
         EndDialogue();
     }
 
-    // Tags: "loc: KEY", "actors: L, L2, R, R2", "emotion: ACTOR, EMOTION", "cutin: ACTOR, EMOTION", "gift: ACTOR",
-    // "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
+    // Tags: "loc: KEY", "actors: L, L2, R, R2", "emotion: ACTOR, EMOTION", "cutin: ACTOR, EMOTION|off", "gift: ACTOR",
+    // "minicg: ID|off", "item: ID|off", "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
     private IEnumerator ApplyTag(string tag, Action<string> setLocKey)
     {
         int colon = tag.IndexOf(':');
@@ -146,12 +146,37 @@ public class MenuScreenDialogue : MenuScreen
                 }
                 yield return StartCoroutine(_stage.SetActors(ids[0], ids[1], ids[2], ids[3], ActorMode(ids[0]), ActorMode(ids[1]), ActorMode(ids[2]), ActorMode(ids[3])));
                 break;
+            case "cutin" when !on:
+                _stage.ClearCutIns(true);
+                break;
             case "emotion":
             case "cutin":
                 string[] args = value.Split(',');
                 if (args.Length == 2 && Enum.TryParse(args[1].Trim(), true, out Emotion emotion))
                 {
                     _stage.SetEmotion(emotion, args[0].Trim().ToUpperInvariant(), name == "cutin");
+                }
+                break;
+            case "minicg":
+                MiniCGData miniCG = Singleton<Game>.Instance.GetDialogueData().GetMiniCG(value);
+                if (!on)
+                {
+                    yield return StartCoroutine(_stage.HideMiniCG());
+                }
+                else if (miniCG != null)
+                {
+                    yield return StartCoroutine(_stage.ShowMiniCG(miniCG));
+                }
+                break;
+            case "item":
+                ItemData item = Singleton<Game>.Instance.GetDialogueData().GetItem(value);
+                if (!on)
+                {
+                    yield return StartCoroutine(_stage.HideShownItem());
+                }
+                else if (item != null)
+                {
+                    yield return StartCoroutine(_stage.ShowItem(item));
                 }
                 break;
             case "gift":
@@ -206,6 +231,10 @@ public class MenuScreenDialogue : MenuScreen
         _stage.ClearChoiceButtons();
         _stage.ClearDialogue(false);
         _stage.ClearFullscreenFades();
+        _stage.ClearCutIns(false);
+        _stage.miniCGPanel.HideMiniCG(false);
+        _stage.shownItemPanel.HideItem(false);
+        _stage.shownObjectCanvasGroup.alpha = 0f;
         Action onComplete = _onComplete;
         _onComplete = null;
         onComplete?.Invoke();
