@@ -646,6 +646,45 @@ public class EnemiesTests
         Assert.False(portal.gameObject.activeSelf);
     }
 
+    // A level with a second environment: the game loads both and shows the first; an environment portal trigger
+    // that the player walks into fades the screen and makes the second environment the active scene, showing
+    // its contents and hiding the first's.
+    [Fact]
+    public void AnEnvironmentPortalTriggerSwitchesToTheOtherEnvironment()
+    {
+        GameObject heaven = null, alt = null;
+        BoxCollider trigger = null;
+        PlayLevelWith(encounter =>
+        {
+            Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").environmentSceneAlt = new SceneField { SceneName = "Heaven_Environment_Alt" };
+            SceneManager.RegisterBuilder("Heaven_Environment", s => heaven = Environment());
+            SceneManager.RegisterBuilder("Heaven_Environment_Alt", s => alt = Environment());
+            trigger = new GameObject("PortalTrigger").AddComponent<BoxCollider>();
+            trigger.isTrigger = true;
+            trigger.transform.position = new Vector3(0f, 0f, 20f);
+            trigger.gameObject.AddComponent<EnvironmentPortalTrigger>().data = new EnvironmentPortal.EnvironmentPortalData { environmentIndex = 2 };
+        });
+        Assert.Equal("Heaven_Environment", SceneManager.GetActiveScene().name);
+        Assert.True(heaven.activeSelf);
+        Assert.False(alt.activeSelf);
+
+        RM.drifter.transform.position = trigger.transform.position;
+        EngineLoop.Run(60);
+
+        Assert.Equal("Heaven_Environment_Alt", SceneManager.GetActiveScene().name);
+        Assert.True(alt.activeSelf);
+        Assert.False(heaven.activeSelf);
+    }
+
+    // An environment scene: its Setup holding its contents.
+    static GameObject Environment()
+    {
+        Setup setup = new GameObject("Setup").AddComponent<Setup>();
+        EngineLoop.FillBlanks(setup.gameObject);
+        setup.sceneContents = new[] { new GameObject("Contents") };
+        return setup.sceneContents[0];
+    }
+
     // The flattener comes down at its speed, drops at once to just above a floor that breaks, and stops at its end.
     [Fact]
     public void TheFlattenerComesDownAndDropsToTheFloorsThatBreak()

@@ -109,9 +109,10 @@ public class StoryTests
         Assert.True(Singleton<Game>.Instance.GetGameData().DoesPlayerHaveEnoughLoreMoneyForNextUnlock());
     }
 
-    // The story's tags show a mini CG, then an item, then a cut-in of the speaker, each hidden by the next line's tag.
+    // The story's tags show a mini CG, then an item, then a cut-in of the speaker, then a fullscreen image with an
+    // effect, each hidden by the next line's tag.
     [Fact]
-    public void AConversationShowsAndHidesAMiniCGAnItemAndACutInAsItsLinesGo()
+    public void AConversationShowsAndHidesAMiniCGAnItemACutInAFullscreenImageAndAnEffectAsItsLinesGo()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
         MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
@@ -123,13 +124,16 @@ public class StoryTests
             string line = stage.CurrentDialogueBox._dialogueText.text + "|"
                 + (stage.miniCGPanel.miniCGAnimator.GetBool("SHOWN") ? stage.miniCGPanel.miniCGImage.sprite.name : "") + "|"
                 + (stage.shownItemPanel.shownItemAnimator.GetBool("SHOWN") && stage.shownObjectCanvasGroup.alpha == 1f ? stage.shownItemPanel.shownItemImage.sprite.name : "") + "|"
-                + (stage.cutInRight.cutInAnimator.GetBool("VISIBLE") ? stage.cutInRight.cutInActorSprite.sprite.name : "");
+                + (stage.cutInRight.cutInAnimator.GetBool("VISIBLE") ? stage.cutInRight.cutInActorSprite.sprite.name : "") + "|"
+                + (stage.fullscreenImageLayoutGroup.alpha == 1f ? stage.fullscreenImage.sprite.name : "") + "|"
+                + (stage.dialogueEffectOverlayCanvasGroup.alpha == 1f ? stage.dialogueEffects.effectsHolderTransform.GetChild(0).name : "");
             if (stage.CurrentDialogueBox.IsWaiting && !shown.Contains(line)) shown.Add(line);
             if (advance.IsPressed()) advance.Release(); else advance.Press();
             return !MainMenu.Instance().GetIsPlayingDialogue();
         }, 3000);
         advance.Release();
-        Assert.Equal(new[] { "That is the gate to your next trial.|CG_HEAVEN_GATE||", "Take this key.||GATE_KEY|", "Don't lose it.|||RED_HAPPY", "Go.|||" }, shown);
+        Assert.Equal(new[] { "That is the gate to your next trial.|CG_HEAVEN_GATE||||", "Take this key.||GATE_KEY|||", "Don't lose it.|||RED_HAPPY||",
+            "Go.||||CG_HEAVEN_FULL|FX_PETALS(Clone)", "I'll be waiting.|||||" }, shown);
         Assert.False(stage.cutInLeft.cutInAnimator.GetBool("VISIBLE"));
     }
 

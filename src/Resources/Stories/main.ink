@@ -42,7 +42,12 @@ RED: Take this key. # loc: RED_KEY_002
 # cutin: RED, HAPPY
 RED: Don't lose it. # loc: RED_KEY_003
 # cutin: off
+# fullscreen: CG_HEAVEN_FULL
+# effect: FX_PETALS
 MIKEY: Go. # loc: RED_KEY_004
+# fullscreen: off
+# effect: off
+RED: I'll be waiting. # loc: RED_KEY_005
 -> END
 
 === mission12_normal_end_epilogue ===

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 
-// The story's assets: its actors, its dialogue stories, the locations scenes play in, and the mini CGs and
-// items its conversations show.
+// The story's assets: its actors, its dialogue stories, the locations scenes play in, and the mini CGs,
+// items, fullscreen images and effects its conversations show.
 public class DialogueData : ScriptableObject
 {
     [System.Serializable]
@@ -17,6 +17,8 @@ public class DialogueData : ScriptableObject
     public List<LocationData> locationData = new List<LocationData>();
     public List<MiniCGData> miniCGData = new List<MiniCGData>();
     public List<ItemData> itemData = new List<ItemData>();
+    public List<FullscreenImageData> fullscreenImageData = new List<FullscreenImageData>();
+    public List<DialogueEffectData> dialogueEffectData = new List<DialogueEffectData>();
 
     private Dictionary<string, ActorData> _actors;
 
@@ -67,10 +69,21 @@ public class DialogueData : ScriptableObject
     {
         return itemData.Find(item => item != null && item.id == itemID);
     }
+
+    public FullscreenImageData GetFullscreenImage(string imageID)
+    {
+        return fullscreenImageData.Find(image => image != null && image.imageID == imageID);
+    }
+
+    public DialogueEffectData GetEffect(string effectID)
+    {
+        return dialogueEffectData.Find(effect => effect != null && effect.effectID == effectID);
+    }
 }
 
 // A visual effect a dialogue scene can show behind the text.
 public class DialogueEffectData : ScriptableObject
 {
+    public string effectID;
     public GameObject effectObject;
 }

@@ -125,7 +125,7 @@ public class MenuScreenDialogue : MenuScreen
     }
 
     // Tags: "loc: KEY", "actors: L, L2, R, R2", "emotion: ACTOR, EMOTION", "cutin: ACTOR, EMOTION|off", "gift: ACTOR",
-    // "minicg: ID|off", "item: ID|off", "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
+    // "minicg: ID|off", "item: ID|off", "fullscreen: ID|off", "effect: ID|off", "box: ID", "memory: on|off", "cutscene: on|off", "fadein", "fadeout".
     private IEnumerator ApplyTag(string tag, Action<string> setLocKey)
     {
         int colon = tag.IndexOf(':');
@@ -177,6 +177,28 @@ public class MenuScreenDialogue : MenuScreen
                 else if (item != null)
                 {
                     yield return StartCoroutine(_stage.ShowItem(item));
+                }
+                break;
+            case "fullscreen":
+                FullscreenImageData image = Singleton<Game>.Instance.GetDialogueData().GetFullscreenImage(value);
+                if (!on)
+                {
+                    _stage.HideFullscreenImage();
+                }
+                else if (image != null)
+                {
+                    yield return StartCoroutine(_stage.FadeInFullscreenImage(TorvaBexEasing.EaseType.Linear, image));
+                }
+                break;
+            case "effect":
+                DialogueEffectData effect = Singleton<Game>.Instance.GetDialogueData().GetEffect(value);
+                if (!on)
+                {
+                    _stage.HideEffect();
+                }
+                else if (effect != null)
+                {
+                    _stage.ShowEffect(effect);
                 }
                 break;
             case "gift":
@@ -231,6 +253,8 @@ public class MenuScreenDialogue : MenuScreen
         _stage.ClearChoiceButtons();
         _stage.ClearDialogue(false);
         _stage.ClearFullscreenFades();
+        _stage.HideFullscreenImage();
+        _stage.HideEffect();
         _stage.ClearCutIns(false);
         _stage.miniCGPanel.HideMiniCG(false);
         _stage.shownItemPanel.HideItem(false);
