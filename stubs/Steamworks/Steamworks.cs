@@ -373,11 +373,6 @@ namespace Steamworks
             ResetUsers();
         }
 
-        public static string GetPersonaName()
-        {
-            return GetFriendPersonaName(SteamUser.GetSteamID());
-        }
-
         public static string GetFriendPersonaName(CSteamID steamIDFriend)
         {
             return _names.TryGetValue(steamIDFriend, out string name) ? name : "[unknown]";

@@ -28,15 +28,6 @@ namespace UnityEngine
         public static bool isPlaying => true;
 
         public static int targetFrameRate { get; set; } = -1;
-
-        public static void Quit()
-        {
-            if (!EngineLoop.QuitRequested)
-            {
-                EngineLoop.QuitRequested = true;
-                EngineLoop.SendToAll("OnApplicationQuit", null);
-            }
-        }
     }
 
     public static class Debug

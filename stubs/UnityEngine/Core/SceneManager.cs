@@ -45,8 +45,6 @@ namespace UnityEngine.SceneManagement
 
         public bool IsValid() => Data != null && Data.isLoaded;
 
-        public int rootCount => GetRootGameObjects().Length;
-
         public GameObject[] GetRootGameObjects()
         {
             SceneData data = Data;

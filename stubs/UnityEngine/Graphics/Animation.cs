@@ -15,11 +15,6 @@ namespace UnityEngine
 
     public class AnimationEvent
     {
-        public string functionName;
-        public float floatParameter;
-        public int intParameter;
-        public string stringParameter;
-        public Object objectReferenceParameter;
         public float time;
     }
 
@@ -92,8 +87,6 @@ namespace UnityEngine
         }
         public void SetFloat(string name, float value) => _floats[name] = value;
         public float GetFloat(string name) => _floats.TryGetValue(name, out float value) ? value : 0f;
-        public void SetInteger(string name, int value) => _ints[name] = value;
-        public int GetInteger(string name) => _ints.TryGetValue(name, out int value) ? value : 0;
 
         public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
         {
@@ -172,9 +165,7 @@ namespace UnityEngine
         }
 
         public void SetIKPosition(AvatarIKGoal goal, Vector3 goalPosition) => _ikPositions[goal] = goalPosition;
-        public Vector3 GetIKPosition(AvatarIKGoal goal) => _ikPositions.TryGetValue(goal, out Vector3 value) ? value : Vector3.zero;
         public void SetIKPositionWeight(AvatarIKGoal goal, float value) => _ikWeights[goal] = value;
-        public float GetIKPositionWeight(AvatarIKGoal goal) => _ikWeights.TryGetValue(goal, out float value) ? value : 0f;
         public void SetLookAtPosition(Vector3 lookAtPosition) => _lookAtPosition = lookAtPosition;
         public void SetLookAtWeight(float weight) => _lookAtWeight = weight;
     }

@@ -37,7 +37,6 @@ namespace UnityEngine
         private float _startOffset;
         private float _startStamp;
         private float _pausedAt;
-        private float _oneShotsEnd;
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
@@ -79,10 +78,6 @@ namespace UnityEngine
         {
             get
             {
-                if (Now < _oneShotsEnd && !_paused)
-                {
-                    return true;
-                }
                 if (!_playing || _paused)
                 {
                     return false;
@@ -114,7 +109,6 @@ namespace UnityEngine
             _playing = false;
             _paused = false;
             _startOffset = 0f;
-            _oneShotsEnd = 0f;
         }
 
         public void Pause()
@@ -132,16 +126,7 @@ namespace UnityEngine
             {
                 float pausedFor = Now - _pausedAt;
                 _startStamp += pausedFor;
-                _oneShotsEnd += pausedFor;
                 _paused = false;
-            }
-        }
-
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
-        {
-            if (clip != null && clip.length > 0f)
-            {
-                _oneShotsEnd = Mathf.Max(_oneShotsEnd, Now + clip.length / Mathf.Max(pitch, 0.01f));
             }
         }
     }
@@ -173,8 +158,6 @@ namespace UnityEngine.Audio
         }
 
         public bool GetFloat(string name, out float value) => _parameters.TryGetValue(name, out value);
-
-        public bool ClearFloat(string name) => _parameters.Remove(name);
     }
 
     public class AudioMixerSnapshot : Object

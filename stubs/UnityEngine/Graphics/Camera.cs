@@ -16,8 +16,6 @@ namespace UnityEngine
 
         public int scaledPixelWidth => (int)(rect.width * Screen.width);
         public int scaledPixelHeight => (int)(rect.height * Screen.height);
-        public int pixelWidth => scaledPixelWidth;
-        public int pixelHeight => scaledPixelHeight;
         public float aspect => scaledPixelHeight > 0 ? (float)scaledPixelWidth / scaledPixelHeight : 1f;
 
         public static Camera main
@@ -77,16 +75,6 @@ namespace UnityEngine
             return new Vector3((position.x - r.x * Screen.width) / Mathf.Max(1, scaledPixelWidth),
                 (position.y - r.y * Screen.height) / Mathf.Max(1, scaledPixelHeight), position.z);
         }
-
-        public Vector3 WorldToScreenPoint(Vector3 position)
-        {
-            Vector3 v = WorldToViewportPoint(position);
-            Rect r = rect;
-            return new Vector3(r.x * Screen.width + v.x * scaledPixelWidth, r.y * Screen.height + v.y * scaledPixelHeight, v.z);
-        }
-
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewport(position));
-        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewport(position));
 
         internal bool IsInView(Vector3 center, float radius)
         {
@@ -160,19 +148,6 @@ namespace UnityEngine
         }
 
         public bool IsVisible(int index) => _visible[index];
-
-        public int GetDistance(int index)
-        {
-            float distance = Vector3.Distance(_referencePoint, _spheres[index].position) - _spheres[index].radius;
-            for (int i = 0; i < _distances.Length; i++)
-            {
-                if (distance <= _distances[i])
-                {
-                    return i;
-                }
-            }
-            return _distances.Length;
-        }
 
         private void Refresh(bool notify)
         {

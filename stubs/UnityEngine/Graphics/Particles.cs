@@ -29,7 +29,6 @@ namespace UnityEngine
 
             public bool loop { get => _system._loop; set => _system._loop = value; }
             public float duration { get => _system._duration; set => _system._duration = value; }
-            public float startLifetime { get => _system._startLifetime; set => _system._startLifetime = value; }
             public Color startColor { get => _system._startColor; set => _system._startColor = value; }
         }
 
@@ -52,7 +51,6 @@ namespace UnityEngine
 
         public bool isPlaying => _playing && !_paused && (_loop || time < _duration);
         public bool isPaused => _playing && _paused;
-        public bool isStopped => !isPlaying && !isPaused;
 
         public int particleCount
         {

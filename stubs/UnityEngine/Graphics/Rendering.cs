@@ -47,7 +47,6 @@ namespace UnityEngine
         }
 
         public static void SetGlobalInt(string name, int value) => _globalInts[PropertyToID(name)] = value;
-        public static int GetGlobalInt(string name) => _globalInts.TryGetValue(PropertyToID(name), out int value) ? value : 0;
     }
 
     public class Material : Object
@@ -98,8 +97,6 @@ namespace UnityEngine
     public class MaterialPropertyBlock
     {
         internal readonly PropertyStore Properties = new PropertyStore();
-
-        public bool isEmpty => Properties.Floats.Count + Properties.Colors.Count + Properties.Textures.Count == 0;
 
         public void Clear() => Properties.Clear();
         public void SetFloat(int nameID, float value) => Properties.Floats[nameID] = value;
@@ -224,7 +221,6 @@ namespace UnityEngine
         private readonly Dictionary<int, float> _blendShapeWeights = new Dictionary<int, float>();
 
         public void SetBlendShapeWeight(int index, float value) => _blendShapeWeights[index] = value;
-        public float GetBlendShapeWeight(int index) => _blendShapeWeights.TryGetValue(index, out float value) ? value : 0f;
     }
 
     public class SpriteRenderer : Renderer
@@ -361,8 +357,6 @@ namespace UnityEngine
     public class LODGroup : Component
     {
         private LOD[] _lods = new LOD[0];
-
-        public int lodCount => _lods.Length;
 
         public LOD[] GetLODs() => (LOD[])_lods.Clone();
         public void SetLODs(LOD[] lods) => _lods = (LOD[])lods.Clone();

@@ -36,12 +36,6 @@ namespace UnityEngine
         public static int height { get; private set; } = 1080;
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
-        public static bool fullScreen
-        {
-            get => fullScreenMode != FullScreenMode.Windowed;
-            set => fullScreenMode = value ? FullScreenMode.FullScreenWindow : FullScreenMode.Windowed;
-        }
-
         public static Resolution[] resolutions => (Resolution[])_resolutions.Clone();
 
         public static Resolution currentResolution => new Resolution { width = width, height = height, refreshRate = 60 };

@@ -103,11 +103,6 @@ namespace UnityEngine.InputSystem
                 return action != null ? action.ReadValue<TValue>() : default;
             }
 
-            public bool ReadValueAsButton()
-            {
-                return action != null && action.IsPressed();
-            }
-
             public object ReadValueAsObject()
             {
                 return action?.ReadValueAsObject();
@@ -457,7 +452,6 @@ namespace UnityEngine.InputSystem
     {
         private readonly List<InputActionMap> _maps = new List<InputActionMap>();
 
-        public IReadOnlyList<InputActionMap> actionMaps => _maps;
         public IEnumerable<InputBinding> bindings => _maps.SelectMany(m => m.bindings);
         public bool enabled => _maps.Any(m => m.enabled);
 

@@ -74,10 +74,6 @@ namespace UnityEngine.InputSystem.Controls
 
         public ButtonControl(string name, InputDevice device) : base(name, device) { }
 
-        public bool isPressed => _pressed;
-        public bool wasPressedThisFrame => _pressedFrame == Time.frameCount;
-        public bool wasReleasedThisFrame => _releasedFrame == Time.frameCount;
-
         public float ReadValue()
         {
             return _pressed ? 1f : 0f;

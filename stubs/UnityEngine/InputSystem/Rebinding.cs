@@ -218,18 +218,6 @@ namespace UnityEngine.InputSystem
                 return this;
             }
 
-            public RebindingOperation WithExpectedControlType(string layoutName)
-            {
-                expectedControlType = layoutName;
-                return this;
-            }
-
-            public RebindingOperation WithControlsExcluding(string path)
-            {
-                _excluded.Add(path);
-                return this;
-            }
-
             public RebindingOperation WithControlsHavingToMatchPath(string path)
             {
                 _mustMatch.Add(path);
@@ -239,12 +227,6 @@ namespace UnityEngine.InputSystem
             public RebindingOperation WithCancelingThrough(string binding)
             {
                 _cancelPaths.Add(binding);
-                return this;
-            }
-
-            public RebindingOperation OnMatchWaitForAnother(float seconds)
-            {
-                matchWaitTime = seconds;
                 return this;
             }
 

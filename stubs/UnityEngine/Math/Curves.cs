@@ -131,8 +131,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask mask) => mask._mask;
         public static implicit operator LayerMask(int intVal) => new LayerMask { _mask = intVal };
 
-        public static string LayerToName(int layer) => layer >= 0 && layer < 32 ? _names[layer] ?? "" : "";
-
         public static int NameToLayer(string layerName) => Array.IndexOf(_names, layerName);
 
         public static int GetMask(params string[] layerNames)

@@ -90,89 +90,12 @@ namespace UnityEngine
             return r;
         }
 
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 v = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            return w != 0f && w != 1f ? v / w : v;
-        }
-
         public Vector3 MultiplyPoint3x4(Vector3 p)
         {
             return new Vector3(
                 m00 * p.x + m01 * p.y + m02 * p.z + m03,
                 m10 * p.x + m11 * p.y + m12 * p.z + m13,
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
-        }
-
-        public Vector3 MultiplyVector(Vector3 v)
-        {
-            return new Vector3(
-                m00 * v.x + m01 * v.y + m02 * v.z,
-                m10 * v.x + m11 * v.y + m12 * v.z,
-                m20 * v.x + m21 * v.y + m22 * v.z);
-        }
-
-        public Matrix4x4 inverse
-        {
-            get
-            {
-                double[,] a = new double[4, 8];
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++)
-                    {
-                        a[i, j] = this[i, j];
-                    }
-                    a[i, 4 + i] = 1.0;
-                }
-                for (int col = 0; col < 4; col++)
-                {
-                    int pivot = col;
-                    for (int i = col + 1; i < 4; i++)
-                    {
-                        if (Math.Abs(a[i, col]) > Math.Abs(a[pivot, col]))
-                        {
-                            pivot = i;
-                        }
-                    }
-                    if (Math.Abs(a[pivot, col]) < 1e-12)
-                    {
-                        return new Matrix4x4();
-                    }
-                    for (int j = 0; j < 8; j++)
-                    {
-                        double t = a[col, j];
-                        a[col, j] = a[pivot, j];
-                        a[pivot, j] = t;
-                    }
-                    double d = a[col, col];
-                    for (int j = 0; j < 8; j++)
-                    {
-                        a[col, j] /= d;
-                    }
-                    for (int i = 0; i < 4; i++)
-                    {
-                        if (i != col && a[i, col] != 0.0)
-                        {
-                            double f = a[i, col];
-                            for (int j = 0; j < 8; j++)
-                            {
-                                a[i, j] -= f * a[col, j];
-                            }
-                        }
-                    }
-                }
-                Matrix4x4 r = new Matrix4x4();
-                for (int i = 0; i < 4; i++)
-                {
-                    for (int j = 0; j < 4; j++)
-                    {
-                        r[i, j] = (float)a[i, 4 + j];
-                    }
-                }
-                return r;
-            }
         }
     }
 

@@ -33,7 +33,6 @@ namespace UnityEngine
         public Rigidbody rigidbody => collider.attachedRigidbody;
         public Vector3 relativeVelocity { get; }
         public ContactPoint[] contacts => (ContactPoint[])_contacts.Clone();
-        public int contactCount => _contacts.Length;
         public ContactPoint GetContact(int index) => _contacts[index];
     }
 

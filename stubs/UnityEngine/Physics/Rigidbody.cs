@@ -107,7 +107,6 @@ namespace UnityEngine
 
     public class Joint : Component
     {
-        public Rigidbody connectedBody;
     }
 
     public class FixedJoint : Joint

@@ -66,13 +66,11 @@ namespace UnityEngine.EventSystems
 
     public abstract class BaseRaycaster : UIBehaviour { }
 
-    // Input modules are not modelled: the host or a test moves and submits through SendMove/SendSubmit.
+    // Input modules are not modelled: the host or a test selects and clicks directly.
     public class EventSystem : UIBehaviour
     {
         private static readonly List<EventSystem> _systems = new List<EventSystem>();
 
-        [SerializeField] private GameObject m_FirstSelected;
-        [SerializeField] private bool m_sendNavigationEvents = true;
         private GameObject _currentSelected;
         private bool _selecting;
 
@@ -89,18 +87,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        public GameObject firstSelectedGameObject
-        {
-            get { return m_FirstSelected; }
-            set { m_FirstSelected = value; }
-        }
-
-        public bool sendNavigationEvents
-        {
-            get { return m_sendNavigationEvents; }
-            set { m_sendNavigationEvents = value; }
-        }
-
         public GameObject currentSelectedGameObject => _currentSelected;
 
         public bool alreadySelecting => _selecting;
@@ -108,10 +94,6 @@ namespace UnityEngine.EventSystems
         private void OnEnable()
         {
             current = this;
-            if (_currentSelected == null && m_FirstSelected != null)
-            {
-                SetSelectedGameObject(m_FirstSelected);
-            }
         }
 
         private void OnDisable()
@@ -149,26 +131,6 @@ namespace UnityEngine.EventSystems
             }
         }
 
-        // Stand-in-only: a navigation move as the input module would send it to the selected object.
-        public void SendMove(MoveDirection direction)
-        {
-            if (!m_sendNavigationEvents)
-            {
-                return;
-            }
-            AxisEventData data = new AxisEventData(this) { moveDir = direction };
-            Execute<IMoveHandler>(_currentSelected, h => h.OnMove(data));
-        }
-
-        // Stand-in-only: a submit as the input module would send it to the selected object.
-        public void SendSubmit()
-        {
-            if (m_sendNavigationEvents)
-            {
-                BaseEventData data = new BaseEventData(this);
-                Execute<ISubmitHandler>(_currentSelected, h => h.OnSubmit(data));
-            }
-        }
 
         public static bool Execute<T>(GameObject target, Action<T> handler) where T : class, IEventSystemHandler
         {

@@ -46,11 +46,6 @@ namespace UnityEngine.Events
             all.AddRange(_listeners);
             return all.ToArray();
         }
-
-        public void RemoveAllListeners()
-        {
-            _listeners.Clear();
-        }
     }
 
     [Serializable]

@@ -65,7 +65,6 @@ namespace UnityEngine.UI
     {
         [SerializeField] private Sprite m_Sprite;
         [SerializeField] private bool m_PreserveAspect;
-        [SerializeField] private float m_FillAmount = 1f;
 
         public Sprite sprite
         {
@@ -77,12 +76,6 @@ namespace UnityEngine.UI
         {
             get { return m_PreserveAspect; }
             set { m_PreserveAspect = value; }
-        }
-
-        public float fillAmount
-        {
-            get { return m_FillAmount; }
-            set { m_FillAmount = Mathf.Clamp01(value); }
         }
     }
 

@@ -43,7 +43,6 @@ namespace UnityEngine.UI
         }
 
         public Mode mode { get; set; }
-        public bool wrapAround { get; set; }
         public Selectable selectOnUp { get; set; }
         public Selectable selectOnDown { get; set; }
         public Selectable selectOnLeft { get; set; }
@@ -96,12 +95,6 @@ namespace UnityEngine.UI
         {
             get { return m_Colors; }
             set { m_Colors = value; OnSetProperty(); }
-        }
-
-        public Graphic targetGraphic
-        {
-            get { return m_TargetGraphic; }
-            set { m_TargetGraphic = value; OnSetProperty(); }
         }
 
         public Image image
@@ -532,12 +525,6 @@ namespace UnityEngine.UI
         {
             get { return _normalizedPosition; }
             set { _normalizedPosition = value; }
-        }
-
-        public float horizontalNormalizedPosition
-        {
-            get { return _normalizedPosition.x; }
-            set { _normalizedPosition = new Vector2(value, _normalizedPosition.y); }
         }
 
         public float verticalNormalizedPosition
