@@ -1,4 +1,6 @@
+using System.IO;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 public class StartTests
@@ -19,5 +21,26 @@ public class StartTests
         Assert.True(Singleton<Game>.Instance.Initialized);
         Assert.Equal(MainMenu.State.Title, MainMenu.Instance().GetCurrentState());
         Assert.True(title.continueGameButton.activeSelf);
+    }
+
+    [Fact]
+    public void NewGamePlaysTheFirstConversationIntoStagingAndQuittingThereSaves()
+    {
+        string data = GameHarness.NewDataFolder();
+        GameHarness.Boot(data);
+        MainMenu.Instance()._screenTitle.newGameButton.GetComponent<Button>().onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
+        Assert.Equal(3, StoryTests.AdvanceToEnd().Count);
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging, 600);
+        Assert.Equal("TUT_MOVEMENT", Singleton<Game>.Instance.GetCurrentLevel().levelID);
+        foreach (string file in Directory.GetFiles(data, "*.dat", SearchOption.AllDirectories)) File.Delete(file);
+
+        Application.Quit();
+        Assert.True(EngineLoop.QuitRequested);
+        GameHarness.Boot(data);
+        Assert.True(MainMenu.Instance()._screenTitle.continueGameButton.activeSelf);
+
+        MainMenu.Instance()._screenTitle.quitButton.GetComponent<Button>().onClick.Invoke();
+        Assert.True(EngineLoop.QuitRequested);
     }
 }

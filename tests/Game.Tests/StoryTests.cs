@@ -13,7 +13,7 @@ public class StoryTests
 
     // Presses the advance button every other frame until the dialogue ends, collecting each line shown
     // with its speaker's name, and clicks the given choice's button when choices are offered.
-    static List<string> AdvanceToEnd(int choice = 0, int maxFrames = 3000)
+    internal static List<string> AdvanceToEnd(int choice = 0, int maxFrames = 3000)
     {
         MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
         List<string> lines = new List<string>();

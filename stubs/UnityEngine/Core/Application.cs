@@ -28,6 +28,16 @@ namespace UnityEngine
         public static bool isPlaying => true;
 
         public static int targetFrameRate { get; set; } = -1;
+
+        // As Unity before it closes: the live behaviours get OnApplicationQuit once; the host ends its frames.
+        public static void Quit()
+        {
+            if (!EngineLoop.QuitRequested)
+            {
+                EngineLoop.QuitRequested = true;
+                EngineLoop.SendToAll("OnApplicationQuit", null);
+            }
+        }
     }
 
     public static class Debug
