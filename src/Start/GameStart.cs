@@ -82,13 +82,27 @@ public static partial class GameStart
     }
 
     // The audio controllers, found by name: the master one, kept across scene loads with its parent, and
-    // the voice-over ones for everything, the hub and each mission.
+    // the voice-over ones for everything, the hub and each mission; with the items they held: each level's
+    // music and ambience, and the voice-over of the shipped lines.
     static void BuildAudio()
     {
         GameObject controllers = new GameObject("AudioControllers");
         Child(controllers.transform, "AudioController", typeof(AudioController));
+        GameData gameData = Singleton<Game>.Instance.GetGameData();
+        foreach (LevelData level in gameData.GetLevelData().Concat(gameData.unlistedLevels))
+        {
+            AudioController.AddAudioItem(level.music, "MUSIC", 120f, true);
+            if (level.ambience != "")
+            {
+                AudioController.AddAudioItem(level.ambience, "AMBIENCE", 120f, true);
+            }
+        }
+        foreach (string line in new[] { "M1_INTRO_001", "M1_INTRO_002", "M1_INTRO_003", "M1_DEBRIEF_001", "M1_DEBRIEF_002", "M1_DEBRIEF_003", "M1_DEBRIEF_004", "M1_DEBRIEF_005" })
+        {
+            AudioController.AddAudioItem("VO_" + line, "VO", 3f, false);
+        }
         List<string> ids = new List<string> { "Global", "Hub" };
-        foreach (CampaignData campaign in Singleton<Game>.Instance.GetGameData().campaigns)
+        foreach (CampaignData campaign in gameData.campaigns)
         {
             ids.AddRange(campaign.missionData.ConvertAll(mission => mission.missionID));
         }

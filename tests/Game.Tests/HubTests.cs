@@ -115,6 +115,8 @@ public class HubTests
         Game game = Singleton<Game>.Instance;
         LevelData level = game.GetGameData().GetLevelData("GRID_PORT");
         level.isSidequest = true;
+        level.isFinalLevel = false;
+        level.conversationAfterLevel = "";
         level.sidequestGiver = game.GetDialogueData().GetActor(actorID);
         level.sidequestGiver.relationshipData.relationshipRewards.Add(new RelationshipReward { reward = RelationshipReward.RewardType.Sidequest, rewardSidequest = level });
         return level;

@@ -192,6 +192,7 @@ public class MenusTests
     {
         BootToCampaigns(farthestMission);
         Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").preventsPlayerFromQuitting = preventsQuitting;
+        Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isFinalLevel = false;
         PlaceFloor("GRID_PORT");
         Singleton<Game>.Instance.PlayLevel("GRID_PORT", false);
         IntoPlay();
@@ -211,6 +212,7 @@ public class MenusTests
     public void QuittingLeadsToTheHubOrTheLastLevelList(int farthestMission, string levelID, string fromMissionList, string button, MainMenu.State expected)
     {
         BootAndPlay(farthestMission, levelID, fromMissionList);
+        Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isFinalLevel = false;
         Tap(GameInput.GameActions.Pause);
         GameObject quit = Shown(button == "hub" ? Menu._screenPause._buttonReturnToHub : Menu._screenPause._buttonArchive);
         quit.GetComponent<Button>().onClick.Invoke();
@@ -239,21 +241,11 @@ public class MenusTests
         advance.Release();
     }
 
-    static HubAction Action(string id, HubAction.ActionType type)
-    {
-        return new HubAction { ID = id, actionType = type, conditions = new HubActionConditions[0] };
-    }
-
     [Fact]
     public void AMissionsEndingHandsOnThroughTheOutroCardToTheNextEpisode()
     {
         BootToCampaigns(-1);
         Game game = Singleton<Game>.Instance;
-        game.GetGameData().GetLevelData("TUT_SHOOTINGRANGE").conversationAfterLevel = "main.M1_DEBRIEF";
-        game.GetGameData().GetMission("M_MISSION2").hubContentData.actionPlaylist.actionPlaylist = new[]
-        {
-            Action("A_TITLE", HubAction.ActionType.ShowTitleCard), Action("A_COUNTDOWN", HubAction.ActionType.ShowCountdown)
-        };
         GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").UpdateTimeMicroseconds(20_000_000);
         game.AcceptCurrentMission();
         PlaceFloor("TUT_SHOOTINGRANGE");
@@ -289,7 +281,6 @@ public class MenusTests
     {
         BootToCampaigns(-1);
         Game game = Singleton<Game>.Instance;
-        game.GetGameData().GetLevelData("TUT_SHOOTINGRANGE").conversationAfterLevel = "main.M1_DEBRIEF";
         GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").UpdateTimeMicroseconds(20_000_000);
         GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").SetHasCompletedConversationAfter(!endingPending);
         game.AcceptCurrentMission();

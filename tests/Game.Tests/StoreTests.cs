@@ -190,13 +190,13 @@ public class StoreTests
     {
         PlayGridPort();
         AudioMixer mixer = Resources.Load<AudioMixer>("AudioMixer_Master");
-        Assert.Equal("MUSIC_BEAUTIFULPEOPLE", AudioController.GetCurrentMusic().audioID);
+        Assert.Equal("MUSIC_GRID_PORT", AudioController.GetCurrentMusic().audioID);
         Tap(GameInput.GameActions.Pause);
         Assert.Equal(MainMenu.State.Pause, MainMenu.Instance().GetCurrentState());
         Assert.Equal("Pause", mixer.currentSnapshot.name);
         Tap(GameInput.GameActions.Pause);
         Assert.Equal("Default", mixer.currentSnapshot.name);
-        Assert.True(AudioController.IsPlaying("MUSIC_BEAUTIFULPEOPLE"));
+        Assert.True(AudioController.IsPlaying("MUSIC_GRID_PORT"));
 
         RM.mechController.Die();
         EngineLoop.Run(30);
@@ -210,6 +210,7 @@ public class StoreTests
         AudioObjectAmbience engine = null;
         PlayGridPort(() =>
         {
+            Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").ambience = "";
             region = new GameObject("AudioRegion").AddComponent<AudioRegion>();
             region.transform.position = new Vector3(0f, 0f, 60f);
             region.gameObject.AddComponent<BoxCollider>().size = new Vector3(10f, 10f, 10f);

@@ -54,3 +54,18 @@ RED: I'll be waiting. # loc: RED_KEY_005
 # actors: MIKEY, , RED
 MIKEY: It is over. Rest now. # loc: EPILOGUE_001
 -> END
+
+=== M2_END ===
+# actors: MIKEY, , RED
+MIKEY: The port is clear. That was the last trial. # loc: M2_END_001
+-> END
+
+=== HUB_RED ===
+# actors: , , RED
+RED: Every job waits in the archive. # loc: HUB_RED_001
+-> END
+
+=== memory_1 ===
+# actors: , , RED
+RED: I remember the first day I came here. # loc: MEMORY_1_001
+-> END

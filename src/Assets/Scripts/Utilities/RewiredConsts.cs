@@ -44,8 +44,8 @@ namespace RewiredConsts
             gameplay.AddAction(Action.LookHorizontal, InputActionType.Value, "<Mouse>/delta/x").AddBinding("<Gamepad>/rightStick/x");
             gameplay.AddAction(Action.LookVertical, InputActionType.Value, "<Mouse>/delta/y").AddBinding("<Gamepad>/rightStick/y");
             AddButton(gameplay, Action.Jump, "<Keyboard>/space", "<Gamepad>/buttonSouth");
-            AddButton(gameplay, Action.FireCard, "<Mouse>/leftButton", "<Gamepad>/rightTrigger");
-            AddButton(gameplay, Action.FireCardAlt, "<Mouse>/rightButton", "<Gamepad>/leftTrigger");
+            AddButton(gameplay, Action.FireCard, "<Mouse>/leftButton", "<Gamepad>/rightTrigger", "<Keyboard>/f");
+            AddButton(gameplay, Action.FireCardAlt, "<Mouse>/rightButton", "<Gamepad>/leftTrigger", "<Keyboard>/g");
             gameplay.AddAction(Action.SwapCard, InputActionType.Value, "<Mouse>/scroll/y").AddBinding("<Gamepad>/buttonNorth");
             AddButton(gameplay, Action.Restart, "<Keyboard>/r", "<Gamepad>/select");
             AddButton(gameplay, Action.Pause, "<Keyboard>/escape", "<Gamepad>/start");
