@@ -308,6 +308,24 @@ public class GhostsTests
         }
     }
 
+    // The first level's hint ghost plays the recording the game ships for it, its origin where the stretch starts.
+    [Fact]
+    public void TheFirstLevelsHintGhostPlaysItsShippedRecording()
+    {
+        string data = GameHarness.NewDataFolder();
+        GameHarness.Boot(data);
+        GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
+        GameDataManager.GetLevelStats("TUT_MOVEMENT")._insightXp = 3 * LevelStats.TRYS_PERLEVEL;
+        GameDataManager.saveData._seeHints = true;
+        GameDataManager.SaveGame();
+        PlayTests.PlayLevel(Place(GhostUtils.GhostType.LevelHint, GhostPlayback.Actor.White, new Vector2(1f, 2f)), "TUT_MOVEMENT", data);
+        GhostPlayback hint = Placed(GhostUtils.GhostType.LevelHint);
+        EngineLoop.Run(5);
+        Assert.True(hint.gameObject.activeSelf);
+        Assert.Equal(2f, hint.GetSave().frames[^1].time, 3);
+        Assert.InRange((Origin(hint).transform.position - new Vector3(0f, 0f, 7.5f)).magnitude, 0f, 0.01f);
+    }
+
     // An actor ghost waits at the start of its stretch until the player passes it, then runs its recording and vanishes.
     [Theory]
     [InlineData(GhostPlayback.Actor.Green)]

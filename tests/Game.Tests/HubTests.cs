@@ -92,6 +92,23 @@ public class HubTests
         Assert.Equal("TUT_MOVEMENT", game.GetGameData().GetCurrentStoryLevel());
     }
 
+    // The hub's archive offers the job archive, which opens the campaign's missions and from them a level list.
+    [Fact]
+    public void TheHubsArchiveOpensTheMissionsAndTheirLevels()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        HubContentLocationData archive = Singleton<Game>.Instance.GetGameData().GetCurrentCampaign().hubContentRepeating.LocationDict["LOC_ARCHIVE"];
+        MainMenu.Instance().EnterLocation(archive.location);
+        MenuButtonHubAction button = null;
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && button._button.interactable, 600);
+        button._button.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.Mission, MainMenu.Instance().GetCurrentState());
+        MainMenu.Instance().SelectMission("M_MISSION1");
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
+    }
+
     // Starts a level through the game's own setup with the content a level designer placed in its scene,
     // and plays past the staging screen as its play button does.
     static LevelData StartLevel(string levelID, System.Action place)

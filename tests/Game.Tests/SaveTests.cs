@@ -58,8 +58,10 @@ public class SaveTests
         Assert.True(GameDataManager.prefs.invertY);
     }
 
-    [Fact]
-    public void RebindingAKeyIsReadAndKeptAcrossBoots()
+    [Theory]
+    [InlineData(GameInput.GameActions.Jump, "Space", 0)]
+    [InlineData(GameInput.GameActions.FireCard, "F", 2)]
+    public void RebindingAKeyIsReadAndKeptAcrossBoots(GameInput.GameActions action, string before, int keyboardBinding)
     {
         string data = GameHarness.NewDataFolder();
         GameHarness.Boot(data);
@@ -68,21 +70,33 @@ public class SaveTests
         EngineLoop.Run(3);
         MenuScreenOptionsRebind rebind = MainMenu.Instance()._screenOptionsRebind;
         Assert.Equal(MainMenu.State.OptionsRebind, MainMenu.Instance().GetCurrentState());
-        RebindAction jump = rebind.ControlMapper.KeyboardLabelColumn.GetComponentsInChildren<RebindAction>().Single(r => r.name == "Jump");
-        Assert.Equal("Space", jump.bindingText.text);
+        RebindAction jump = rebind.ControlMapper.KeyboardLabelColumn.GetComponentsInChildren<RebindAction>().Single(r => r.name == action.ToString());
+        Assert.Equal(before, jump.bindingText.text);
 
         jump.GetComponent<Button>().onClick.Invoke();
         Assert.True(rebind.ControlMapper.IsRebindPopupOpen);
         Assert.True(InputActionRebindingExtensions.RebindingOperation.current.HandControl("<Keyboard>/k"));
         Assert.False(rebind.ControlMapper.IsRebindPopupOpen);
         Assert.Equal("K", jump.bindingText.text);
-        Assert.Equal("K", Singleton<GameInput>.Instance.GetKey(GameInput.GameActions.Jump, 20));
+        Assert.Equal("K", Singleton<GameInput>.Instance.GetKey(action, 20, keyboardBinding));
         rebind.transform.Find("CloseButton").GetComponent<Button>().onClick.Invoke();
         Assert.Equal(MainMenu.State.Options, MainMenu.Instance().GetCurrentState());
         Assert.Contains("<Keyboard>/k", File.ReadAllText(SaveFile(data, "prefs.dat")));
 
         GameHarness.Boot(data);
-        Assert.Equal("K", Singleton<GameInput>.Instance.GetKey(GameInput.GameActions.Jump, 20));
+        Assert.Equal("K", Singleton<GameInput>.Instance.GetKey(action, 20, keyboardBinding));
+    }
+
+    // The Video tab builds every setting it lists, the frame caps worded from their term.
+    [Fact]
+    public void TheVideoTabBuildsAllItsSettings()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        OptionsMenuTabManager options = OpenOptions(MainMenu.Instance()._screenTitle);
+        options.OnRightTabButton();
+        EngineLoop.Run(3);
+        Assert.Equal(8, Items<ToggleUIPrefab>(options, 1).Length + Items<StringListSelectorPrefab>(options, 1).Length);
+        Assert.Contains(Items<StringListSelectorPrefab>(options, 1), s => s.GetCurrentSelectionString().EndsWith(" FPS") || s.GetCurrentSelectionString() == "Unlimited");
     }
 
     [Fact]

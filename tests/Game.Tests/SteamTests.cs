@@ -241,7 +241,7 @@ public class SteamTests
         Achievements.SyncFistsAchievement();
         Achievements.SyncBossKill(0);
         EngineLoop.Run(3);
-        Assert.False(Achieved("VENDOR") || Achieved("FIST") || Achieved("BOSS_CLOCKTOWER"));
+        Assert.False(Achieved("VENDOR") || Achieved("FIST") || Achieved("BOSS_CLOCKTOWER") || Achieved("GIFT_COLLECT_ALL"));
         SteamUserStats.GetStat("VENDING_MACHINE_USES", out int uses);
         Assert.Equal(data.GetVendingMachineUseRequirement() - 1, uses);
 

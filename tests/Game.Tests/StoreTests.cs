@@ -98,6 +98,36 @@ public class StoreTests
         Assert.Equal(1, GameDataManager.saveData.playerAchievementData.vendingMachineUses);
     }
 
+    // The deluxe vendor, shot, takes the player's cards as payment, each shown flying into its slot, and curses the deck.
+    [Fact]
+    public void DeluxeVendorTakesTheCardsAndCursesTheDeck()
+    {
+        CardVendorDeluxe vendor = null;
+        PlayGridPort(() =>
+        {
+            vendor = new GameObject("CardVendorDeluxe").AddComponent<CardVendorDeluxe>();
+            vendor.transform.position = new Vector3(0f, 0f, 8f);
+            vendor.gameObject.AddComponent<BoxCollider>();
+            vendor._bodyRenderer = new GameObject("Body").AddComponent<MeshRenderer>();
+            vendor._bodyRenderer.transform.SetParent(vendor.transform, false);
+            vendor._bodyRenderer.sharedMaterials = new[] { new Material(), new Material(), new Material() };
+            new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(vendor._bodyRenderer.transform, false);
+            vendor._uiCard = Utils.CreateObjectFromResources("UICard", "VendorCard").GetComponent<UICard>();
+            vendor.hand = new[] { Singleton<Game>.Instance.GetGameData().GetCard("MACHINEGUN") };
+            vendor.slot = new GameObject("Slot");
+            vendor.stock = 1;
+            GameStart.Wire(vendor.gameObject);
+        });
+        RM.mechController.OnPickupCard(Singleton<Game>.Instance.GetGameData().GetCard("PISTOL"));
+        int cards = RM.mechController.GetCurrentDeck().Count + RM.mechController.GetCurrentHand().Count;
+        Assert.True(cards > 0);
+
+        vendor.OnHit(vendor.transform.position, 1);
+        Assert.True(AudioController.IsPlaying("PLAYER_CURSE"));
+        Assert.Equal(cards, Object.FindObjectsOfType<UICard>().Count(c => c.name.StartsWith("VendorPay_")));
+        Assert.DoesNotContain(RM.mechController.GetCurrentHand(), c => c.data.cardID == "PISTOL");
+    }
+
     [Fact]
     public void CreditsScrollTheirEntriesAndHandBackToTheTitle()
     {

@@ -49,6 +49,7 @@ public class StoryTests
         GameHarness.RunUntil(() => stage.CurrentDialogueBox.IsWaiting, 600);
         Assert.Equal(new[] { "MIKEY", "", "RED", "" }, stage.GetActorIDs());
         Assert.Equal("MIKEY", stage.GetActiveActorID());
+        Assert.True(ClockStone.AudioController.IsPlaying("VO_M1_INTRO_001"));
         List<string> lines = AdvanceToEnd();
         Assert.Equal(new[] { "Mikey|You made it. Welcome to Heaven.", "Red|Don't get comfortable. Your trial starts now.", "Mikey|Clear the demons and reach the goal. Faster is better." }, lines);
         GameHarness.RunUntil(() => GameDataManager.GetLevelStats("TUT_MOVEMENT").HasCompletedConversationBefore(), 10);
