@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using Newtonsoft.Json.Linq;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
@@ -99,9 +100,9 @@ public static partial class GameStart
                 AudioController.AddAudioItem(level.ambience, "AMBIENCE", 120f, true);
             }
         }
-        foreach (string line in new[] { "M1_INTRO_001", "M1_INTRO_002", "M1_INTRO_003", "M1_DEBRIEF_001", "M1_DEBRIEF_002", "M1_DEBRIEF_003", "M1_DEBRIEF_004", "M1_DEBRIEF_005" })
+        foreach (JToken voiceover in JObject.Parse(Resources.Load<TextAsset>("I2Languages").text)["Voiceover"].Values())
         {
-            AudioController.AddAudioItem("VO_" + line, "VO", 3f, false);
+            AudioController.AddAudioItem((string)voiceover, "VO", 3f, false);
         }
         List<string> ids = new List<string> { "Global", "Hub" };
         foreach (CampaignData campaign in gameData.campaigns)
