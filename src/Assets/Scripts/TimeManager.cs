@@ -1,5 +1,5 @@
 // The game's clock control (RM.time): moves Time.timeScale to a target, instantly or over a short
-// unscaled moment, and holds it at zero while paused or during a brief hit stun.
+// unscaled moment, and holds it at zero while paused (until the next instant change) or during a brief hit stun.
 using UnityEngine;
 
 public class TimeManager : MonoBehaviour
@@ -43,6 +43,7 @@ public class TimeManager : MonoBehaviour
         if (instant)
         {
             _currentTimescale = target;
+            _paused = false;
         }
         Apply();
     }

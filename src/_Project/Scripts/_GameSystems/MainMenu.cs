@@ -554,7 +554,7 @@ public class MainMenu : MonoBehaviour
                 _screenLocation.OnConversationStart();
             }
         }
-        SetState(State.Dialogue, false, false, _stateBeforeDialogue != State.Location);
+        SetState(State.Dialogue, false, false, _stateBeforeDialogue != State.Location, false);
         return true;
     }
 
