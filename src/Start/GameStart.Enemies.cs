@@ -119,6 +119,8 @@ public static partial class GameStart
         {
             mimic.weapon = (EnemyWeapon)Child(enemy.transform, "Weapon", typeof(EnemyWeapon));
             mimic.weapon2 = (EnemyWeapon)Child(enemy.transform, "Weapon2", typeof(EnemyWeapon));
+            // Its death attack reaches the player who kills it from as far as the katana's swing (4 m).
+            mimic.hitBounds = new Bounds(Vector3.zero, new Vector3(8f, 4f, 8f));
         }
         if (enemy is EnemyBoss boss)
         {
@@ -140,6 +142,16 @@ public static partial class GameStart
 
     // The player's body has a layer of its own, which default raycasts see and the shocker's sight passes through.
     const int PlayerLayer = 6;
+
+    // The project's layer collision matrix: the card pickups' layer (OnlyPlayer) meets only the player's.
+    static void SetLayerCollisions()
+    {
+        int pickups = LayerMask.NameToLayer("OnlyPlayer");
+        for (int layer = 0; layer < 32; layer++)
+        {
+            Physics.IgnoreLayerCollision(pickups, layer, layer != PlayerLayer);
+        }
+    }
 
     // What the player's shots and aim test against: everything a raycast sees by default; the zipline's
     // crosshair anchor and rope curves.

@@ -22,6 +22,7 @@ public static partial class GameStart
         SceneManager.RegisterBuilder("Player", scene => BuildPlayer());
         SceneManager.RegisterBuilder("DialogueScene", scene => Blank<Setup>("Setup"));
         SceneManager.RegisterBuilder("MissionCompleteScene", scene => BuildMissionComplete());
+        SetLayerCollisions();
         GameData data = Resources.Load<GameData>("GameData");
         foreach (LevelData level in data.GetLevelData().Concat(data.unlistedLevels))
         {
@@ -122,6 +123,7 @@ public static partial class GameStart
         player.tag = "Player";
         player.AddComponent<Rigidbody>().isKinematic = true;
         player.AddComponent<CapsuleCollider>();
+        player.AddComponent<KinematicCharacterController.KinematicCharacterMotor>();
         player.AddComponent<FirstPersonDrifter>();
         player.AddComponent<MechController>();
         player.AddComponent<GhostRecorder>();

@@ -324,21 +324,22 @@ public class EnemiesTests
         Assert.Equal(type == Enemy.Type.barnacle, UnityEngine.Object.FindObjectsOfType<ProjectileBase>().Length > 0);
     }
 
-    // The ringer's particle weapon starts its particles after its delay when it attacks; a particle that meets
-    // the player hurts.
+    // The ringer's particle weapon starts its particles after its delay when it attacks; its particles reach
+    // the player it faces and hurt.
     [Fact]
     public void TheRingersParticlesHurtThePlayerTheyMeet()
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.ringer, new Vector3(0f, 0f, 8f)));
+        PlayLevelWith(encounter =>
+        {
+            spawner = Spawner(encounter, Enemy.Type.ringer, new Vector3(0f, 0f, 8f));
+            spawner.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
+        });
         ParticleWeapon weapon = (ParticleWeapon)spawner.GetSpawnedEnemy().CurrentWeapon;
-        GameHarness.RunUntil(() => weapon.weaponParticles.isPlaying, 300);
         Assert.Equal(1, RM.mechController.currentHealth);
 
-        weapon.weaponParticles.AddCollisionEvent(RM.drifter.gameObject, new ParticleCollisionEvent(RM.playerPosition, Vector3.forward));
-        weapon.SendMessage("OnParticleCollision", RM.drifter.gameObject);
-
-        Assert.Equal(0, RM.mechController.currentHealth);
+        Assert.True(RunUntilPlayerHurt(300));
+        Assert.Equal(1, weapon.weaponParticles.GetCollisionEvents(RM.drifter.gameObject, new System.Collections.Generic.List<ParticleCollisionEvent>()));
     }
 
     // The shocker shocks once the player is in its range: the player is thrown off, the shocker dies and its

@@ -36,6 +36,25 @@ public class StoryTests
         return lines;
     }
 
+    // The final level's win runs the credits; the player's scene goes with them, the epilogue plays in the
+    // dialogue scene at normal time, and the credits hand back to the title.
+    [Fact]
+    public void TheFinalLevelsCreditsRunThroughTheirEpilogueBackToTheTitle()
+    {
+        PlayTests.PlayLevel(encounter => Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isFinalLevel = true);
+        MainMenu menu = MainMenu.Instance();
+        Action(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Credits, 1500);
+        Action(GameInput.GameActions.MoveVertical).SetValue(0f);
+        GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 3000);
+
+        AdvanceToEnd();
+        GameHarness.RunUntil(() => menu._popup.GetIsPopupActive(), 600);
+        menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Title, 600);
+        Assert.True(GameDataManager.saveData.gameCompleted);
+    }
+
     [Fact]
     public void ContinuePlaysTheConversationBeforeTheFirstLevel()
     {

@@ -24,6 +24,7 @@ public class TimeManager : MonoBehaviour
         _paused = false;
         _stunTimer = 0f;
         _targetTimescale = _currentTimescale = 1f;
+        Apply();
     }
 
     void Update()

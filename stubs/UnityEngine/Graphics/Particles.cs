@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine's ParticleSystem: nothing is simulated or drawn, but play state, pauses,
-// emitted particles (until their lifetime ends) and collision events are kept and read back.
+// Stand-in for UnityEngine's ParticleSystem: nothing is drawn, but play state, pauses and emitted particles
+// (until their lifetime ends) are kept and read back; a playing system's particles fly along its forward as far
+// as speed x lifetime carry them, and the first collider they reach gets a collision event each fixed step.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +10,7 @@ namespace UnityEngine
         public Vector3 intersection { get; }
         public Vector3 normal { get; }
 
-        public ParticleCollisionEvent(Vector3 intersection, Vector3 normal)
+        internal ParticleCollisionEvent(Vector3 intersection, Vector3 normal)
         {
             this.intersection = intersection;
             this.normal = normal;
@@ -35,6 +36,7 @@ namespace UnityEngine
         private bool _loop = true;
         private float _duration = 5f;
         private float _startLifetime = 5f;
+        private float _startSpeed = 5f;
         private Color _startColor = Color.white;
         private bool _playing;
         private bool _paused;
@@ -153,9 +155,23 @@ namespace UnityEngine
             return false;
         }
 
-        public void AddCollisionEvent(GameObject other, ParticleCollisionEvent collisionEvent)
+        // The particles of each playing system that have reached a collider: OnParticleCollision goes to the
+        // system's object with the collider's, and to the collider's object with the system's.
+        internal static void Collide()
         {
-            _collisions.Add(new KeyValuePair<GameObject, ParticleCollisionEvent>(other, collisionEvent));
+            foreach (ParticleSystem system in FindObjectsOfType<ParticleSystem>())
+            {
+                system._collisions.Clear();
+                Transform t = system.transform;
+                if (!system.isPlaying || !Physics.Raycast(t.position, t.forward, out RaycastHit hit, system._startSpeed * system._startLifetime, Physics.AllLayers, QueryTriggerInteraction.Ignore))
+                {
+                    continue;
+                }
+                GameObject other = hit.collider.gameObject;
+                system._collisions.Add(new KeyValuePair<GameObject, ParticleCollisionEvent>(other, new ParticleCollisionEvent(hit.point, hit.normal)));
+                system.gameObject.SendMessage("OnParticleCollision", other, SendMessageOptions.DontRequireReceiver);
+                other.SendMessage("OnParticleCollision", system.gameObject, SendMessageOptions.DontRequireReceiver);
+            }
         }
 
         public int GetSafeCollisionEventSize() => _collisions.Count;

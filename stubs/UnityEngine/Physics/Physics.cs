@@ -32,6 +32,25 @@ namespace UnityEngine
         public static Vector3 gravity = new Vector3(0f, -9.81f, 0f);
         public static bool queriesHitTriggers = true;
 
+        // The layer collision matrix: for each layer, the layers whose colliders it is not paired with.
+        private static readonly int[] _ignoredLayers = new int[32];
+
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                _ignoredLayers[layer1] |= 1 << layer2;
+                _ignoredLayers[layer2] |= 1 << layer1;
+            }
+            else
+            {
+                _ignoredLayers[layer1] &= ~(1 << layer2);
+                _ignoredLayers[layer2] &= ~(1 << layer1);
+            }
+        }
+
+        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_ignoredLayers[layer1] & (1 << layer2)) != 0;
+
         internal static List<Collider> Candidates(int layerMask, QueryTriggerInteraction query)
         {
             bool triggers = query == QueryTriggerInteraction.Collide || (query == QueryTriggerInteraction.UseGlobal && queriesHitTriggers);

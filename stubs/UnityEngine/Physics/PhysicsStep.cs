@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's Collision and ContactPoint, and the fixed physics step: moves rigidbodies, then
-// sends trigger and collision enter/stay/exit messages for overlapping collider pairs.
+// sends trigger and collision enter/stay/exit messages for overlapping collider pairs (one of them with a
+// Rigidbody, their layers not ignoring each other), then the playing particle systems' collisions.
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 
@@ -83,12 +84,12 @@ namespace UnityEngine
                 {
                     Collider b = colliders[j];
                     Rigidbody bodyB = bodies[j];
-                    if (!bounds[i].Intersects(bounds[j]) || a.gameObject == b.gameObject || (bodyA != null && bodyA == bodyB))
+                    if (!bounds[i].Intersects(bounds[j]) || a.gameObject == b.gameObject || (bodyA != null && bodyA == bodyB) || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer))
                     {
                         continue;
                     }
                     bool trigger = a.isTrigger || b.isTrigger;
-                    if (!trigger && bodyA == null && bodyB == null)
+                    if (bodyA == null && bodyB == null)
                     {
                         continue;
                     }
@@ -146,6 +147,7 @@ namespace UnityEngine
                     SendCollision(state, "Exit", (pa + pb) * 0.5f, (pa - pb).normalized, 0f);
                 }
             }
+            ParticleSystem.Collide();
         }
 
         private static (int, int) Key(Collider a, Collider b)
