@@ -187,6 +187,33 @@ public class PlayTests
         Assert.True(RM.drifter.transform.position.y > y + 0.5f);
     }
 
+    // A trigger hears only what has a body: the idiot-island trigger reaching into the floor stays silent until
+    // the player walks in. A card pickup meets only the player: the enemy standing on it leaves it to the player.
+    [Fact]
+    public void TriggersAndCardPickupsAnswerThePlayer()
+    {
+        EnemySpawner spawner = null;
+        PlayLevel(encounter =>
+        {
+            BoxCollider island = new GameObject("IdiotIsland").AddComponent<BoxCollider>();
+            island.isTrigger = true;
+            island.size = new Vector3(4f, 2f, 2f);
+            island.transform.position = new Vector3(0f, -1f, 10f);
+            island.gameObject.AddComponent<IdiotIslandAchievement>();
+            Pickup("PISTOL", new Vector3(0f, -1f, 5f));
+            spawner = Enemy(encounter, global::Enemy.Type.jock, new Vector3(1.2f, 0f, 5f));
+        });
+        EngineLoop.Run(30);
+        Assert.False(GameDataManager.saveData.playerAchievementData.idiotIsland);
+        Assert.True(spawner.GetSpawnedEnemy().GetIsAlive());
+        Assert.Equal("KATANA:10", Hand());
+
+        TakePickup();
+        Assert.Equal("PISTOL:3,KATANA:10", Hand());
+        Walk(1f, 30);
+        Assert.True(GameDataManager.saveData.playerAchievementData.idiotIsland);
+    }
+
     [Fact]
     public void AnEmptiedSidearmFallsBackToTheFistsCard()
     {

@@ -98,6 +98,49 @@ public class StoreTests
         Assert.Equal(1, GameDataManager.saveData.playerAchievementData.vendingMachineUses);
     }
 
+    // The deluxe vendor deals its hand and a katana side by side; the cards wait there for the player, who takes
+    // them walking in.
+    [Fact]
+    public void TheDeluxeVendorsCardsWaitForThePlayer()
+    {
+        PlayGridPort(() =>
+        {
+            CardVendorDeluxe vendor = new GameObject("CardVendorDeluxe").AddComponent<CardVendorDeluxe>();
+            vendor.transform.position = new Vector3(0f, 0f, 8f);
+            vendor.gameObject.AddComponent<BoxCollider>();
+            vendor._bodyRenderer = new GameObject("Body").AddComponent<MeshRenderer>();
+            vendor._bodyRenderer.transform.SetParent(vendor.transform, false);
+            vendor._bodyRenderer.sharedMaterials = new[] { new Material(), new Material(), new Material() };
+            new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(vendor._bodyRenderer.transform, false);
+            vendor._uiCard = new GameObject("UICard").AddComponent<UICard>();
+            vendor._uiCard.transform.SetParent(vendor.transform, false);
+            UICardAesthetics card = new GameObject("Card").AddComponent<UICardAesthetics>();
+            card.transform.SetParent(vendor._uiCard.transform, false);
+            card.cardRenderer = card.gameObject.AddComponent<SkinnedMeshRenderer>();
+            card.cardRenderer.sharedMaterials = new[] { new Material(), new Material() };
+            vendor._uiCard.UICards = new[] { card };
+            vendor.hand = new[] { Singleton<Game>.Instance.GetGameData().GetCard("PISTOL") };
+            vendor._cardSpawnPosition = new Vector3(0f, -1f, -4f);
+            vendor.stock = 1;
+            vendor.vendOnStart = true;
+            GameStart.Wire(vendor.gameObject);
+        });
+        EngineLoop.Run(30);
+        Assert.Equal(2, Object.FindObjectsOfType<CardPickup>().Length);
+        Assert.Single(RM.mechController.GetCurrentHand());
+
+        for (int walk = 0; walk < 2; walk++)
+        {
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+            EngineLoop.Run(25);
+            PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+            EngineLoop.Run(100);
+            MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        }
+        Assert.Empty(Object.FindObjectsOfType<CardPickup>());
+        Assert.Equal("PISTOL", RM.mechController.GetCurrentHand()[0].data.cardID);
+    }
+
     [Fact]
     public void CreditsScrollTheirEntriesAndHandBackToTheTitle()
     {
