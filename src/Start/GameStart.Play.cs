@@ -37,10 +37,10 @@ public static partial class GameStart
 
         FirstPersonDrifter drifter = player.GetComponent<FirstPersonDrifter>();
         Transform head = player.GetComponentInChildren<PlayerCamera>().transform;
-        head.localPosition = new Vector3(0f, 0.6f, 0f);
+        head.parent.localPosition = new Vector3(0f, 0.6f, 0f);
         drifter.Capsule = player.GetComponent<CapsuleCollider>();
         drifter.m_cameraHolder = head;
-        drifter.headBob = head.gameObject.AddComponent<HeadBob>();
+        drifter.headBob = head.GetComponentInParent<HeadBob>();
         drifter.mouseLookX = player.AddComponent<MouseLook>();
         drifter.mouseLookY = head.GetComponent<MouseLook>();
         drifter.mouseLookY.axes = MouseLook.RotationAxes.MouseY;

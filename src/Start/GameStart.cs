@@ -128,7 +128,8 @@ public static partial class GameStart
         player.AddComponent<MechController>();
         player.AddComponent<GhostRecorder>();
         PlaceGhosts();
-        Camera camera = (Camera)Child(player.transform, "PlayerCamera", typeof(Camera));
+        // The camera holder sits under the head bob, which stays with the body when a cutscene takes the holder away.
+        Camera camera = (Camera)Child(Child(player.transform, "HeadBob", typeof(HeadBob)).transform, "PlayerCamera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.gameObject.AddComponent<PlayerCamera>();
         camera.gameObject.AddComponent<MouseLook>();

@@ -342,6 +342,23 @@ public class EnemiesTests
         Assert.Equal(1, weapon.weaponParticles.GetCollisionEvents(RM.drifter.gameObject, new System.Collections.Generic.List<ParticleCollisionEvent>()));
     }
 
+    // The mimic's death attack hurts the player who kills it from within a katana's swing, not one farther off.
+    [Theory]
+    [InlineData(3f, true)]
+    [InlineData(10f, false)]
+    public void TheMimicsDeathAttackHurtsThePlayerInItsReach(float distance, bool hurts)
+    {
+        EnemySpawner spawner = null;
+        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.mimic, new Vector3(0f, 0f, distance)));
+        Enemy mimic = spawner.GetSpawnedEnemy();
+
+        mimic.OnHit(mimic.transform.position, 1);
+        EngineLoop.Run(5);
+
+        Assert.False(mimic.GetIsAlive());
+        Assert.Equal(hurts, RM.mechController.currentHealth <= 0);
+    }
+
     // The shocker shocks once the player is in its range: the player is thrown off, the shocker dies and its
     // shock breaks what stands within its distance.
     [Fact]

@@ -549,6 +549,33 @@ public class HubTests
         Assert.Equal(2f * 40f, spawner.GetSpawnedEnemy().loseTargetDist);
     }
 
+    // Red's final cutscene holds the player still, takes the view to its keyframe and wins the level, with no
+    // exception logged on the way.
+    [Fact]
+    public void RedsFinalCutsceneTakesTheViewToItsKeyframeAndWinsTheLevel()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        StartLevel("GRID_PORT", () => Floor(0f));
+        Transform keyframe = new GameObject("CameraKeyframe").transform;
+        keyframe.position = new Vector3(0f, 5f, 10f);
+        new GameObject("RedFinalCutscene").AddComponent<RedFinalCutscene>().cameraKeyframe = keyframe;
+        System.IO.TextWriter console = System.Console.Error;
+        System.IO.StringWriter errors = new System.IO.StringWriter();
+        System.Console.SetError(errors);
+        try
+        {
+            EngineLoop.Run(150);
+            Assert.Equal(keyframe.position, RM.drifter.m_cameraHolder.position);
+            Assert.False(RM.drifter.enabled);
+            GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Results, 600);
+        }
+        finally
+        {
+            System.Console.SetError(console);
+        }
+        Assert.DoesNotContain("Exception", errors.ToString());
+    }
+
     // Red's ghost sets off the region it stands in (not one away from it), which brings on what it holds; Red
     // escapes once the player drops below his ledge: the player dies, the view follows Red's ghost and the
     // escape notice replaces the failure; Restart then restarts the level.
