@@ -23,6 +23,7 @@ public static partial class GameStart
         SceneManager.RegisterBuilder("Player", scene => BuildPlayer());
         SceneManager.RegisterBuilder("DialogueScene", scene => Blank<Setup>("Setup"));
         SceneManager.RegisterBuilder("MissionCompleteScene", scene => BuildMissionComplete());
+        SetLayerCollisions();
         GameData data = Resources.Load<GameData>("GameData");
         foreach (LevelData level in data.GetLevelData().Concat(data.unlistedLevels))
         {
@@ -139,11 +140,13 @@ public static partial class GameStart
         player.tag = "Player";
         player.AddComponent<Rigidbody>().isKinematic = true;
         player.AddComponent<CapsuleCollider>();
+        player.AddComponent<KinematicCharacterController.KinematicCharacterMotor>();
         player.AddComponent<FirstPersonDrifter>();
         player.AddComponent<MechController>();
         player.AddComponent<GhostRecorder>();
         PlaceGhosts();
-        Camera camera = (Camera)Child(player.transform, "PlayerCamera", typeof(Camera));
+        // The camera holder sits under the head bob, which stays with the body when a cutscene takes the holder away.
+        Camera camera = (Camera)Child(Child(player.transform, "HeadBob", typeof(HeadBob)).transform, "PlayerCamera", typeof(Camera));
         camera.tag = "MainCamera";
         camera.gameObject.AddComponent<PlayerCamera>();
         camera.gameObject.AddComponent<MouseLook>();
