@@ -1,6 +1,9 @@
 // The program's start, the hub's part: the location screen's own action button templates, big and small,
-// each holder's button holding the hub action part that the screen sets up on its clones; the boss
-// prefab's trail, shield and platform; the HUD's chase marker, which finds its chaser in the level.
+// each holder's button holding the hub action part that the screen sets up on its clones; the map's location
+// buttons; the boss prefab's trail, shield and platform; the HUD's chase marker, which finds its chaser in
+// the level.
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -12,6 +15,27 @@ public static partial class GameStart
         Transform list = Child(location.transform, "ActionButtonList", typeof(RectTransform)).transform;
         location._menuButtonActionTemplateBig = LocationButton(list, "ActionButtonBig");
         location._menuButtonActionTemplateSmall = LocationButton(list, "ActionButtonSmall");
+
+        // the map's button for each location of the missions' hub content, entering it
+        MenuScreenMap map = menu._screenMap;
+        List<MenuButtonMap> mapButtons = new List<MenuButtonMap>();
+        foreach (CampaignData campaign in Singleton<Game>.Instance.GetGameData().campaigns)
+        {
+            foreach (HubContentLocationData entry in campaign.missionData.SelectMany(mission => mission.hubContentData.locationData))
+            {
+                if (mapButtons.Exists(b => b.locationData.locationID == entry.location.locationID))
+                {
+                    continue;
+                }
+                MenuButtonHolder holder = NewHolder(map.transform, entry.location.locationID);
+                holder.mapButtonLocation = entry.location;
+                MenuButtonMap button = HeldButton<MenuButtonMap>(holder);
+                button.locationData = entry.location;
+                holder.onClickEvent.AddListener(button.OnPressButton);
+                mapButtons.Add(button);
+            }
+        }
+        map._mapButtons = mapButtons.ToArray();
     }
 
     static MenuButtonHolder LocationButton(Transform list, string name)

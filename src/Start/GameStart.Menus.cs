@@ -1,11 +1,12 @@
 // The program's start, the menus' part: the button templates that the campaign, mission and level screens
 // clone, each in its screen's list and held by its own MenuButtonHolder, with its button wired to its
-// handler as the scene wired it; the pause and staging screens' buttons, the story cards' own texts, the rank-up
-// display's clip events; the mission-complete scene.
+// handler as the scene wired it; the pause, results and staging screens' buttons, the story cards' own texts,
+// the rank-up display's clip events; the mission-complete scene.
 using System;
 using System.Collections;
 using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.Playables;
 using UnityEngine.UI;
 
@@ -30,12 +31,25 @@ public static partial class GameStart
         pause._buttonArchive.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.QuitToLastLevelSelected());
         pause._buttonPlayNextLevel.AddComponent<Button>().onClick.AddListener(menu.OnPressButtonNextLevel);
         pause._buttonCompleteMission.AddComponent<Button>().onClick.AddListener(pause.CompleteMission);
+        pause._buttonShop.AddComponent<Button>().onClick.AddListener(() => menu.SetState(MainMenu.State.StoreSidequest));
+        pause._buttonRestartLevelRush.AddComponent<Button>().onClick.AddListener(menu._screenLevelRushComplete.OnRestartButtonPressed);
+
+        // the results screen's buttons, each in its own holder
+        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
+        results._buttonFinishMission = WiredHolder(results.transform, "FinishMissionButton", results.OnPressButtonCompleteMission);
+        results._buttonContine = WiredHolder(results.transform, "ContinueButton", menu.OnPressButtonNextLevel);
+        results._buttonReplay = WiredHolder(results.transform, "ReplayButton", menu.OnPressButtonResetLevel);
+        results._buttonReturnToHub = WiredHolder(results.transform, "ReturnToHubButton", menu.ReturnToHub);
+        results._buttonReturnToHubTop = WiredHolder(results.transform, "ReturnToHubTopButton", menu.ReturnToHub);
+        results._buttonJobArchive = WiredHolder(results.transform, "JobArchiveButton", () => Singleton<Game>.Instance.QuitToLastLevelSelected());
+        results._buttonReturnToSidequestShop = WiredHolder(results.transform, "SidequestShopButton", () => menu.SetState(MainMenu.State.StoreSidequest));
 
         MenuScreenStaging staging = menu._screenStaging;
         staging.completeMissionButton = NewHolder(staging.transform, "CompleteMissionButton");
         UnityEventTools.AddPersistentListener(staging.completeMissionButton.onClickEvent, staging.CompleteMission);
         staging.nextLevelButton = NewHolder(staging.transform, "NextLevelButton");
         UnityEventTools.AddPersistentListener(staging.nextLevelButton.onClickEvent, menu.OnPressButtonNextLevel);
+        staging.buttonsToLoad.Add(WiredHolder(staging.transform, "InventoryButton", staging.OnPressButtonInventory));
 
         MenuScreenTitleCard titleCard = menu._screenTitleCard;
         titleCard.titleText_Localized = LocalizedText(titleCard.transform, "TitleText");
@@ -103,6 +117,14 @@ public static partial class GameStart
         MenuButtonHolder held = holder.gameObject.AddComponent<MenuButtonHolder>();
         Wire(holder.gameObject);
         return held;
+    }
+
+    // A button of the screen's own in its holder, its button leading to call.
+    static MenuButtonHolder WiredHolder(Transform screen, string name, UnityAction call)
+    {
+        MenuButtonHolder holder = NewHolder(screen, name);
+        holder.onClickEvent.AddListener(call);
+        return holder;
     }
 
     // The button under a holder template, with its own part (mission, level ...) and that part's fields.

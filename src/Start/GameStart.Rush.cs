@@ -1,6 +1,6 @@
 // The level rush's part of the start: the rush screen's face buttons, toggles and start button wired to
-// their handlers, the hell toggle's label, the rush's texts and the miracle screen's choices, as the MenuHolder scene
-// held them.
+// their handlers, the hell toggle's label, the rush's texts, the complete screen's back and restart buttons
+// and the miracle screen's choices, as the MenuHolder scene held them.
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -35,6 +35,10 @@ public static partial class GameStart
         rush.titleText = LocalizedText(rush.infoHolder, "Title");
         rush.infoText = LocalizedText(rush.infoHolder, "Info");
         menu._screenLevelRushComplete._rushName = LocalizedText(menu._screenLevelRushComplete.transform, "RushName");
+        // the complete screen's own buttons: back to the rush screen, or the same rush again
+        MenuScreenLevelRushComplete complete = menu._screenLevelRushComplete;
+        complete.buttonsToLoad.Add(WiredHolder(complete.transform, "BackButton", complete.OnBackButtonPressed));
+        complete.buttonsToLoad.Add(WiredHolder(complete.transform, "RestartButton", complete.OnRestartButtonPressed));
 
         // the miracle screen's choices: each button heals and hands over its card
         foreach (string cardID in new[] { "PISTOL", "RIFLE" })

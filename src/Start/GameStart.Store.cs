@@ -1,7 +1,7 @@
 // The store's, credits' and tips' part of the menu scene: the inventory screen's item list with its button
-// templates, each held by a MenuButtonHolder as the scene held them, the inspector's buy and play buttons in
-// their own holders, the showcase card, the buy, equip and popup buttons wired to their handlers; the credits
-// scroll with its entries; the tip database and the options items' selection displays.
+// templates, each held by a MenuButtonHolder as the scene held them, the inspector's buy, play and equip
+// buttons in their own holders, the showcase card, the buy, equip and popup buttons wired to their handlers;
+// the credits scroll with its entries; the tip database and the options items' selection displays.
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
@@ -24,16 +24,19 @@ public static partial class GameStart
             holder.AddComponent<MenuButtonHolder>();
             Wire(holder);
         }
-        inventory._buyButton.AddComponent<Button>().onClick.AddListener(inventory.OnPressBuyButton);
-        inventory._equipButton.AddComponent<Button>().onClick.AddListener(inventory.OnPressButtonEquip);
 
+        // the inspector's buy and equip buttons are the screen's, each shown and hidden with its holder
         MenuPanelInventoryItem inspector = menu._screenInspector;
-        foreach (Button button in new[] { inspector._buyButton, inspector._playButton })
+        foreach (Button button in new[] { inspector._buyButton, inspector._playButton, inspector._equipButton })
         {
             GameObject holder = new GameObject(button.name + "Holder");
             holder.transform.SetParent(inspector.transform, false);
             button.transform.SetParent(holder.transform, false);
         }
+        inventory._buyButton = inspector._buyButton.transform.parent.gameObject;
+        inventory._equipButton = inspector._equipButton.transform.parent.gameObject;
+        inspector._buyButton.onClick.AddListener(inventory.OnPressBuyButton);
+        inspector._equipButton.onClick.AddListener(inventory.OnPressButtonEquip);
 
         UICard cardUI = menu._screenItemShowcase.cardUI;
         if (cardUI.UICards.Length == 0)

@@ -33,8 +33,9 @@ public class MenusTests
         return screen.GetComponentsInChildren<T>(false);
     }
 
-    // The level's scene as a level designer placed it: its Setup and a floor under the start.
-    static void PlaceFloor(string levelID)
+    // The level's scene as a level designer placed it: its Setup and a floor under the start, and if asked
+    // the finish gate 30 m ahead.
+    static void PlaceFloor(string levelID, bool gate = false)
     {
         SceneManager.RegisterBuilder(levelID, scene =>
         {
@@ -42,7 +43,27 @@ public class MenusTests
             BoxCollider floor = new GameObject("Floor").AddComponent<BoxCollider>();
             floor.size = new Vector3(200f, 1f, 200f);
             floor.transform.position = new Vector3(0f, -1.5f, 0f);
+            if (gate)
+            {
+                LevelGate levelGate = new GameObject("LevelGate").AddComponent<LevelGate>();
+                levelGate.transform.position = new Vector3(0f, 0f, 30f);
+                levelGate.gameObject.AddComponent<BoxCollider>().isTrigger = true;
+                levelGate._collider = new GameObject("Barrier").AddComponent<BoxCollider>();
+                levelGate._collider.transform.SetParent(levelGate.transform, false);
+                EngineLoop.FillBlanks(levelGate.gameObject);
+                new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>();
+            }
         });
+    }
+
+    // Walks into the level's gate and waits on the results until the given button is offered.
+    static void WinThenWaitFor(MenuButtonHolder offered)
+    {
+        InputAction forward = Singleton<GameInput>.Instance.Controls.FindAction(GameInput.GameActions.MoveVertical.ToString(), true);
+        forward.SetValue(1f, null);
+        GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.Results, 300);
+        forward.SetValue(0f, null);
+        GameHarness.RunUntil(() => RM.acceptInput && offered.gameObject.activeSelf, 1500);
     }
 
     // From the level's staging screen into play with the start input.
@@ -180,6 +201,83 @@ public class MenusTests
         Assert.Equal("GRID_PORT", game.GetCurrentLevel().levelID);
         Assert.Equal(0f, RM.drifter.transform.position.z, 2);
         Assert.True(game.GetCurrentLevelTimerMicroseconds() < resumed);
+    }
+
+    // A sidequest played on its own offers the sidequest store from the pause screen.
+    [Fact]
+    public void PauseOffersTheSidequestStoreForASidequest()
+    {
+        BootToCampaigns(-1);
+        Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isSidequest = true;
+        PlaceFloor("GRID_PORT");
+        Singleton<Game>.Instance.PlayLevel("GRID_PORT", true);
+        IntoPlay();
+        Tap(GameInput.GameActions.Pause);
+        Shown(Menu._screenPause._buttonShop).GetComponent<Button>().onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.StoreSidequest, Menu.GetCurrentState());
+        Assert.True(Menu._screenInventory.GetIsVisible());
+    }
+
+    // Winning the mission's first level offers Continue, which plays the next; winning its last level offers
+    // Finish mission, which plays the conversation after it and then the mission-complete scene.
+    [Fact]
+    public void TheResultsContinueToTheNextLevelAndFinishTheMission()
+    {
+        BootToCampaigns(-1);
+        Game game = Singleton<Game>.Instance;
+        game.GetGameData().GetLevelData("TUT_SHOOTINGRANGE").conversationAfterLevel = "main.M1_DEBRIEF";
+        game.AcceptCurrentMission();
+        foreach (string levelID in new[] { "TUT_MOVEMENT", "TUT_SHOOTINGRANGE" })
+        {
+            GameDataManager.GetLevelStats(levelID).SetHasCompletedConversationBefore(true);
+            PlaceFloor(levelID, gate: true);
+        }
+        MenuScreenResults results = (MenuScreenResults)Menu._screenResults;
+        Menu.SelectLevel("TUT_MOVEMENT");
+        IntoPlay();
+        WinThenWaitFor(results._buttonContine);
+        Assert.False(results._buttonFinishMission.gameObject.activeSelf);
+
+        results._buttonContine.ButtonRef.onClick.Invoke();
+        IntoPlay();
+        Assert.Equal("TUT_SHOOTINGRANGE", game.GetCurrentLevel().levelID);
+        WinThenWaitFor(results._buttonFinishMission);
+        Assert.False(results._buttonContine.gameObject.activeSelf);
+        results._buttonFinishMission.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => Menu.GetIsPlayingDialogue(), 600);
+        AdvanceDialogue();
+        GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.OutroCard, 900);
+        Assert.True(SceneManager.GetSceneByName("MissionCompleteScene").isLoaded);
+        Assert.Equal(0, GameDataManager.GetFarthestMission());
+        Assert.True(GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").HasCompletedConversationAfter());
+    }
+
+    // The job archive opened at a hub location steps back through its level list to that location.
+    [Fact]
+    public void AMissionListOpenedAtALocationStepsBackToIt()
+    {
+        BootToCampaigns(0);
+        GameData data = Singleton<Game>.Instance.GetGameData();
+        LocationData office = ScriptableObject.CreateInstance<LocationData>();
+        office.locationID = "LOC_OFFICE";
+        office.background = new Sprite();
+        data.GetMission(data.GetCurrentStoryMission(false)).hubContentData.locationData = new[]
+        {
+            new HubContentLocationData { location = office, locationActions = new[] { Action("A_ARCHIVE", HubAction.ActionType.JobArchive) } }
+        };
+        Menu.EnterLocation(office, false);
+        EngineLoop.Run(5);
+        Menu._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().First(b => b.transform.parent.name == "Menu Action Button")._button.onClick.Invoke();
+        EngineLoop.Run(5);
+        Shown<MenuButtonMission>(Menu._screenMission).First()._button.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.Level, Menu.GetCurrentState());
+        foreach (MainMenu.State back in new[] { MainMenu.State.Mission, MainMenu.State.Location })
+        {
+            Tap(GameInput.GameActions.UICancel);
+            Assert.Equal(back, Menu.GetCurrentState());
+        }
     }
 
     // Return to the hub shows once a mission is done, the archive for a level played on its own; a level

@@ -234,6 +234,48 @@ public class RushTests : IDisposable
         }
     }
 
+    static void Tap(GameInput.GameActions action)
+    {
+        PlayTests.Act(action).Press();
+        EngineLoop.Step();
+        PlayTests.Act(action).Release();
+        EngineLoop.Step();
+    }
+
+    // The pause screen's and the complete screen's restart play the rush again from its first level with a
+    // fresh clock; the back input on the complete screen leaves the rush for the rush screen.
+    [Fact]
+    public void ARushRestartsFromPauseAndFromItsEndAndBackLeavesIt()
+    {
+        MainMenu menu = LaunchUnlocked(GameHarness.NewDataFolder());
+        MenuScreenLevelRushComplete complete = menu._screenLevelRushComplete;
+        StartRedRush(menu, shuffle: false);
+        Stage(menu);
+        WinAt(10f);
+        Stage(menu);
+        Tap(GameInput.GameActions.Pause);
+        Assert.True(menu._screenPause._buttonRestartLevelRush.activeSelf);
+        menu._screenPause._buttonRestartLevelRush.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
+        Assert.InRange(LevelRush.GetCurrentLevelRushTimerMicroseconds(), 0, Micro(0.5f));
+        for (int run = 0; run < 2; run++)
+        {
+            WinAt(10f);
+            Stage(menu);
+            WinAt(12f);
+            GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRushComplete, 1000);
+            if (run == 0)
+            {
+                complete.buttonsToLoad.Single(b => b.name == "RestartButtonHolder").ButtonRef.onClick.Invoke();
+                Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
+            }
+        }
+        Tap(GameInput.GameActions.UICancel);
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRush, 600);
+        Assert.False(LevelRush.IsLevelRush());
+        Assert.Equal(Micro(22f), LevelRush.GetLevelRushDataByType(LevelRush.LevelRushType.RedRush).bestTime_HeavenMicroseconds);
+    }
+
     [Fact]
     public void AHellRushCarriesHealthToTheNextLevelAndEndsOnDeathStoringNothing()
     {

@@ -85,6 +85,44 @@ public class SaveTests
         Assert.Equal("K", Singleton<GameInput>.Instance.GetKey(GameInput.GameActions.Jump, 20));
     }
 
+    static void Tap(GameInput.GameActions action)
+    {
+        InputAction input = Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
+        input.Press(null);
+        EngineLoop.Step();
+        input.Release();
+        EngineLoop.Step();
+    }
+
+    // The back input on changed options asks first, and its no reverts them and goes back; on the rebind
+    // screen it keeps the new binding, saved.
+    [Fact]
+    public void BackFromChangedOptionsAsksAndFromRebindKeepsTheBinding()
+    {
+        string data = GameHarness.NewDataFolder();
+        GameHarness.Boot(data);
+        MainMenu menu = MainMenu.Instance();
+        OptionsMenuTabManager options = OpenOptions(menu._screenTitle);
+        SliderUIPrefab fieldOfView = Items<SliderUIPrefab>(options, 0)[0];
+        ((Slider)fieldOfView.SelectableItem).value = 30;
+        Tap(GameInput.GameActions.UICancel);
+        Assert.True(menu._popup.GetIsPopupActive());
+        Assert.Equal(MainMenu.State.Options, menu.GetCurrentState());
+        menu._popup._buttonNo.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(78f, fieldOfView.Value);
+        Assert.Equal(MainMenu.State.Title, menu.GetCurrentState());
+
+        options = OpenOptions(menu._screenTitle);
+        ((Button)Items<ButtonUIPrefab>(options, 0)[0].SelectableItem).onClick.Invoke();
+        EngineLoop.Run(3);
+        MenuScreenOptionsRebind rebind = menu._screenOptionsRebind;
+        rebind.ControlMapper.KeyboardLabelColumn.GetComponentsInChildren<RebindAction>().Single(r => r.name == "Jump").GetComponent<Button>().onClick.Invoke();
+        Assert.True(InputActionRebindingExtensions.RebindingOperation.current.HandControl("<Keyboard>/k"));
+        Tap(GameInput.GameActions.UICancel);
+        Assert.Equal(MainMenu.State.Options, menu.GetCurrentState());
+        Assert.Contains("<Keyboard>/k", File.ReadAllText(SaveFile(data, "prefs.dat")));
+    }
+
     [Fact]
     public void ProgressIsSavedAndReadBackOnTheNextBoot()
     {

@@ -23,7 +23,7 @@ public class StoreTests
         Assert.Equal("PISTOL", menu._screenInspector.GetCard().cardID);
         Assert.True(menu._screenInspector._buyButton.interactable);
 
-        menu._screenInventory._buyButton.GetComponent<Button>().onClick.Invoke();
+        menu._screenInspector._buyButton.onClick.Invoke();
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         EngineLoop.Run(30);
         Assert.Equal(200, GameDataManager.saveData.GetMoney());
@@ -50,8 +50,31 @@ public class StoreTests
         Assert.Equal("RIFLE", menu._screenInspector.GetCard().cardID);
         Assert.Equal(affordable, menu._screenInspector._buyButton.interactable);
         Assert.Equal("Buy [$500]", menu._screenInspector._buyButtonText.text);
-        Assert.Equal(affordable, GameDataManager.saveData.ModifyMoney(-500));
+        menu._screenInspector._buyButton.OnPointerClick(null);
+        Assert.Equal(affordable, menu._popup.GetIsPopupActive());
+        if (affordable)
+        {
+            menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
+        }
         Assert.Equal(affordable ? money - 500 : money, GameDataManager.saveData.GetMoney());
+        Assert.Equal(affordable ? "RIFLE" : "KATANA", GameDataManager.saveData.currentSidearm);
+    }
+
+    // Staging's inventory button opens the inventory; equipping another sidearm there keeps it and returns to staging.
+    [Fact]
+    public void StagingOpensTheInventoryWhoseEquipReturnsToStaging()
+    {
+        PlayGridPort(start: false);
+        MainMenu menu = MainMenu.Instance();
+        menu._screenStaging.buttonsToLoad.Single(b => b.name == "InventoryButtonHolder").ButtonRef.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.Inventory, menu.GetCurrentState());
+        StoreItems(menu).Find(b => b.GetCardData().cardID == "FISTS").ButtonRef.onClick.Invoke();
+        Assert.Equal("FISTS", menu._screenInspector.GetCard().cardID);
+        menu._screenInspector._equipButton.OnPointerClick(null);
+        EngineLoop.Run(5);
+        Assert.Equal("FISTS", GameDataManager.saveData.currentSidearm);
+        Assert.Equal(MainMenu.State.Staging, menu.GetCurrentState());
     }
 
     [Fact]
@@ -472,8 +495,8 @@ public class StoreTests
         return component;
     }
 
-    // Boots and plays GRID_PORT on a floor, as a level designer placed it, until play has begun.
-    static void PlayGridPort(System.Action place = null)
+    // Boots and plays GRID_PORT on a floor, as a level designer placed it, until play has begun (or its staging).
+    static void PlayGridPort(System.Action place = null, bool start = true)
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
         SceneManager.RegisterBuilder("GRID_PORT", scene =>
@@ -486,6 +509,10 @@ public class StoreTests
         });
         Singleton<Game>.Instance.PlayLevel("GRID_PORT", false);
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging);
+        if (!start)
+        {
+            return;
+        }
         Tap(GameInput.GameActions.Start);
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
     }

@@ -225,7 +225,7 @@ public class StoryTests
         Assert.False(menu._screenInspector._equipButton.interactable);
         items[2].ButtonRef.onClick.Invoke();
         Assert.True(menu._screenInspector._equipButton.interactable);
-        menu._screenInventory._equipButton.GetComponent<Button>().onClick.Invoke();
+        menu._screenInspector._equipButton.onClick.Invoke();
         Assert.Equal("PISTOL", GameDataManager.saveData.currentSidearm);
         Assert.StartsWith("You must restart the current level", menu._popup.descriptionTextLocalizedText.textMeshProUGUI.text);
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();

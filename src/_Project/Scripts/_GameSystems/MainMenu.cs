@@ -88,6 +88,7 @@ public class MainMenu : MonoBehaviour
     private State _lastState = State.None;
     private State _stateBeforeDialogue = State.None;
     private State _backButtonState = State.None;
+    private State _missionBackState = State.Campaign;
     private bool _hasBackButtonState;
     private LocationData _currentLocation;
     private string _lastMissionID;
@@ -255,7 +256,7 @@ public class MainMenu : MonoBehaviour
 
         if (pauseGame)
         {
-            PauseGameNoStateChange(!IsGameplayState(newState) && newState != State.Loading && newState != State.BlackScreen);
+            PauseGameNoStateChange(!IsGameplayState(newState) && newState != State.Loading && newState != State.BlackScreen && newState != State.Dialogue);
         }
     }
 
@@ -269,7 +270,11 @@ public class MainMenu : MonoBehaviour
                 SetBackButtonState(State.Title);
                 break;
             case State.Mission:
-                SetBackButtonState(_lastState == State.Location ? State.Location : State.Campaign);
+                if (_lastState != State.Level && _lastState != State.LevelSidequest)
+                {
+                    _missionBackState = _lastState == State.Location ? State.Location : State.Campaign;
+                }
+                SetBackButtonState(_missionBackState);
                 break;
             case State.Level:
             case State.LevelSidequest:
@@ -294,6 +299,10 @@ public class MainMenu : MonoBehaviour
                 break;
             case State.Pause:
                 SetBackButtonState(State.None);
+                break;
+            case State.LevelRushComplete:
+            case State.LevelRushCompleteFailed:
+                SetBackButtonState(State.LevelRush);
                 break;
             default:
                 _hasBackButtonState = false;
@@ -325,12 +334,33 @@ public class MainMenu : MonoBehaviour
         {
             _screenLevelRush.OnNavBack();
         }
+        else if (_currentState == State.LevelRushComplete || _currentState == State.LevelRushCompleteFailed)
+        {
+            _screenLevelRushComplete.OnBackButtonPressed();
+        }
+        else if (_currentState == State.Options && _screenOptions.GetIsDirty())
+        {
+            State back = _backButtonState;
+            _popup.SetPopup("Interface/INTERFACE_POPUP_003", () =>
+            {
+                _screenOptions.OnApplyChanges();
+                SetState(back);
+            }, () =>
+            {
+                _screenOptions.RefreshPanels();
+                SetState(back);
+            });
+        }
         else if (_currentState == State.Location && _backButtonState == State.Map)
         {
             GoToMap();
         }
         else
         {
+            if (_currentState == State.OptionsRebind)
+            {
+                _screenOptionsRebind.ApplyChanges();
+            }
             SetState(_backButtonState);
         }
     }
@@ -554,7 +584,7 @@ public class MainMenu : MonoBehaviour
                 _screenLocation.OnConversationStart();
             }
         }
-        SetState(State.Dialogue, false, false, _stateBeforeDialogue != State.Location);
+        SetState(State.Dialogue, false, false, _stateBeforeDialogue != State.Location && _stateBeforeDialogue != State.Results);
         return true;
     }
 
@@ -568,6 +598,12 @@ public class MainMenu : MonoBehaviour
         if (_stateBeforeDialogue == State.Location)
         {
             _screenLocation.OnConversationEnd();
+        }
+        if (_stateBeforeDialogue == State.Results)
+        {
+            // the results stayed up beneath their dialogue: back to them without playing their sequence again
+            _currentState = State.Results;
+            return;
         }
         SetState(_stateBeforeDialogue, true, true);
     }
