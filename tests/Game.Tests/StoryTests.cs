@@ -13,7 +13,7 @@ public class StoryTests
 
     // Presses the advance button every other frame until the dialogue ends, collecting each line shown
     // with its speaker's name, and clicks the given choice's button when choices are offered.
-    static List<string> AdvanceToEnd(int choice = 0, int maxFrames = 3000)
+    internal static List<string> AdvanceToEnd(int choice = 0, int maxFrames = 3000)
     {
         MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
         List<string> lines = new List<string>();
@@ -49,6 +49,7 @@ public class StoryTests
         GameHarness.RunUntil(() => stage.CurrentDialogueBox.IsWaiting, 600);
         Assert.Equal(new[] { "MIKEY", "", "RED", "" }, stage.GetActorIDs());
         Assert.Equal("MIKEY", stage.GetActiveActorID());
+        Assert.True(ClockStone.AudioController.IsPlaying("VO_M1_INTRO_001"));
         List<string> lines = AdvanceToEnd();
         Assert.Equal(new[] { "Mikey|You made it. Welcome to Heaven.", "Red|Don't get comfortable. Your trial starts now.", "Mikey|Clear the demons and reach the goal. Faster is better." }, lines);
         GameHarness.RunUntil(() => GameDataManager.GetLevelStats("TUT_MOVEMENT").HasCompletedConversationBefore(), 10);
