@@ -28,6 +28,7 @@ public static partial class GameStart
                     continue;
                 }
                 MenuButtonHolder holder = NewHolder(map.transform, entry.location.locationID);
+                holder.gameObject.SetActive(false); // hidden until the map shows the locations of the current hub content
                 holder.mapButtonLocation = entry.location;
                 MenuButtonMap button = HeldButton<MenuButtonMap>(holder);
                 button.locationData = entry.location;

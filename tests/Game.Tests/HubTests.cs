@@ -109,6 +109,21 @@ public class HubTests
         Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
     }
 
+    // The hub's map shows a button for each active location of the mission's hub content; its button enters it.
+    [Fact]
+    public void TheMapsLocationButtonEntersItsLocation()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        Game game = Singleton<Game>.Instance;
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        MenuButtonMap church = MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single();
+        Assert.Equal("LOC_CHURCH", church.locationData.locationID);
+        church.ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
+        Assert.Same(church.locationData, MainMenu.Instance().GetCurrentLocation());
+    }
+
     // Starts a level through the game's own setup with the content a level designer placed in its scene,
     // and plays past the staging screen as its play button does.
     static LevelData StartLevel(string levelID, System.Action place)

@@ -226,7 +226,6 @@ public class MenusTests
     {
         BootToCampaigns(-1);
         Game game = Singleton<Game>.Instance;
-        game.GetGameData().GetLevelData("TUT_SHOOTINGRANGE").conversationAfterLevel = "main.M1_DEBRIEF";
         game.AcceptCurrentMission();
         foreach (string levelID in new[] { "TUT_MOVEMENT", "TUT_SHOOTINGRANGE" })
         {
@@ -258,17 +257,10 @@ public class MenusTests
     public void AMissionListOpenedAtALocationStepsBackToIt()
     {
         BootToCampaigns(0);
-        GameData data = Singleton<Game>.Instance.GetGameData();
-        LocationData office = ScriptableObject.CreateInstance<LocationData>();
-        office.locationID = "LOC_OFFICE";
-        office.background = new Sprite();
-        data.GetMission(data.GetCurrentStoryMission(false)).hubContentData.locationData = new[]
-        {
-            new HubContentLocationData { location = office, locationActions = new[] { Action("A_ARCHIVE", HubAction.ActionType.JobArchive) } }
-        };
-        Menu.EnterLocation(office, false);
-        EngineLoop.Run(5);
-        Menu._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().First(b => b.transform.parent.name == "Menu Action Button")._button.onClick.Invoke();
+        Menu.EnterLocation(Singleton<Game>.Instance.GetGameData().GetCurrentCampaign().hubContentRepeating.LocationDict["LOC_ARCHIVE"].location, false);
+        MenuButtonHubAction archive = null;
+        GameHarness.RunUntil(() => (archive = Menu._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && archive._button.interactable, 600);
+        archive._button.onClick.Invoke();
         EngineLoop.Run(5);
         Shown<MenuButtonMission>(Menu._screenMission).First()._button.onClick.Invoke();
         EngineLoop.Run(5);

@@ -265,6 +265,17 @@ namespace UnityEngine
                     property.SetValue(target, ReadValue(prop.Value, property.PropertyType, prefabRoot));
                 }
             }
+            // as with Unity's serializer, a serialized string, array or list that the asset leaves out reads back
+            // empty, not null
+            foreach (FieldInfo field in Object.AllFields(type).Where(f => Object.IsSerialized(f) && f.GetValue(target) == null))
+            {
+                Type t = field.FieldType;
+                bool list = t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>);
+                if (t == typeof(string) || t.IsArray || list)
+                {
+                    field.SetValue(target, t == typeof(string) ? "" : t.IsArray ? Array.CreateInstance(t.GetElementType(), 0) : Activator.CreateInstance(t));
+                }
+            }
         }
 
         private static object ReadValue(JToken token, Type type, GameObject prefabRoot)
