@@ -92,13 +92,21 @@ public class HubTests
         Assert.Equal("TUT_MOVEMENT", game.GetGameData().GetCurrentStoryLevel());
     }
 
-    // The hub's archive offers the job archive, which opens the campaign's missions and from them a level list.
+    // The hub's map shows a button for each active location of the mission's hub content; the archive's button
+    // enters it, and its job archive (from the campaign's repeating content) opens the missions and a level list.
     [Fact]
-    public void TheHubsArchiveOpensTheMissionsAndTheirLevels()
+    public void TheMapsArchiveOpensTheMissionsAndTheirLevels()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        HubContentLocationData archive = Singleton<Game>.Instance.GetGameData().GetCurrentCampaign().hubContentRepeating.LocationDict["LOC_ARCHIVE"];
-        MainMenu.Instance().EnterLocation(archive.location);
+        Game game = Singleton<Game>.Instance;
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        MenuButtonMap[] buttons = MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>();
+        Assert.Equal(new[] { "LOC_ARCHIVE", "LOC_SHOP", "LOC_CHURCH" }, buttons.Select(b => b.locationData.locationID));
+        buttons[0].ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
+        Assert.Same(buttons[0].locationData, MainMenu.Instance().GetCurrentLocation());
+
         MenuButtonHubAction button = null;
         GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && button._button.interactable, 600);
         button._button.onClick.Invoke();
@@ -107,21 +115,6 @@ public class HubTests
         MainMenu.Instance().SelectMission("M_MISSION1");
         EngineLoop.Run(5);
         Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
-    }
-
-    // The hub's map shows a button for each active location of the mission's hub content; its button enters it.
-    [Fact]
-    public void TheMapsLocationButtonEntersItsLocation()
-    {
-        GameHarness.Boot(GameHarness.NewDataFolder());
-        Game game = Singleton<Game>.Instance;
-        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
-        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
-        MenuButtonMap church = MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single();
-        Assert.Equal("LOC_CHURCH", church.locationData.locationID);
-        church.ButtonHolder.ButtonRef.onClick.Invoke();
-        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
-        Assert.Same(church.locationData, MainMenu.Instance().GetCurrentLocation());
     }
 
     // Starts a level through the game's own setup with the content a level designer placed in its scene,
