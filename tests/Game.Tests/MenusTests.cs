@@ -10,7 +10,7 @@ public class MenusTests
 {
     static MainMenu Menu => MainMenu.Instance();
 
-    static void Tap(GameInput.GameActions action)
+    internal static void Tap(GameInput.GameActions action)
     {
         InputAction input = Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
         input.Press(null);

@@ -234,14 +234,6 @@ public class RushTests : IDisposable
         }
     }
 
-    static void Tap(GameInput.GameActions action)
-    {
-        PlayTests.Act(action).Press();
-        EngineLoop.Step();
-        PlayTests.Act(action).Release();
-        EngineLoop.Step();
-    }
-
     // The pause screen's and the complete screen's restart play the rush again from its first level with a
     // fresh clock; the back input on the complete screen leaves the rush for the rush screen.
     [Fact]
@@ -253,7 +245,7 @@ public class RushTests : IDisposable
         Stage(menu);
         WinAt(10f);
         Stage(menu);
-        Tap(GameInput.GameActions.Pause);
+        MenusTests.Tap(GameInput.GameActions.Pause);
         Assert.True(menu._screenPause._buttonRestartLevelRush.activeSelf);
         menu._screenPause._buttonRestartLevelRush.GetComponent<Button>().onClick.Invoke();
         Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
@@ -270,7 +262,7 @@ public class RushTests : IDisposable
                 Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
             }
         }
-        Tap(GameInput.GameActions.UICancel);
+        MenusTests.Tap(GameInput.GameActions.UICancel);
         GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRush, 600);
         Assert.False(LevelRush.IsLevelRush());
         Assert.Equal(Micro(22f), LevelRush.GetLevelRushDataByType(LevelRush.LevelRushType.RedRush).bestTime_HeavenMicroseconds);

@@ -99,15 +99,6 @@ public class SaveTests
         Assert.Contains(Items<StringListSelectorPrefab>(options, 1), s => s.GetCurrentSelectionString().EndsWith(" FPS") || s.GetCurrentSelectionString() == "Unlimited");
     }
 
-    static void Tap(GameInput.GameActions action)
-    {
-        InputAction input = Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
-        input.Press(null);
-        EngineLoop.Step();
-        input.Release();
-        EngineLoop.Step();
-    }
-
     // The back input on changed options asks first, and its no reverts them and goes back; on the rebind
     // screen it keeps the new binding, saved.
     [Fact]
@@ -119,7 +110,7 @@ public class SaveTests
         OptionsMenuTabManager options = OpenOptions(menu._screenTitle);
         SliderUIPrefab fieldOfView = Items<SliderUIPrefab>(options, 0)[0];
         ((Slider)fieldOfView.SelectableItem).value = 30;
-        Tap(GameInput.GameActions.UICancel);
+        MenusTests.Tap(GameInput.GameActions.UICancel);
         Assert.True(menu._popup.GetIsPopupActive());
         Assert.Equal(MainMenu.State.Options, menu.GetCurrentState());
         menu._popup._buttonNo.GetComponent<Button>().onClick.Invoke();
@@ -132,7 +123,7 @@ public class SaveTests
         MenuScreenOptionsRebind rebind = menu._screenOptionsRebind;
         rebind.ControlMapper.KeyboardLabelColumn.GetComponentsInChildren<RebindAction>().Single(r => r.name == "Jump").GetComponent<Button>().onClick.Invoke();
         Assert.True(InputActionRebindingExtensions.RebindingOperation.current.HandControl("<Keyboard>/k"));
-        Tap(GameInput.GameActions.UICancel);
+        MenusTests.Tap(GameInput.GameActions.UICancel);
         Assert.Equal(MainMenu.State.Options, menu.GetCurrentState());
         Assert.Contains("<Keyboard>/k", File.ReadAllText(SaveFile(data, "prefs.dat")));
     }

@@ -77,6 +77,18 @@ public class StoreTests
         Assert.Equal(MainMenu.State.Staging, menu.GetCurrentState());
     }
 
+    // A vendor as the level designer placed it: 8 m ahead, with its body, trim and the card it shows.
+    static void PlaceVendor(Component vendor, out Renderer body, out UICard card)
+    {
+        vendor.transform.position = new Vector3(0f, 0f, 8f);
+        vendor.gameObject.AddComponent<BoxCollider>();
+        body = new GameObject("Body").AddComponent<MeshRenderer>();
+        body.transform.SetParent(vendor.transform, false);
+        body.sharedMaterials = new[] { new Material(), new Material(), new Material() };
+        new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(body.transform, false);
+        card = Utils.CreateObjectFromResources("UICard", "VendorCard").GetComponent<UICard>();
+    }
+
     [Fact]
     public void VendorGivesItsCardWhenShotAndCountsTheUse()
     {
@@ -84,13 +96,7 @@ public class StoreTests
         PlayGridPort(() =>
         {
             vendor = new GameObject("CardVendor").AddComponent<CardVendor>();
-            vendor.transform.position = new Vector3(0f, 0f, 8f);
-            vendor.gameObject.AddComponent<BoxCollider>();
-            vendor._bodyRenderer = new GameObject("Body").AddComponent<MeshRenderer>();
-            vendor._bodyRenderer.transform.SetParent(vendor.transform, false);
-            vendor._bodyRenderer.sharedMaterials = new[] { new Material(), new Material(), new Material() };
-            new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(vendor._bodyRenderer.transform, false);
-            vendor._uiCard = Utils.CreateObjectFromResources("UICard", "VendorCard").GetComponent<UICard>();
+            PlaceVendor(vendor, out vendor._bodyRenderer, out vendor._uiCard);
             vendor._cardData = Singleton<Game>.Instance.GetGameData().GetCard("PISTOL");
             vendor._cardSpawnPosition = new Vector3(0f, 1f, -4f);
             vendor.stock = 2;
@@ -123,13 +129,7 @@ public class StoreTests
         PlayGridPort(() =>
         {
             vendor = new GameObject("CardVendorDeluxe").AddComponent<CardVendorDeluxe>();
-            vendor.transform.position = new Vector3(0f, 0f, 8f);
-            vendor.gameObject.AddComponent<BoxCollider>();
-            vendor._bodyRenderer = new GameObject("Body").AddComponent<MeshRenderer>();
-            vendor._bodyRenderer.transform.SetParent(vendor.transform, false);
-            vendor._bodyRenderer.sharedMaterials = new[] { new Material(), new Material(), new Material() };
-            new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(vendor._bodyRenderer.transform, false);
-            vendor._uiCard = Utils.CreateObjectFromResources("UICard", "VendorCard").GetComponent<UICard>();
+            PlaceVendor(vendor, out vendor._bodyRenderer, out vendor._uiCard);
             vendor.hand = new[] { Singleton<Game>.Instance.GetGameData().GetCard("MACHINEGUN") };
             vendor.slot = new GameObject("Slot");
             vendor.stock = 1;
@@ -153,13 +153,7 @@ public class StoreTests
         PlayGridPort(() =>
         {
             CardVendorDeluxe vendor = new GameObject("CardVendorDeluxe").AddComponent<CardVendorDeluxe>();
-            vendor.transform.position = new Vector3(0f, 0f, 8f);
-            vendor.gameObject.AddComponent<BoxCollider>();
-            vendor._bodyRenderer = new GameObject("Body").AddComponent<MeshRenderer>();
-            vendor._bodyRenderer.transform.SetParent(vendor.transform, false);
-            vendor._bodyRenderer.sharedMaterials = new[] { new Material(), new Material(), new Material() };
-            new GameObject("Trim").AddComponent<MeshRenderer>().transform.SetParent(vendor._bodyRenderer.transform, false);
-            vendor._uiCard = Utils.CreateObjectFromResources("UICard", "VendorCard").GetComponent<UICard>();
+            PlaceVendor(vendor, out vendor._bodyRenderer, out vendor._uiCard);
             vendor.hand = new[] { Singleton<Game>.Instance.GetGameData().GetCard("PISTOL") };
             vendor._cardSpawnPosition = new Vector3(0f, -1f, -4f);
             vendor.stock = 1;
