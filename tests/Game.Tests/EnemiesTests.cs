@@ -34,18 +34,6 @@ public class EnemiesTests
         EngineLoop.Run(120);
     }
 
-    static EnemySpawner Spawner(Transform encounter, Enemy.Type type, Vector3 position)
-    {
-        GameObject go = new GameObject("Spawner_" + type);
-        go.SetActive(false);
-        go.transform.SetParent(encounter);
-        go.transform.position = position;
-        EnemySpawner spawner = go.AddComponent<EnemySpawner>();
-        spawner.validTypes = new[] { type };
-        go.SetActive(true);
-        return spawner;
-    }
-
     static T Placed<T>(string name, Vector3 position) where T : Component
     {
         GameObject go = new GameObject(name);
@@ -82,8 +70,8 @@ public class EnemiesTests
         EnemySpawner near = null, far = null;
         PlayLevelWith(encounter =>
         {
-            near = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 3f));
-            far = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 20f));
+            near = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 3f));
+            far = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 20f));
         });
         Enemy target = near.GetSpawnedEnemy();
         target.dropsCard = Singleton<Game>.Instance.GetGameData().GetCard("PISTOL");
@@ -113,7 +101,7 @@ public class EnemiesTests
             barrel.GetComponent<BoxCollider>().size = new Vector3(1.2f, 2.7f, 1.2f);
             crate = Placed<Breakable>("Crate", new Vector3(3f, 0f, 6f));
             farCrate = Placed<Breakable>("FarCrate", new Vector3(30f, 0f, 3f));
-            beside = Spawner(encounter, Enemy.Type.jock, new Vector3(-3f, 0f, 5f));
+            beside = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(-3f, 0f, 5f));
         });
         Assert.Equal(40, crate.CurrentHealth);
 
@@ -161,9 +149,9 @@ public class EnemiesTests
         EnemySpawner a = null, b = null, c = null;
         PlayLevelWith(encounter =>
         {
-            a = Spawner(encounter, Enemy.Type.jock, new Vector3(10f, 0f, 20f));
-            b = Spawner(encounter, Enemy.Type.jock, new Vector3(-10f, 0f, 20f));
-            c = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 25f));
+            a = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(10f, 0f, 20f));
+            b = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(-10f, 0f, 20f));
+            c = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 25f));
         });
         Assert.Equal(3, Wave().GetEnemiesRemaining());
         a.GetSpawnedEnemy().Die();
@@ -189,7 +177,7 @@ public class EnemiesTests
         EnemySpawner spawner = null;
         PlayLevelWith(encounter =>
         {
-            spawner = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 15f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 15f));
             if (wall)
             {
                 GameObject block = new GameObject("Wall");
@@ -211,7 +199,7 @@ public class EnemiesTests
     public void AForcefieldIsImmuneUntilItsWeaponHasStarted()
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.forcefield, new Vector3(0f, 0f, 40f)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, Enemy.Type.forcefield, new Vector3(0f, 0f, 40f)));
         EnemyForcefield enemy = (EnemyForcefield)spawner.GetSpawnedEnemy();
         Forcefield field = enemy._forcefieldWeapon.forcefield;
         int fieldHealth = field.CurrentHealth;
@@ -239,7 +227,7 @@ public class EnemiesTests
         EnemySpawner spawner = null;
         PlayLevelWith(encounter =>
         {
-            spawner = Spawner(encounter, Enemy.Type.tripwire, new Vector3(0f, 0f, 10f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.tripwire, new Vector3(0f, 0f, 10f));
             spawner.transform.rotation = Quaternion.Euler(0f, yaw, 0f);
         });
         EnemyTripwire tripwire = (EnemyTripwire)spawner.GetSpawnedEnemy();
@@ -263,7 +251,7 @@ public class EnemiesTests
             platform = Placed<BreakablePlatform>("Platform", new Vector3(0f, -0.5f, 20f));
             platform.GetComponent<BoxCollider>().size = new Vector3(4f, 1f, 4f);
             platform._damageableType = BaseDamageable.DamageableType.Platform;
-            spawner = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 20f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 20f));
         });
         Enemy enemy = spawner.GetSpawnedEnemy();
         Assert.Same(platform, enemy.GetBreakablePlatform());
@@ -316,7 +304,7 @@ public class EnemiesTests
     public void AnArmedEnemyAimsAtThePlayerAndHurts(Enemy.Type type, float distance)
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, type, new Vector3(0f, 0f, distance)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, type, new Vector3(0f, 0f, distance)));
         Enemy enemy = spawner.GetSpawnedEnemy();
         Assert.NotNull(enemy.CurrentWeapon);
 
@@ -332,7 +320,7 @@ public class EnemiesTests
         EnemySpawner spawner = null;
         PlayLevelWith(encounter =>
         {
-            spawner = Spawner(encounter, Enemy.Type.ringer, new Vector3(0f, 0f, 8f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.ringer, new Vector3(0f, 0f, 8f));
             spawner.transform.rotation = Quaternion.Euler(0f, 180f, 0f);
         });
         ParticleWeapon weapon = (ParticleWeapon)spawner.GetSpawnedEnemy().CurrentWeapon;
@@ -349,7 +337,7 @@ public class EnemiesTests
     public void TheMimicsDeathAttackHurtsThePlayerInItsReach(float distance, bool hurts)
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.mimic, new Vector3(0f, 0f, distance)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, Enemy.Type.mimic, new Vector3(0f, 0f, distance)));
         Enemy mimic = spawner.GetSpawnedEnemy();
 
         mimic.OnHit(mimic.transform.position, 1);
@@ -368,7 +356,7 @@ public class EnemiesTests
         Breakable near = null, far = null;
         PlayLevelWith(encounter =>
         {
-            spawner = Spawner(encounter, Enemy.Type.shocker, new Vector3(0f, 0f, 6f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.shocker, new Vector3(0f, 0f, 6f));
             near = Placed<Breakable>("Near", new Vector3(3f, 0f, 6f));
             far = Placed<Breakable>("Far", new Vector3(30f, 0f, 6f));
         });
@@ -390,7 +378,7 @@ public class EnemiesTests
     public void TheUfoIgnoresHitsAndDiesWhenItsFlybyEnds()
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.ufo, new Vector3(0f, 5f, 30f)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, Enemy.Type.ufo, new Vector3(0f, 5f, 30f)));
         EnemyUFO ufo = (EnemyUFO)spawner.GetSpawnedEnemy();
         Vector3 start = ufo.transform.position;
 
@@ -409,7 +397,7 @@ public class EnemiesTests
     public void TheRollerballRollsToThePlayerAndBumpsIt()
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.roller, new Vector3(0f, -1f, 12f)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, Enemy.Type.roller, new Vector3(0f, -1f, 12f)));
         Enemy ball = spawner.GetSpawnedEnemy();
         float height = ball.transform.position.y;
 
@@ -424,7 +412,7 @@ public class EnemiesTests
     public void AFrozenEnemyIsIcedUntilTheIceMelts()
     {
         EnemySpawner spawner = null;
-        PlayLevelWith(encounter => spawner = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 35f)));
+        PlayLevelWith(encounter => spawner = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 35f)));
         Enemy enemy = spawner.GetSpawnedEnemy();
 
         enemy.OnHitFreeze(enemy.transform.position, 0);
@@ -511,13 +499,13 @@ public class EnemiesTests
         EnemyWave wave = null;
         PlayLevelWith(encounter =>
         {
-            Spawner(encounter, Enemy.Type.jock, new Vector3(20f, 0f, 40f));
+            PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(20f, 0f, 40f));
             GameObject waveObject = new GameObject("DarkWave");
             waveObject.SetActive(false);
             waveObject.transform.SetParent(encounter);
             wave = waveObject.AddComponent<EnemyWave>();
             wave.waveID = DarkInsight.WAVE_ID;
-            Spawner(waveObject.transform, Enemy.Type.jock, new Vector3(0f, 0f, 30f));
+            PlayTests.Enemy(waveObject.transform, Enemy.Type.jock, new Vector3(0f, 0f, 30f));
             waveObject.SetActive(true);
             insight = new GameObject("DarkInsight");
             insight.transform.position = new Vector3(0f, 0f, 15f);
@@ -798,7 +786,7 @@ public class EnemiesTests
         EnemySpawner spawner = null, demons = null;
         PlayLevelWith(encounter =>
         {
-            spawner = Spawner(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 25f));
+            spawner = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(0f, 0f, 25f));
             demons = new GameObject("DemonSpawner").AddComponent<EnemySpawner>();
             demons.validTypes = new[] { Enemy.Type.demonBall };
             demons.transform.position = new Vector3(0f, 0f, 20f);

@@ -143,7 +143,7 @@ public class GhostsTests
     }
 
     // Walks into the open gate with the level timer held at the given time, as a run of that length ends.
-    static void WinAt(float seconds)
+    internal static void WinAt(float seconds)
     {
         LevelPlaythrough playthrough = (LevelPlaythrough)typeof(Game).GetField("_currentPlaythrough", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(Singleton<Game>.Instance);
         PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);

@@ -245,7 +245,7 @@ public class MenusTests
         Assert.False(results._buttonContine.gameObject.activeSelf);
         results._buttonFinishMission.ButtonRef.onClick.Invoke();
         GameHarness.RunUntil(() => Menu.GetIsPlayingDialogue(), 600);
-        AdvanceDialogue();
+        StoryTests.AdvanceToEnd();
         GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.OutroCard, 900);
         Assert.True(SceneManager.GetSceneByName("MissionCompleteScene").isLoaded);
         Assert.Equal(0, GameDataManager.GetFarthestMission());
@@ -313,24 +313,6 @@ public class MenusTests
         Assert.Equal(expected == MainMenu.State.Level, Menu._screenLevel.GetIsVisible());
     }
 
-    // Presses the dialogue's advance input every other frame, taking the first choice offered, until it ends.
-    static void AdvanceDialogue()
-    {
-        MenuDialogueStage stage = Menu._screenDialogue._stage;
-        InputAction advance = Singleton<GameInput>.Instance.Controls.FindAction(GameInput.GameActions.DialogueAdvance.ToString(), true);
-        GameHarness.RunUntil(() =>
-        {
-            MenuButtonDialogueChoice[] choices = stage._choicePanel.GetComponentsInChildren<MenuButtonDialogueChoice>();
-            if (stage._choicePanel.activeSelf && choices.Length > 1)
-            {
-                choices[0]._button.onClick.Invoke();
-            }
-            if (advance.IsPressed()) advance.Release(); else advance.Press(null);
-            return !Menu.GetIsPlayingDialogue();
-        });
-        advance.Release();
-    }
-
     [Fact]
     public void AMissionsEndingHandsOnThroughTheOutroCardToTheNextEpisode()
     {
@@ -345,7 +327,7 @@ public class MenusTests
         Tap(GameInput.GameActions.Pause);
         Shown(Menu._screenPause._buttonCompleteMission).GetComponent<Button>().onClick.Invoke();
         GameHarness.RunUntil(() => Menu.GetIsPlayingDialogue(), 600);
-        AdvanceDialogue();
+        StoryTests.AdvanceToEnd();
         GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.OutroCard, 900);
         Assert.Equal("MissionCompleteScene", SceneManager.GetActiveScene().name);
         Assert.Equal(0, GameDataManager.GetFarthestMission());

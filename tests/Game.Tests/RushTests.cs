@@ -114,19 +114,6 @@ public class RushTests : IDisposable
         return staged;
     }
 
-    // Walks into the open gate with the level's own timer held at the given time.
-    static void WinAt(float seconds)
-    {
-        LevelPlaythrough playthrough = (LevelPlaythrough)typeof(Game).GetField("_currentPlaythrough", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Singleton<Game>.Instance);
-        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
-        GameHarness.RunUntil(() =>
-        {
-            playthrough.OverrideLevelTimerMicroseconds(Utils.ConvertSeconds_FloatToMicroseconds(seconds));
-            return MainMenu.Instance().GetCurrentState() == MainMenu.State.Results;
-        }, 300);
-        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
-    }
-
     static long Micro(float seconds)
     {
         return Utils.ConvertSeconds_FloatToMicroseconds(seconds);
@@ -145,19 +132,6 @@ public class RushTests : IDisposable
         EngineLoop.Run(5);
     }
 
-    static string[] Rows(Leaderboards board)
-    {
-        return board.scoreHolderTransform.GetComponentsInChildren<LeaderboardScore>()
-            .Select(row => row._ranking.text + " " + row._username.text + " " + row._scoreValue.text + (row._username.color == row.highlightedColor ? " *" : ""))
-            .ToArray();
-    }
-
-    static bool Achieved(string id)
-    {
-        SteamUserStats.GetAchievement(id, out bool achieved);
-        return achieved;
-    }
-
     [Fact]
     public void ARedRushRunsItsTwoLevelsFromTheTitleOnOneClockAndSavesItsBest()
     {
@@ -168,11 +142,11 @@ public class RushTests : IDisposable
 
         Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
         Assert.False(hidden.activeSelf);
-        WinAt(10f);
+        GhostsTests.WinAt(10f);
         MenuScreenResults results = (MenuScreenResults)menu._screenResults;
         Assert.Equal(Game.GetTimerFormatted(Micro(10f)), results._resultsScreenLevelTime.text);
         Assert.Equal("TUT_SHOOTINGRANGE #2/2", Stage(menu));
-        WinAt(12f);
+        GhostsTests.WinAt(12f);
         Assert.Equal(Game.GetTimerFormatted(Micro(22f)), results._resultsScreenLevelTime.text);
 
         GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRushComplete, 1000);
@@ -181,9 +155,9 @@ public class RushTests : IDisposable
         Assert.Equal(Game.GetTimerFormatted(Micro(22f)), complete.timeText.text);
         Assert.True(complete.clearedText.activeSelf);
         Assert.Equal("Interface/LEVELRUSH_10_RED_TITLE_HEAVEN", complete._rushName.key);
-        Assert.Equal(new[] { "1 Player 0:22.000 *" }, Rows(complete._leaderboardsRef));
-        Assert.True(Achieved("LEVELRUSH_RED_HEAVEN"));
-        Assert.False(Achieved("LEVELRUSH_RED_HELL"));
+        Assert.Equal(new[] { "1 Player 0:22.000 *" }, SteamTests.Rows(complete._leaderboardsRef));
+        Assert.True(SteamTests.Achieved("LEVELRUSH_RED_HEAVEN"));
+        Assert.False(SteamTests.Achieved("LEVELRUSH_RED_HELL"));
 
         Launch(data);
         LevelRushData saved = LevelRush.GetLevelRushDataByType(LevelRush.LevelRushType.RedRush);
@@ -207,7 +181,7 @@ public class RushTests : IDisposable
         PlayTests.Act(GameInput.GameActions.Restart).Release();
         Assert.Equal("TUT_MOVEMENT #1/2", Stage(menu));
         Assert.InRange(Singleton<Game>.Instance.GetCurrentLevelTimerMicroseconds(), spent, spent + Micro(0.1f));
-        WinAt(10f);
+        GhostsTests.WinAt(10f);
         Assert.Equal(spent + Micro(10f), LevelRush.GetCurrentLevelRushTimerMicroseconds());
     }
 
@@ -224,9 +198,9 @@ public class RushTests : IDisposable
                 complete.OnRestartButtonPressed();
             }
             Stage(menu);
-            WinAt(first);
+            GhostsTests.WinAt(first);
             Stage(menu);
-            WinAt(second);
+            GhostsTests.WinAt(second);
             GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRushComplete, 1000);
             EngineLoop.Run(5);
             Assert.Equal(Game.GetTimerFormatted(Micro(first + second)), complete.timeText.text);
@@ -243,7 +217,7 @@ public class RushTests : IDisposable
         MenuScreenLevelRushComplete complete = menu._screenLevelRushComplete;
         StartRedRush(menu, shuffle: false);
         Stage(menu);
-        WinAt(10f);
+        GhostsTests.WinAt(10f);
         Stage(menu);
         MenusTests.Tap(GameInput.GameActions.Pause);
         Assert.True(menu._screenPause._buttonRestartLevelRush.activeSelf);
@@ -252,9 +226,9 @@ public class RushTests : IDisposable
         Assert.InRange(LevelRush.GetCurrentLevelRushTimerMicroseconds(), 0, Micro(0.5f));
         for (int run = 0; run < 2; run++)
         {
-            WinAt(10f);
+            GhostsTests.WinAt(10f);
             Stage(menu);
-            WinAt(12f);
+            GhostsTests.WinAt(12f);
             GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.LevelRushComplete, 1000);
             if (run == 0)
             {
@@ -280,7 +254,7 @@ public class RushTests : IDisposable
         RM.mechController.OnHit(1, Vector3.forward);
         int left = RM.mechController.currentHealth;
         Assert.InRange(left, 1, 2);
-        WinAt(10f);
+        GhostsTests.WinAt(10f);
 
         Stage(menu);
         Assert.Equal(left, RM.mechController.currentHealth);
@@ -298,7 +272,7 @@ public class RushTests : IDisposable
         Assert.False(complete.clearedText.activeSelf || complete.timeText.gameObject.activeSelf || complete._leaderboardsRef.gameObject.activeSelf);
         LevelRushData saved = LevelRush.GetLevelRushDataByType(LevelRush.LevelRushType.RedRush);
         Assert.Equal((-1L, -1L), (saved.bestTime_HeavenMicroseconds, saved.bestTime_HellMicroseconds));
-        Assert.False(Achieved("LEVELRUSH_RED_HELL"));
+        Assert.False(SteamTests.Achieved("LEVELRUSH_RED_HELL"));
     }
 
     [Fact]

@@ -78,14 +78,14 @@ public class SteamTests
         return board;
     }
 
-    static string[] Rows(Leaderboards board)
+    internal static string[] Rows(Leaderboards board)
     {
         return board.scoreHolderTransform.GetComponentsInChildren<LeaderboardScore>()
             .Select(row => row._ranking.text + " " + row._username.text + " " + row._scoreValue.text + (row._username.color == row.highlightedColor ? " *" : ""))
             .ToArray();
     }
 
-    static bool Achieved(string id)
+    internal static bool Achieved(string id)
     {
         SteamUserStats.GetAchievement(id, out bool achieved);
         return achieved;

@@ -49,7 +49,7 @@ namespace UnityEngine
             }
         }
 
-        public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_ignoredLayers[layer1] & (1 << layer2)) != 0;
+        private static bool GetIgnoreLayerCollision(int layer1, int layer2) => (_ignoredLayers[layer1] & (1 << layer2)) != 0;
 
         internal static List<Collider> Candidates(int layerMask, QueryTriggerInteraction query)
         {
