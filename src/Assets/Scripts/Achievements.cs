@@ -860,7 +860,7 @@ public static class Achievements
             completedAny = SetAchievement(A_FIRST_ACE_MEDAL_ID);
         }
 
-        if (medalData[4] >= Singleton<Game>.Instance.GetGameData().GetNumLevels(true, true))
+        if (medalData[4] >= Singleton<Game>.Instance.GetGameData().GetNumLevels(true, false))
         {
             completedAny = SetAchievement(A_ALL_ACE_MEDALS_ID) || completedAny;
         }

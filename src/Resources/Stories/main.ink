@@ -69,3 +69,13 @@ RED: Every job waits in the archive. # loc: HUB_RED_001
 # actors: , , RED
 RED: I remember the first day I came here. # loc: MEMORY_1_001
 -> END
+
+=== SIDEQUEST_RED_1_END ===
+# actors: , , RED
+RED: The job is done. You have my thanks. # loc: SIDEQUEST_RED_1_END_001
+-> END
+
+=== GREEN_MEMORY ===
+# actors: , , GREEN
+GREEN: I remember the garden before the fire. # loc: GREEN_MEMORY_001
+-> END

@@ -124,6 +124,49 @@ public class MenuScreenInventory : MenuScreen
 				MainMenu.Instance()._screenInspector.SetCard(_itemButtons[0].GetCardData());
 			}
 		}
+		else if (_currentMode == MenuScreenInventory.Mode.SidequestStore)
+		{
+			_titleText.text = "Sidequests";
+			_itemButtonSidequestTemplate.transform.parent.gameObject.SetActive(value: true);
+			List<LevelData> list2 = new List<LevelData>();
+			List<LevelData> sidequestData = Singleton<Game>.Instance.GetGameData().GetSidequestData();
+			for (int l = 0; l < sidequestData.Count; l++)
+			{
+				if (!GameDataManager.levelStats[sidequestData[l].levelID].GetForceUnlocked())
+				{
+					list2.Add(sidequestData[l]);
+				}
+			}
+			list2.Sort((LevelData x, LevelData y) => x.storePrice.CompareTo(y.storePrice));
+			for (int m = 0; m < list2.Count; m++)
+			{
+				MenuButtonHolder component3 = Utils.InstantiateUI(_itemButtonSidequestTemplate.transform.parent.gameObject, "Sidequest Button", _itemButtonSidequestTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
+				_itemButtons.Add(component3);
+				buttonsToLoad.Add(component3);
+				component3.SetSidequest(list2[m], _currentMode);
+				component3.SetLocked(false);
+				component3.onClickEvent.AddListener(delegate
+				{
+					OnClickButton(component3.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
+				});
+				if (GameDataManager.saveData.GetMoneySidequest() >= list2[m].storePrice)
+				{
+					component3.SetMode(MenuButtonInventoryItem.Mode.Normal);
+				}
+				else
+				{
+					component3.SetMode(MenuButtonInventoryItem.Mode.Unavailable);
+				}
+			}
+			_equipButton.SetActive(value: false);
+			_buyButton.SetActive(value: true);
+			MainMenu.Instance()._screenInspector.SetVisible(false, false, true);
+			if (_itemButtons.Count > 0)
+			{
+				_firstNavElement = _itemButtons[0].gameObject;
+				MainMenu.Instance()._screenInspector.SetLevel(_itemButtons[0], _itemButtons[0].GetSidequestData(), false, true);
+			}
+		}
 		_soldOutIndicator.SetActive(_itemButtons.Count == 0);
 		_itemButtonTemplate.transform.parent.gameObject.SetActive(value: false);
 		_itemButtonSidequestTemplate.transform.parent.gameObject.SetActive(value: false);
