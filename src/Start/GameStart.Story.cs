@@ -3,6 +3,7 @@
 using TMPro;
 using UnityEditor.Events;
 using UnityEngine;
+using UnityEngine.Events;
 using UnityEngine.UI;
 
 public static partial class GameStart
@@ -48,7 +49,9 @@ public static partial class GameStart
     }
 
     // The relationship screen: its reward timeline's fading and elements filled in, each element's localized text on
-    // its text; its insight gems; the archive's buttons each in its button holder.
+    // its text; its insight gems; the actors it shows (those with relationship data), the actor's name and each archive
+    // button's label localized on their own texts; the archive's buttons and the next and previous actor buttons,
+    // each in its button holder and leading to its handler.
     static void BuildRelationshipScreen(MenuCharacterRelationship screen)
     {
         MenuCharacterRelationshipRewardTimeline timeline = screen.rewardDisplay;
@@ -60,16 +63,30 @@ public static partial class GameStart
             Wire(element.gameObject);
         }
         BuildInsightGems(screen.insightGems, screen.insightBar);
+        screen.actorStatusList = Singleton<Game>.Instance.GetDialogueData().actorData.FindAll(actor => actor.relationshipData != null);
+        screen.characterName_localized = Localized(screen.characterName);
         MenuCharacterRelationshipRewardArchive archive = screen.rewardArchive;
-        foreach (MenuButtonLockable button in new[] { archive.buttonSidequest, archive.buttonConversation, archive.buttonMemory })
+        archive.buttonSidequest_Localized = Localized((TextMeshProUGUI)Child(archive.buttonSidequest.transform, "Text", typeof(TextMeshProUGUI)));
+        archive.buttonConversation_Localized = Localized((TextMeshProUGUI)Child(archive.buttonConversation.transform, "Text", typeof(TextMeshProUGUI)));
+        archive.buttonMemory_Localized = Localized((TextMeshProUGUI)Child(archive.buttonMemory.transform, "Text", typeof(TextMeshProUGUI)));
+        (MenuButtonLockable button, UnityAction call)[] buttons =
+        {
+            (archive.buttonSidequest, screen.OnPressButtonSidequest),
+            (archive.buttonConversation, screen.OnPressButtonConversations),
+            (archive.buttonMemory, screen.OnPressButtonMemories),
+            (screen._actorButtonNext, () => screen.ChangeRelationshipStatusActor(true)),
+            (screen._actorButtonPrev, () => screen.ChangeRelationshipStatusActor(false)),
+        };
+        foreach ((MenuButtonLockable button, UnityAction call) in buttons)
         {
             GameObject holder = new GameObject(button.name + "Holder");
-            holder.transform.SetParent(archive.transform, false);
+            holder.transform.SetParent(button.transform.parent, false);
             button.transform.SetParent(holder.transform, false);
             button._button = button.gameObject.AddComponent<Button>();
             button.gameObject.AddComponent<MenuButtonBase>();
-            holder.AddComponent<MenuButtonHolder>();
+            MenuButtonHolder held = holder.AddComponent<MenuButtonHolder>();
             Wire(holder);
+            held.onClickEvent.AddListener(call);
         }
     }
 

@@ -94,27 +94,94 @@ public class HubTests
 
     // The hub's map shows a button for each active location of the mission's hub content; the archive's button
     // enters it, and its job archive (from the campaign's repeating content) opens the missions and a level list.
+    // Plays the hub and enters a location through the map's button for it.
+    internal static void EnterFromMap(string locationID)
+    {
+        Game game = Singleton<Game>.Instance;
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single(b => b.locationData.locationID == locationID).ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
+    }
+
+    // Presses the current location's action button labelled with the key, once it can be pressed.
+    internal static void PressAction(string labelKey)
+    {
+        MenuButtonHubAction button = null;
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button" && (b.localizedText.key ?? "") == labelKey)) != null && button._button.interactable, 600);
+        button._button.onClick.Invoke();
+        EngineLoop.Run(5);
+    }
+
     [Fact]
     public void TheMapsArchiveOpensTheMissionsAndTheirLevels()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        Game game = Singleton<Game>.Instance;
-        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
-        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
-        MenuButtonMap[] buttons = MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>();
-        Assert.Equal(new[] { "LOC_ARCHIVE", "LOC_SHOP", "LOC_CHURCH" }, buttons.Select(b => b.locationData.locationID));
-        buttons[0].ButtonHolder.ButtonRef.onClick.Invoke();
-        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
-        Assert.Same(buttons[0].locationData, MainMenu.Instance().GetCurrentLocation());
+        EnterFromMap("LOC_ARCHIVE");
+        Assert.Equal(new[] { "LOC_ARCHIVE", "LOC_SHOP", "LOC_CHURCH" }, MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Select(b => b.locationData.locationID));
+        Assert.Equal("LOC_ARCHIVE", MainMenu.Instance().GetCurrentLocation().locationID);
 
-        MenuButtonHubAction button = null;
-        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button")) != null && button._button.interactable, 600);
-        button._button.onClick.Invoke();
-        EngineLoop.Run(5);
+        PressAction("Interface/HUBACTION_JOBARCHIVE");
         Assert.Equal(MainMenu.State.Mission, MainMenu.Instance().GetCurrentState());
         MainMenu.Instance().SelectMission("M_MISSION1");
         EngineLoop.Run(5);
         Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
+    }
+
+    // The church's journal opens on Red, met in the first mission; next and previous change the actor, back
+    // leaves it in the church, and Red's conversations button, with a relationship level reached, opens them.
+    [Fact]
+    public void TheJournalShowsTheActorsAndOpensRedsConversations()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        GameDataManager.SetHubVariable("HAS_MET_RED", 1);
+        GameDataManager.ModifyRelationshipXP("RED", 1);
+        MainMenu menu = MainMenu.Instance();
+        MenuCharacterRelationship journal = menu._screenRelationship;
+        EnterFromMap("LOC_CHURCH");
+        PressAction("Interface/HUBACTION_WHITESJOURNAL");
+        GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+        Assert.Equal("Interface/ACTORNAME_NEONRED", journal.characterName_localized.key);
+        foreach ((MenuButtonRelationshipStatusActor button, string name) in new[] { (journal._actorButtonNext, "Interface/ACTORNAME_UNKOWN"), (journal._actorButtonPrev, "Interface/ACTORNAME_NEONRED") })
+        {
+            button.ButtonHolder.ButtonRef.onClick.Invoke();
+            EngineLoop.Step();
+            GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+            Assert.Equal(name, journal.characterName_localized.key);
+        }
+
+        MenusTests.Tap(GameInput.GameActions.UICancel);
+        GameHarness.RunUntil(() => !journal.gameObject.activeSelf, 300);
+        Assert.Equal(MainMenu.State.Location, menu.GetCurrentState());
+        PressAction("Interface/HUBACTION_WHITESJOURNAL");
+        GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+        journal.rewardArchive.buttonConversation.ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Location && !journal.gameObject.activeSelf, 300);
+        Assert.Equal("CONVERSATIONS_RED", menu.GetCurrentLocation().locationID);
+    }
+
+    // A bought side quest is listed in the archive's side jobs and in Red's side jobs in the journal.
+    [Fact]
+    public void ABoughtSideQuestIsListedInTheSideJobArchiveAndTheJournal()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        GameDataManager.SetHubVariable("HAS_MET_RED", 1);
+        GameDataManager.GetLevelStats("SIDEQUEST_RED_1").SetForceUnlocked(true);
+        MainMenu menu = MainMenu.Instance();
+        System.Func<string[]> listed = () => menu._screenLevel.GetComponentsInChildren<MenuButtonLevel>().Select(b => b.GetLevelData().levelID).ToArray();
+        EnterFromMap("LOC_ARCHIVE");
+        PressAction("Interface/HUBACTION_SIDEQUESTARCHIVE");
+        menu._screenMission.GetComponentsInChildren<MenuButtonMission>().Single()._button.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(new[] { "SIDEQUEST_RED_1" }, listed());
+
+        EnterFromMap("LOC_CHURCH");
+        PressAction("Interface/HUBACTION_WHITESJOURNAL");
+        GameHarness.RunUntil(() => menu._screenRelationship.statusGroup.interactable, 300);
+        menu._screenRelationship.rewardArchive.buttonSidequest.ButtonHolder.ButtonRef.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.LevelSidequest, menu.GetCurrentState());
+        Assert.Equal(new[] { "SIDEQUEST_RED_1" }, listed());
     }
 
     // Starts a level through the game's own setup with the content a level designer placed in its scene,
@@ -135,25 +202,13 @@ public class HubTests
         return level;
     }
 
-    static LevelData SidequestFor(string actorID)
-    {
-        Game game = Singleton<Game>.Instance;
-        LevelData level = game.GetGameData().GetLevelData("GRID_PORT");
-        level.isSidequest = true;
-        level.isFinalLevel = false;
-        level.conversationAfterLevel = "";
-        level.sidequestGiver = game.GetDialogueData().GetActor(actorID);
-        level.sidequestGiver.relationshipData.relationshipRewards.Add(new RelationshipReward { reward = RelationshipReward.RewardType.Sidequest, rewardSidequest = level });
-        return level;
-    }
-
     [Fact]
     public void WinningASidequestRecordsItForItsGiver()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        LevelData level = SidequestFor("RED");
+        GameDataManager.GetLevelStats("SIDEQUEST_RED_1").UpdateTimeMicroseconds(20000000); // Red's other side job already won
         GameObject goal = null;
-        StartLevel(level.levelID, () =>
+        LevelData level = StartLevel("SIDEQUEST_RED_2", () =>
         {
             goal = Body("WinTrigger", new Vector3(0, 0, 30));
             goal.AddComponent<PlayerWinTrigger>();
@@ -172,9 +227,8 @@ public class HubTests
     public void ASidequestIsLostInItsDeathTriggerAndNotWonAfterwards()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        LevelData level = SidequestFor("RED");
         GameObject goal = null, pit = null;
-        StartLevel(level.levelID, () =>
+        LevelData level = StartLevel("SIDEQUEST_RED_2", () =>
         {
             pit = Body("DieTrigger", new Vector3(0, 0, -30));
             pit.AddComponent<PlayerDieTrigger>();

@@ -35,7 +35,7 @@ public class MenusTests
 
     // The level's scene as a level designer placed it: its Setup and a floor under the start, and if asked
     // the finish gate 30 m ahead.
-    static void PlaceFloor(string levelID, bool gate = false)
+    internal static void PlaceFloor(string levelID, bool gate = false)
     {
         SceneManager.RegisterBuilder(levelID, scene =>
         {
@@ -57,7 +57,7 @@ public class MenusTests
     }
 
     // Walks into the level's gate and waits on the results until the given button is offered.
-    static void WinThenWaitFor(MenuButtonHolder offered)
+    internal static void WinThenWaitFor(MenuButtonHolder offered)
     {
         InputAction forward = Singleton<GameInput>.Instance.Controls.FindAction(GameInput.GameActions.MoveVertical.ToString(), true);
         forward.SetValue(1f, null);
@@ -101,7 +101,7 @@ public class MenusTests
     {
         BootToCampaigns(0);
         Assert.Equal(Menu._screenCampaigns, Menu.CurrentActiveMenuScreen);
-        Shown<MenuButtonCampaign>(Menu._screenCampaigns).Single()._button.onClick.Invoke();
+        Shown<MenuButtonCampaign>(Menu._screenCampaigns).First()._button.onClick.Invoke();
         EngineLoop.Run(5);
         Assert.Equal(MainMenu.State.Mission, Menu.GetCurrentState());
         MenuButtonMission mission = Shown<MenuButtonMission>(Menu._screenMission).Single();
@@ -208,9 +208,8 @@ public class MenusTests
     public void PauseOffersTheSidequestStoreForASidequest()
     {
         BootToCampaigns(-1);
-        Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isSidequest = true;
-        PlaceFloor("GRID_PORT");
-        Singleton<Game>.Instance.PlayLevel("GRID_PORT", true);
+        PlaceFloor("SIDEQUEST_RED_1");
+        Singleton<Game>.Instance.PlayLevel("SIDEQUEST_RED_1", true);
         IntoPlay();
         Tap(GameInput.GameActions.Pause);
         Shown(Menu._screenPause._buttonShop).GetComponent<Button>().onClick.Invoke();

@@ -118,7 +118,7 @@ public class SteamTests
         WinGridPort(() =>
         {
             SteamStandIn.AddUser(Rival, "Rival", true);
-            SteamStandIn.SetLeaderboardScore("GlobalNeonRankings", Rival, 6000, new[] { 3 });
+            SteamStandIn.SetLeaderboardScore("GlobalNeonRankings", Rival, 6000, new[] { 5 });
         });
         LocationData office = ScriptableObject.CreateInstance<LocationData>();
         office.locationID = "LOC_OFFICE";
@@ -135,7 +135,7 @@ public class SteamTests
         long centiseconds = Utils.ConvertMicrosecondsToCentiseconds(GameDataManager.levelStats["GRID_PORT"].GetTimeBestMicroseconds());
         Assert.Equal(MainMenu.State.GlobalNeonScore, MainMenu.Instance().GetCurrentState());
         Assert.Equal(new[] { "1 Rival 1:00.000", "2 Player " + Game.GetTimerFormattedMillisecond(Utils.ConvertCentisecondsToMicroseconds(centiseconds)) + " *" }, Rows(screen._leaderboardsRef));
-        Assert.Equal(("#2", "Player", "1/3"), (screen.ranking.text, screen.userName.text, screen.levelsCompletionPercentage.text));
+        Assert.Equal(("#2", "Player", "1/5"), (screen.ranking.text, screen.userName.text, screen.levelsCompletionPercentage.text));
         Assert.Equal(Game.GetTimerFormatted(Utils.ConvertCentisecondsToMicroseconds(centiseconds)), screen.aggregateTimer.text);
     }
 

@@ -60,6 +60,44 @@ public class StoreTests
         Assert.Equal(affordable ? "RIFLE" : "KATANA", GameDataManager.saveData.currentSidearm);
     }
 
+    // The shop's side-job shop sells side quests for side-job money: refused without it; with the hub's pay, bought,
+    // played at once, won, and back from the results to the shop, which no longer lists it.
+    [Fact]
+    public void TheSideJobShopSellsASideQuestThatIsPlayedAndWonFromIt()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        MainMenu menu = MainMenu.Instance();
+        HubTests.EnterFromMap("LOC_SHOP");
+        HubTests.PressAction("Interface/HUBACTION_SHOPSIDEQUEST");
+        Assert.Equal(MainMenu.State.StoreSidequest, menu.GetCurrentState());
+        Assert.Equal(new[] { "SIDEQUEST_RED_1", "SIDEQUEST_RED_2" }, StoreItems(menu).ConvertAll(b => b.GetSidequestData().levelID));
+        Assert.Equal("SIDEQUEST_RED_1", menu._screenInspector.GetSidequest().levelID);
+        menu._screenInspector._buyButton.OnPointerClick(null);
+        Assert.False(menu._popup.GetIsPopupActive());
+
+        MenusTests.Tap(GameInput.GameActions.UICancel);
+        HubTests.PressAction("");
+        Assert.Equal(3, GameDataManager.saveData.GetMoneySidequest());
+        HubTests.PressAction("Interface/HUBACTION_SHOPSIDEQUEST");
+        MenusTests.PlaceFloor("SIDEQUEST_RED_1", gate: true);
+        menu._screenInspector._buyButton.OnPointerClick(null);
+        menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
+        Assert.Equal(1, GameDataManager.saveData.GetMoneySidequest());
+        menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
+        MenusTests.Tap(GameInput.GameActions.Start);
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+
+        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
+        MenusTests.WinThenWaitFor(results._buttonReturnToSidequestShop);
+        GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Red|The job is done. You have my thanks." }, StoryTests.AdvanceToEnd());
+        results._buttonReturnToSidequestShop.ButtonRef.onClick.Invoke();
+        EngineLoop.Run(5);
+        Assert.Equal(MainMenu.State.StoreSidequest, menu.GetCurrentState());
+        Assert.Equal(new[] { "SIDEQUEST_RED_2" }, StoreItems(menu).ConvertAll(b => b.GetSidequestData().levelID));
+    }
+
     // Staging's inventory button opens the inventory; equipping another sidearm there keeps it and returns to staging.
     [Fact]
     public void StagingOpensTheInventoryWhoseEquipReturnsToStaging()

@@ -93,6 +93,7 @@ public class MainMenu : MonoBehaviour
     private LocationData _currentLocation;
     private string _lastMissionID;
     private bool _lastPlayFromArchive;
+    private bool _showingRelationshipStatus;
 
     public static MainMenu Instance()
     {
@@ -199,6 +200,10 @@ public class MainMenu : MonoBehaviour
         MenuScreen target = GetScreen(newState);
         bool changed = newState != _currentState;
 
+        if (hidePrevious && changed && _showingRelationshipStatus)
+        {
+            HideRelationshipStatus(false);
+        }
         if (hidePrevious)
         {
             HashSet<MenuScreen> hidden = new HashSet<MenuScreen>();
@@ -330,7 +335,11 @@ public class MainMenu : MonoBehaviour
         {
             return;
         }
-        if (_currentState == State.LevelRush && _backButtonState == State.LevelRush)
+        if (_showingRelationshipStatus)
+        {
+            HideRelationshipStatus(true);
+        }
+        else if (_currentState == State.LevelRush && _backButtonState == State.LevelRush)
         {
             _screenLevelRush.OnNavBack();
         }
@@ -613,6 +622,7 @@ public class MainMenu : MonoBehaviour
         GameDataManager.GetLevelStats(level.levelID).SetHasCompletedConversationAfter(true);
         if (!string.IsNullOrEmpty(level.conversationAfterLevel))
         {
+            RM.time.SetTargetTimescale(1f, true); // the results stopped the clock; the conversation runs on it, as the results' own does
             PlayDialogue(level.conversationAfterLevel, OnDialogueEnd);
         }
     }
@@ -626,6 +636,14 @@ public class MainMenu : MonoBehaviour
         _screenRelationship.gameObject.SetActive(true);
         _screenRelationship.SetupRelationshipStatus(actor);
         StartCoroutine(_screenRelationship.SetRelationshipVisible(true, animate, MenuCharacterRelationship.ScreenMode.Status));
+        _showingRelationshipStatus = true;
+    }
+
+    // Closes the relationship status screen, leaving the screen it was opened over.
+    private void HideRelationshipStatus(bool animate)
+    {
+        _showingRelationshipStatus = false;
+        StartCoroutine(_screenRelationship.SetRelationshipVisible(false, animate, MenuCharacterRelationship.ScreenMode.Status));
     }
 
     public void SetItemShowcaseCard(PlayerCardData card, Action onComplete)
