@@ -192,6 +192,37 @@ public class HubTests
         Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
     }
 
+    // The church's memory action plays Green's memory level; its MEMORY card's showcase leads to her memory and a relationship point.
+    [Fact]
+    public void GreensMemorySidequestPlaysItsConversationAndRaisesHerRelationship()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        Game game = Singleton<Game>.Instance;
+        SceneManager.RegisterBuilder("SIDEQUEST_GREEN_MEMORY", scene =>
+        {
+            new GameObject("Setup").AddComponent<Setup>();
+            Floor(-1f);
+            PlayTests.Pickup("MEMORY", new Vector3(0f, -1f, 5f));
+        });
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single(b => b.locationData.locationID == "LOC_CHURCH").ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
+        int index = System.Array.FindIndex(game.GetGameData().GetMission("M_MISSION1").hubContentData.LocationDict["LOC_CHURCH"].locationActions, a => a.ID == "A_M1_MEMORY_GREEN");
+        MenuButtonHubAction button = null;
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().Where(b => b.transform.parent.name == "Menu Action Button").ElementAtOrDefault(index)) != null && button._button.interactable, 600);
+        Assert.Equal(0, GameDataManager.GetRelationshipXP("GREEN"));
+        button._button.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging && game.GetCurrentLevel().levelID == "SIDEQUEST_GREEN_MEMORY");
+        MainMenu.Instance()._screenStaging.OnPressButtonPlay();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput, 600);
+        PlayTests.TakePickup();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Green|I remember the garden before the fire." }, StoryTests.AdvanceToEnd());
+        Assert.Equal(1, GameDataManager.GetRelationshipXP("GREEN"));
+        Assert.Equal(1, GameDataManager.GetHubVariable("main.GREEN_MEMORY"));
+    }
+
     // A boss level as a level designer places it, in a new launch of the program (the achievements' static
     // state starts over): the floor, the boss encounter with its data, and the enemy encounter holding the
     // boss spawner, the waypoint set the boss flies between in front of the player, and the crystal wave.

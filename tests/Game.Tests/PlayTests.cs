@@ -132,7 +132,7 @@ public class PlayTests
     }
 
     // A card pickup placed in the level, spawned by its spawner at the given spot.
-    static void Pickup(string cardID, Vector3 position)
+    internal static void Pickup(string cardID, Vector3 position)
     {
         CardPickupSpawner spawner = new GameObject("CardSpawner").AddComponent<CardPickupSpawner>();
         spawner.card = Resources.Load<PlayerCardData>("Cards/" + cardID);
@@ -359,7 +359,7 @@ public class PlayTests
     }
 
     // Takes the card pickup placed ahead and closes the card's showcase that its first pickup brings up.
-    static void TakePickup()
+    internal static void TakePickup()
     {
         Walk(1f, 25);
         EngineLoop.Run(100);
