@@ -104,11 +104,11 @@ public class HubTests
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
     }
 
-    // Presses the current location's action button labelled with the key, once it can be pressed.
+    // Presses the current location's last action button labelled with the key, once it can be pressed.
     internal static void PressAction(string labelKey)
     {
         MenuButtonHubAction button = null;
-        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().FirstOrDefault(b => b.transform.parent.name == "Menu Action Button" && (b.localizedText.key ?? "") == labelKey)) != null && button._button.interactable, 600);
+        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().LastOrDefault(b => b.transform.parent.name == "Menu Action Button" && (b.localizedText.key ?? "") == labelKey)) != null && button._button.interactable, 600);
         button._button.onClick.Invoke();
         EngineLoop.Run(5);
     }
@@ -258,15 +258,9 @@ public class HubTests
             Floor(-1f);
             PlayTests.Pickup("MEMORY", new Vector3(0f, -1f, 5f));
         });
-        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
-        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
-        MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single(b => b.locationData.locationID == "LOC_CHURCH").ButtonHolder.ButtonRef.onClick.Invoke();
-        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
-        int index = System.Array.FindIndex(game.GetGameData().GetMission("M_MISSION1").hubContentData.LocationDict["LOC_CHURCH"].locationActions, a => a.ID == "A_M1_MEMORY_GREEN");
-        MenuButtonHubAction button = null;
-        GameHarness.RunUntil(() => (button = MainMenu.Instance()._screenLocation.GetComponentsInChildren<MenuButtonHubAction>().Where(b => b.transform.parent.name == "Menu Action Button").ElementAtOrDefault(index)) != null && button._button.interactable, 600);
+        EnterFromMap("LOC_CHURCH");
         Assert.Equal(0, GameDataManager.GetRelationshipXP("GREEN"));
-        button._button.onClick.Invoke();
+        PressAction(""); // the memory action, after Red's talk, has no label of its own
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging && game.GetCurrentLevel().levelID == "SIDEQUEST_GREEN_MEMORY");
         MainMenu.Instance()._screenStaging.OnPressButtonPlay();
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput, 600);
