@@ -7,11 +7,6 @@ using Xunit;
 
 public class EnemiesTests
 {
-    static InputAction Act(GameInput.GameActions action)
-    {
-        return Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
-    }
-
     // Boots, places GRID_PORT's content as a level designer would (a floor, an enemy encounter and what the
     // test adds under it), starts the level, confirms staging and runs until the first card is drawn.
     static void PlayLevelWith(Action<Transform> place)
@@ -27,9 +22,9 @@ public class EnemiesTests
         });
         Singleton<Game>.Instance.PlayLevel("GRID_PORT", false);
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging);
-        Act(GameInput.GameActions.Start).Press();
+        PlayTests.Act(GameInput.GameActions.Start).Press();
         EngineLoop.Step();
-        Act(GameInput.GameActions.Start).Release();
+        PlayTests.Act(GameInput.GameActions.Start).Release();
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
         EngineLoop.Run(120);
     }
@@ -47,9 +42,9 @@ public class EnemiesTests
     // One swing of the katana, the default sidearm, at what stands in front of the player.
     static void Swing()
     {
-        Act(GameInput.GameActions.FireCard).Press();
+        PlayTests.Act(GameInput.GameActions.FireCard).Press();
         EngineLoop.Run(2);
-        Act(GameInput.GameActions.FireCard).Release();
+        PlayTests.Act(GameInput.GameActions.FireCard).Release();
         EngineLoop.Run(30);
     }
 
@@ -610,9 +605,9 @@ public class EnemiesTests
         EngineLoop.Run(10);
         Assert.True(RM.drifter.transform.position.z < 1f);
 
-        Act(GameInput.GameActions.FireCardAlt).Press();
+        PlayTests.Act(GameInput.GameActions.FireCardAlt).Press();
         EngineLoop.Step();
-        Act(GameInput.GameActions.FireCardAlt).Release();
+        PlayTests.Act(GameInput.GameActions.FireCardAlt).Release();
         EngineLoop.Run(5);
         Assert.True(RM.drifter._zipline.GetIsActive());
 

@@ -309,10 +309,10 @@ public class StoreTests
         PlayGridPort();
         AudioMixer mixer = Resources.Load<AudioMixer>("AudioMixer_Master");
         Assert.Equal("MUSIC_GRID_PORT", AudioController.GetCurrentMusic().audioID);
-        Tap(GameInput.GameActions.Pause);
+        MenusTests.Tap(GameInput.GameActions.Pause);
         Assert.Equal(MainMenu.State.Pause, MainMenu.Instance().GetCurrentState());
         Assert.Equal("Pause", mixer.currentSnapshot.name);
-        Tap(GameInput.GameActions.Pause);
+        MenusTests.Tap(GameInput.GameActions.Pause);
         Assert.Equal("Default", mixer.currentSnapshot.name);
         Assert.True(AudioController.IsPlaying("MUSIC_GRID_PORT"));
 
@@ -609,17 +609,8 @@ public class StoreTests
         {
             return;
         }
-        Tap(GameInput.GameActions.Start);
+        MenusTests.Tap(GameInput.GameActions.Start);
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput);
-    }
-
-    static void Tap(GameInput.GameActions action)
-    {
-        UnityEngine.InputSystem.InputAction input = GameInput.Instance.Controls.FindAction(action.ToString(), true);
-        input.Press(null);
-        EngineLoop.Step();
-        input.Release();
-        EngineLoop.Step();
     }
 
     static List<MenuButtonHolder> StoreItems(MainMenu menu)

@@ -6,18 +6,13 @@ using Xunit;
 
 public class StoryTests
 {
-    static InputAction Action(GameInput.GameActions action)
-    {
-        return Singleton<GameInput>.Instance.Controls.FindAction(action.ToString(), true);
-    }
-
     // Presses the advance button every other frame until the dialogue ends, collecting each line shown
     // with its speaker's name, and clicks the given choice's button when choices are offered.
     internal static List<string> AdvanceToEnd(int choice = 0, int maxFrames = 3000)
     {
         MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
         List<string> lines = new List<string>();
-        InputAction advance = Action(GameInput.GameActions.DialogueAdvance);
+        InputAction advance = PlayTests.Act(GameInput.GameActions.DialogueAdvance);
         GameHarness.RunUntil(() =>
         {
             MenuDialogueBox box = stage.CurrentDialogueBox;
@@ -43,9 +38,9 @@ public class StoryTests
     {
         PlayTests.PlayLevel();
         MainMenu menu = MainMenu.Instance();
-        Action(GameInput.GameActions.MoveVertical).SetValue(1f);
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 1500);
-        Action(GameInput.GameActions.MoveVertical).SetValue(0f);
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
         Assert.Equal(new[] { "Mikey|The port is clear. That was the last trial." }, AdvanceToEnd());
         GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Credits, 600);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 3000);
@@ -140,7 +135,7 @@ public class StoryTests
         MenuDialogueStage stage = MainMenu.Instance()._screenDialogue._stage;
         List<string> shown = new List<string>();
         Assert.True(MainMenu.Instance().PlayDialogue("main.RED_KEY", null));
-        InputAction advance = Action(GameInput.GameActions.DialogueAdvance);
+        InputAction advance = PlayTests.Act(GameInput.GameActions.DialogueAdvance);
         GameHarness.RunUntil(() =>
         {
             string line = stage.CurrentDialogueBox._dialogueText.text + "|"
@@ -163,7 +158,7 @@ public class StoryTests
     public void HoldingFastForwardRunsTheLinesWithoutAdvancing()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        InputAction fastForward = Action(GameInput.GameActions.DialogueFastForward);
+        InputAction fastForward = PlayTests.Act(GameInput.GameActions.DialogueFastForward);
         fastForward.Press();
         Assert.True(MainMenu.Instance().PlayDialogue("main.M1_INTRO", null));
         GameHarness.RunUntil(() => !MainMenu.Instance().GetIsPlayingDialogue(), 300);
