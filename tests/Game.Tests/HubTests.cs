@@ -94,12 +94,16 @@ public class HubTests
 
     // The hub's map shows a button for each active location of the mission's hub content; the archive's button
     // enters it, and its job archive (from the campaign's repeating content) opens the missions and a level list.
-    // Plays the hub and enters a location through the map's button for it.
-    internal static void EnterFromMap(string locationID)
+    // Plays the hub (unless its map is already shown) and enters a location through the map's button for it.
+    internal static void EnterFromMap(string locationID, bool playHub = true)
     {
         Game game = Singleton<Game>.Instance;
-        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
-        GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        if (playHub)
+        {
+            game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
+            GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
+        }
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Map, 600);
         MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single(b => b.locationData.locationID == locationID).ButtonHolder.ButtonRef.onClick.Invoke();
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
     }
@@ -128,13 +132,12 @@ public class HubTests
         Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
     }
 
-    // The church's journal opens on Red, met in the first mission; next and previous change the actor, back
-    // leaves it in the church, and Red's conversations button, with a relationship level reached, opens them.
+    // The church's journal opens on Red, met as the first mission's hub starts; next and previous change the actor,
+    // back leaves it in the church, and Red's conversations button, with a relationship level reached, opens them.
     [Fact]
     public void TheJournalShowsTheActorsAndOpensRedsConversations()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        GameDataManager.SetHubVariable("HAS_MET_RED", 1);
         GameDataManager.ModifyRelationshipXP("RED", 1);
         MainMenu menu = MainMenu.Instance();
         MenuCharacterRelationship journal = menu._screenRelationship;
@@ -165,7 +168,6 @@ public class HubTests
     public void ABoughtSideQuestIsListedInTheSideJobArchiveAndTheJournal()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        GameDataManager.SetHubVariable("HAS_MET_RED", 1);
         GameDataManager.GetLevelStats("SIDEQUEST_RED_1").SetForceUnlocked(true);
         MainMenu menu = MainMenu.Instance();
         System.Func<string[]> listed = () => menu._screenLevel.GetComponentsInChildren<MenuButtonLevel>().Select(b => b.GetLevelData().levelID).ToArray();
@@ -246,11 +248,14 @@ public class HubTests
         Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
     }
 
-    // The church's memory action plays Green's memory level; its MEMORY card's showcase leads to her memory and a relationship point.
+    // Mission 2's hub plays Green's memory before its title card: the memory level, its MEMORY card's showcase, her
+    // memory and a relationship point; then the title and countdown lead to the map, whose church holds Red's talk.
+    // The memory plays once: the hub played again goes straight to its map.
     [Fact]
-    public void GreensMemorySidequestPlaysItsConversationAndRaisesHerRelationship()
+    public void MissionTwosHubPlaysGreensMemoryOnceThenLeadsToTheMap()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
+        GameDataManager.campaignStats["C_MAINQUEST"].SetFarthestMission(0);
         Game game = Singleton<Game>.Instance;
         SceneManager.RegisterBuilder("SIDEQUEST_GREEN_MEMORY", scene =>
         {
@@ -258,9 +263,7 @@ public class HubTests
             Floor(-1f);
             PlayTests.Pickup("MEMORY", new Vector3(0f, -1f, 5f));
         });
-        EnterFromMap("LOC_CHURCH");
-        Assert.Equal(0, GameDataManager.GetRelationshipXP("GREEN"));
-        PressAction(""); // the memory action, after Red's talk, has no label of its own
+        game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Staging && game.GetCurrentLevel().levelID == "SIDEQUEST_GREEN_MEMORY");
         MainMenu.Instance()._screenStaging.OnPressButtonPlay();
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.None && RM.acceptInput, 600);
@@ -268,7 +271,13 @@ public class HubTests
         GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
         Assert.Equal(new[] { "Green|I remember the garden before the fire." }, StoryTests.AdvanceToEnd());
         Assert.Equal(1, GameDataManager.GetRelationshipXP("GREEN"));
-        Assert.Equal(1, GameDataManager.GetHubVariable("main.GREEN_MEMORY"));
+        GameHarness.RunUntil(() => GameDataManager.GetHubVariable("A_M2_COUNTDOWN") == 1, 3000);
+
+        EnterFromMap("LOC_CHURCH", playHub: false);
+        PressAction("Interface/HUBACTION_TALKTO_NEONRED");
+        GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Red|Every job waits in the archive." }, StoryTests.AdvanceToEnd());
+        EnterFromMap("LOC_ARCHIVE");
     }
 
     // A boss level as a level designer places it, in a new launch of the program (the achievements' static

@@ -301,6 +301,7 @@ public class MenusTests
     public void QuittingLeadsToTheHubOrTheLastLevelList(int farthestMission, string levelID, string fromMissionList, string button, MainMenu.State expected)
     {
         BootAndPlay(farthestMission, levelID, fromMissionList);
+        GameDataManager.SetHubVariable("A_M2_MEMORY_GREEN"); // the second mission's hub has played its memory
         Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT").isFinalLevel = false;
         Tap(GameInput.GameActions.Pause);
         GameObject quit = Shown(button == "hub" ? Menu._screenPause._buttonReturnToHub : Menu._screenPause._buttonArchive);
@@ -318,6 +319,7 @@ public class MenusTests
         BootToCampaigns(-1);
         Game game = Singleton<Game>.Instance;
         GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").UpdateTimeMicroseconds(20_000_000);
+        GameDataManager.SetHubVariable("A_M2_MEMORY_GREEN"); // the memory before the next episode's title is seen
         game.AcceptCurrentMission();
         PlaceFloor("TUT_SHOOTINGRANGE");
         Menu.SelectLevel("TUT_SHOOTINGRANGE");

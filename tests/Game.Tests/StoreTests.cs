@@ -60,8 +60,8 @@ public class StoreTests
         Assert.Equal(affordable ? "RIFLE" : "KATANA", GameDataManager.saveData.currentSidearm);
     }
 
-    // The shop's side-job shop sells side quests for side-job money: refused without it; with the hub's pay, bought,
-    // played at once, won, and back from the results to the shop, which no longer lists it.
+    // The shop's side-job shop sells side quests for side-job money: refused without it; with the money won at a
+    // level's results, bought, played at once, won, and back from the results to the shop, which no longer lists it.
     [Fact]
     public void TheSideJobShopSellsASideQuestThatIsPlayedAndWonFromIt()
     {
@@ -75,20 +75,27 @@ public class StoreTests
         menu._screenInspector._buyButton.OnPointerClick(null);
         Assert.False(menu._popup.GetIsPopupActive());
 
-        MenusTests.Tap(GameInput.GameActions.UICancel);
-        HubTests.PressAction("");
-        Assert.Equal(3, GameDataManager.saveData.GetMoneySidequest());
+        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
+        MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true);
+        GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
+        menu.SelectLevel("TUT_MOVEMENT");
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
+        MenusTests.Tap(GameInput.GameActions.Start);
+        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+        MenusTests.WinThenWaitFor(results._buttonReturnToHub);
+        Assert.Equal(40, GameDataManager.saveData.GetMoneySidequest());
+        results._buttonReturnToHub.ButtonRef.onClick.Invoke();
+        HubTests.EnterFromMap("LOC_SHOP", playHub: false);
         HubTests.PressAction("Interface/HUBACTION_SHOPSIDEQUEST");
         MenusTests.PlaceFloor("SIDEQUEST_RED_1", gate: true);
         menu._screenInspector._buyButton.OnPointerClick(null);
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
-        Assert.Equal(1, GameDataManager.saveData.GetMoneySidequest());
+        Assert.Equal(38, GameDataManager.saveData.GetMoneySidequest());
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
         MenusTests.Tap(GameInput.GameActions.Start);
         GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
 
-        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
         MenusTests.WinThenWaitFor(results._buttonReturnToSidequestShop);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
         Assert.Equal(new[] { "Red|The job is done. You have my thanks." }, StoryTests.AdvanceToEnd());
