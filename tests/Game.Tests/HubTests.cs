@@ -101,9 +101,8 @@ public class HubTests
         if (playHub)
         {
             game.PlayLevel(game.GetGameData().GetLevelData("HUB_HEAVEN"), false);
-            GameHarness.RunUntil(() => game.GetCurrentLevelType() == LevelData.LevelType.Hub && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
         }
-        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Map, 600);
+        GameHarness.RunUntil(() => (!playHub || game.GetCurrentLevelType() == LevelData.LevelType.Hub) && MainMenu.Instance().GetCurrentState() == MainMenu.State.Map);
         MainMenu.Instance()._screenMap.GetComponentsInChildren<MenuButtonMap>().Single(b => b.locationData.locationID == locationID).ButtonHolder.ButtonRef.onClick.Invoke();
         GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location, 300);
     }

@@ -34,8 +34,8 @@ public class MenusTests
     }
 
     // The level's scene as a level designer placed it: its Setup and a floor under the start, and if asked
-    // the finish gate 30 m ahead.
-    internal static void PlaceFloor(string levelID, bool gate = false)
+    // the finish gate 30 m ahead, then whatever place adds.
+    internal static void PlaceFloor(string levelID, bool gate = false, Action place = null)
     {
         SceneManager.RegisterBuilder(levelID, scene =>
         {
@@ -53,6 +53,7 @@ public class MenusTests
                 EngineLoop.FillBlanks(levelGate.gameObject);
                 new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>();
             }
+            place?.Invoke();
         });
     }
 

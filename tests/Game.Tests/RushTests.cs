@@ -44,21 +44,7 @@ public class RushTests : IDisposable
         GameHarness.Boot(data);
         foreach (string levelID in RedLevels)
         {
-            SceneManager.RegisterBuilder(levelID, scene =>
-            {
-                EngineLoop.FillBlanks(new GameObject("Setup").AddComponent<Setup>().gameObject);
-                BoxCollider floor = new GameObject("Floor").AddComponent<BoxCollider>();
-                floor.size = new Vector3(200f, 1f, 200f);
-                floor.transform.position = new Vector3(0f, -1.5f, 0f);
-                LevelGate gate = new GameObject("LevelGate").AddComponent<LevelGate>();
-                gate.transform.position = new Vector3(0f, 0f, 30f);
-                gate.gameObject.AddComponent<BoxCollider>().isTrigger = true;
-                gate._collider = new GameObject("Barrier").AddComponent<BoxCollider>();
-                gate._collider.transform.SetParent(gate.transform, false);
-                EngineLoop.FillBlanks(gate.gameObject);
-                new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>();
-                place?.Invoke();
-            });
+            MenusTests.PlaceFloor(levelID, gate: true, place);
         }
         return MainMenu.Instance();
     }
