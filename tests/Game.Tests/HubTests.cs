@@ -131,24 +131,65 @@ public class HubTests
         Assert.Equal(MainMenu.State.Level, MainMenu.Instance().GetCurrentState());
     }
 
-    // The church's journal opens on Red, met as the first mission's hub starts; next and previous change the actor,
-    // back leaves it in the church, and Red's conversations button, with a relationship level reached, opens them.
-    [Fact]
-    public void TheJournalShowsTheActorsAndOpensRedsConversations()
+    // Boots as a player who has won the first mission and seen the memory that opens the second mission's hub.
+    internal static void BootAtMissionTwo()
     {
         GameHarness.Boot(GameHarness.NewDataFolder());
-        GameDataManager.ModifyRelationshipXP("RED", 1);
+        GameDataManager.campaignStats["C_MAINQUEST"].SetFarthestMission(0);
+        GameDataManager.SetHubVariable("A_M2_MEMORY_GREEN");
+    }
+
+    // Turns the journal to the next or previous actor and waits until it answers again.
+    static void Turn(MenuCharacterRelationship journal, MenuButtonRelationshipStatusActor button)
+    {
+        button.ButtonHolder.ButtonRef.onClick.Invoke();
+        EngineLoop.Step();
+        GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+    }
+
+    // Red's gift, found when TUT_MOVEMENT is played again after a win, is given as "Talk to Red" plays. The church's
+    // journal opens on Red and names Green and Mikey, met as the second mission's hub starts; back leaves it in the
+    // church, and Red's conversations button, with the level her gift reached, opens them.
+    [Fact]
+    public void RedsGiftIsGivenInHerTalkAndTheJournalOpensHerConversations()
+    {
+        BootAtMissionTwo();
         MainMenu menu = MainMenu.Instance();
-        MenuCharacterRelationship journal = menu._screenRelationship;
+        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
+        MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true, () =>
+        {
+            CardPickupSpawner spawner = new GameObject("CollectibleSpawner").AddComponent<CardPickupSpawner>();
+            spawner.holderType = CardPickupSpawner.Type.Collectible;
+            spawner.transform.position = new Vector3(0f, -1f, 5f);
+        });
+        GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
+        for (int run = 0; run < 2; run++)
+        {
+            menu.SelectLevel("TUT_MOVEMENT");
+            GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
+            MenusTests.Tap(GameInput.GameActions.Start);
+            GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+            if (run == 0)
+            {
+                MenusTests.WinThenWaitFor(results._buttonReturnToHub);
+            }
+        }
+        PlayTests.TakePickup();
+        Assert.Equal(1, GameDataManager.GetGiftCount("RED"));
         EnterFromMap("LOC_CHURCH");
+        PressAction("Interface/HUBACTION_TALKTO_NEONRED");
+        GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Red|Every job waits in the archive." }, StoryTests.AdvanceToEnd());
+        Assert.Equal(new[] { 1, 0 }, new[] { GameDataManager.GetRelationshipXP("RED"), GameDataManager.GetGiftCount("RED") });
+
+        MenuCharacterRelationship journal = menu._screenRelationship;
         PressAction("Interface/HUBACTION_WHITESJOURNAL");
         GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
         Assert.Equal("Interface/ACTORNAME_NEONRED", journal.characterName_localized.key);
-        foreach ((MenuButtonRelationshipStatusActor button, string name) in new[] { (journal._actorButtonNext, "Interface/ACTORNAME_UNKOWN"), (journal._actorButtonPrev, "Interface/ACTORNAME_NEONRED") })
+        foreach ((MenuButtonRelationshipStatusActor button, string name) in new[] { (journal._actorButtonPrev, "Interface/ACTORNAME_GREEN"),
+            (journal._actorButtonPrev, "Interface/ACTORNAME_MIKEY"), (journal._actorButtonNext, "Interface/ACTORNAME_GREEN"), (journal._actorButtonNext, "Interface/ACTORNAME_NEONRED") })
         {
-            button.ButtonHolder.ButtonRef.onClick.Invoke();
-            EngineLoop.Step();
-            GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+            Turn(journal, button);
             Assert.Equal(name, journal.characterName_localized.key);
         }
 
@@ -166,7 +207,7 @@ public class HubTests
     [Fact]
     public void ABoughtSideQuestIsListedInTheSideJobArchiveAndTheJournal()
     {
-        GameHarness.Boot(GameHarness.NewDataFolder());
+        BootAtMissionTwo();
         GameDataManager.GetLevelStats("SIDEQUEST_RED_1").SetForceUnlocked(true);
         MainMenu menu = MainMenu.Instance();
         System.Func<string[]> listed = () => menu._screenLevel.GetComponentsInChildren<MenuButtonLevel>().Select(b => b.GetLevelData().levelID).ToArray();
@@ -248,8 +289,9 @@ public class HubTests
     }
 
     // Mission 2's hub plays Green's memory before its title card: the memory level, its MEMORY card's showcase, her
-    // memory and a relationship point; then the title and countdown lead to the map, whose church holds Red's talk.
-    // The memory plays once: the hub played again goes straight to its map.
+    // memory and a relationship point; then the title and countdown lead to the map, whose church holds Red's talk
+    // and the journal, where Green's page opens her memories to replay. The memory plays once: the hub played again
+    // goes straight to its map.
     [Fact]
     public void MissionTwosHubPlaysGreensMemoryOnceThenLeadsToTheMap()
     {
@@ -276,6 +318,17 @@ public class HubTests
         PressAction("Interface/HUBACTION_TALKTO_NEONRED");
         GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
         Assert.Equal(new[] { "Red|Every job waits in the archive." }, StoryTests.AdvanceToEnd());
+        MenuCharacterRelationship journal = MainMenu.Instance()._screenRelationship;
+        PressAction("Interface/HUBACTION_WHITESJOURNAL");
+        GameHarness.RunUntil(() => journal.statusGroup.interactable, 300);
+        Turn(journal, journal._actorButtonPrev);
+        Assert.Equal("Interface/ACTORNAME_GREEN", journal.characterName_localized.key);
+        journal.rewardArchive.buttonMemory.ButtonHolder.ButtonRef.onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetCurrentState() == MainMenu.State.Location && !journal.gameObject.activeSelf, 300);
+        Assert.Equal("MEMORIES_GREEN", MainMenu.Instance().GetCurrentLocation().locationID);
+        PressAction("Interface/HUBACTION_TALKTO_GREEN");
+        GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Green|I remember the garden before the fire." }, StoryTests.AdvanceToEnd());
         EnterFromMap("LOC_ARCHIVE");
     }
 

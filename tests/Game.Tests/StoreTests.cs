@@ -10,13 +10,15 @@ using Xunit;
 
 public class StoreTests
 {
+    // The second mission's hub pays once; the shop's weapon store sells the pistol with that money.
     [Fact]
     public void StoreListsCardsForSaleAndBuyingSpendsTheMoney()
     {
-        GameHarness.Boot(GameHarness.NewDataFolder());
+        HubTests.BootAtMissionTwo();
         MainMenu menu = MainMenu.Instance();
-        Assert.True(GameDataManager.saveData.SetMoney(300));
-        menu.SetState(MainMenu.State.Store);
+        HubTests.EnterFromMap("LOC_SHOP");
+        Assert.Equal(100, GameDataManager.saveData.GetMoney());
+        HubTests.PressAction("Interface/HUBACTION_WEAPONSHOP");
         EngineLoop.Run(30);
         List<MenuButtonHolder> items = StoreItems(menu);
         Assert.Equal(new[] { "PISTOL", "RIFLE" }, items.ConvertAll(b => b.GetCardData().cardID));
@@ -26,8 +28,10 @@ public class StoreTests
         menu._screenInspector._buyButton.onClick.Invoke();
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         EngineLoop.Run(30);
-        Assert.Equal(200, GameDataManager.saveData.GetMoney());
+        Assert.Equal(0, GameDataManager.saveData.GetMoney());
         Assert.Equal("PISTOL", GameDataManager.saveData.currentSidearm);
+        HubTests.EnterFromMap("LOC_SHOP");
+        Assert.Equal(0, GameDataManager.saveData.GetMoney());
 
         MenuResourcesDisplay resources = menu._resourcesDisplay;
         GameDataManager.saveData.SetMoneySidequest(150);

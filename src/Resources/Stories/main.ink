@@ -62,6 +62,7 @@ MIKEY: The port is clear. That was the last trial. # loc: M2_END_001
 
 === HUB_RED ===
 # actors: , , RED
+# gift: RED
 RED: Every job waits in the archive. # loc: HUB_RED_001
 -> END
 
