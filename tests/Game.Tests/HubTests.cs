@@ -163,17 +163,11 @@ public class HubTests
             spawner.transform.position = new Vector3(0f, -1f, 5f);
         });
         GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
-        for (int run = 0; run < 2; run++)
-        {
-            menu.SelectLevel("TUT_MOVEMENT");
-            GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
-            MenusTests.Tap(GameInput.GameActions.Start);
-            GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
-            if (run == 0)
-            {
-                MenusTests.WinThenWaitFor(results._buttonReturnToHub);
-            }
-        }
+        menu.SelectLevel("TUT_MOVEMENT");
+        MenusTests.IntoPlay();
+        MenusTests.WinThenWaitFor(results._buttonReturnToHub);
+        menu.SelectLevel("TUT_MOVEMENT");
+        MenusTests.IntoPlay();
         PlayTests.TakePickup();
         Assert.Equal(1, GameDataManager.GetGiftCount("RED"));
         EnterFromMap("LOC_CHURCH");

@@ -68,7 +68,7 @@ public class MenusTests
     }
 
     // From the level's staging screen into play with the start input.
-    static void IntoPlay()
+    internal static void IntoPlay()
     {
         GameHarness.RunUntil(() => Menu.GetCurrentState() == MainMenu.State.Staging);
         Tap(GameInput.GameActions.Start);

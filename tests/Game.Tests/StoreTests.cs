@@ -83,9 +83,7 @@ public class StoreTests
         MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true);
         GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
         menu.SelectLevel("TUT_MOVEMENT");
-        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
-        MenusTests.Tap(GameInput.GameActions.Start);
-        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+        MenusTests.IntoPlay();
         MenusTests.WinThenWaitFor(results._buttonReturnToHub);
         Assert.Equal(40, GameDataManager.saveData.GetMoneySidequest());
         results._buttonReturnToHub.ButtonRef.onClick.Invoke();
@@ -96,9 +94,7 @@ public class StoreTests
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(38, GameDataManager.saveData.GetMoneySidequest());
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
-        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.Staging);
-        MenusTests.Tap(GameInput.GameActions.Start);
-        GameHarness.RunUntil(() => menu.GetCurrentState() == MainMenu.State.None && RM.acceptInput);
+        MenusTests.IntoPlay();
 
         MenusTests.WinThenWaitFor(results._buttonReturnToSidequestShop);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
