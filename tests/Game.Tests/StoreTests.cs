@@ -65,7 +65,8 @@ public class StoreTests
     }
 
     // The shop's side-job shop sells side quests for side-job money: refused without it; with the money won at a
-    // level's results, bought, played at once, won, and back from the results to the shop, which no longer lists it.
+    // level's results, bought, played at once, won by breaking its goal's lore collectible and taking the card it
+    // drops in the giver's insight ball, and back from the results to the shop, which no longer lists it.
     [Fact]
     public void TheSideJobShopSellsASideQuestThatIsPlayedAndWonFromIt()
     {
@@ -89,13 +90,19 @@ public class StoreTests
         results._buttonReturnToHub.ButtonRef.onClick.Invoke();
         HubTests.EnterFromMap("LOC_SHOP", playHub: false);
         HubTests.PressAction("Interface/HUBACTION_SHOPSIDEQUEST");
-        MenusTests.PlaceFloor("SIDEQUEST_RED_1", gate: true);
+        MenusTests.PlaceFloor("SIDEQUEST_RED_1", place: () => new GameObject("Spawn_Goal").AddComponent<ObjectSpawner>().transform.position = new Vector3(0f, -1f, 4f));
         menu._screenInspector._buyButton.OnPointerClick(null);
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(38, GameDataManager.saveData.GetMoneySidequest());
         menu._popup._buttonYes.GetComponent<Button>().onClick.Invoke();
         MenusTests.IntoPlay();
 
+        PlayTests.Fire();
+        MaterialPropertyBlock ball = new MaterialPropertyBlock();
+        UnityEngine.Object.FindObjectOfType<CardPickup>().insightBallFX.renderers[0].GetPropertyBlock(ball);
+        Assert.Equal(Singleton<Game>.Instance.GetCurrentLevel().sidequestGiver.insightBallColor, ball.GetColor("_Tint"));
+        PlayTests.TakePickup();
+        Assert.Equal(5, GameDataManager.saveData.GetMoneyLore());
         MenusTests.WinThenWaitFor(results._buttonReturnToSidequestShop);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
         Assert.Equal(new[] { "Red|The job is done. You have my thanks." }, StoryTests.AdvanceToEnd());
