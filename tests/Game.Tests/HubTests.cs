@@ -156,9 +156,10 @@ public class HubTests
         BootAtMissionTwo();
         MainMenu menu = MainMenu.Instance();
         MenuScreenResults results = (MenuScreenResults)menu._screenResults;
+        CardPickupSpawner spawner = null;
         MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true, () =>
         {
-            CardPickupSpawner spawner = new GameObject("CollectibleSpawner").AddComponent<CardPickupSpawner>();
+            spawner = new GameObject("CollectibleSpawner").AddComponent<CardPickupSpawner>();
             spawner.holderType = CardPickupSpawner.Type.Collectible;
             spawner.transform.position = new Vector3(0f, -1f, 5f);
         });
@@ -168,6 +169,7 @@ public class HubTests
         MenusTests.WinThenWaitFor(results._buttonReturnToHub);
         menu.SelectLevel("TUT_MOVEMENT");
         MenusTests.IntoPlay();
+        Assert.NotNull(spawner.GetSpawnedGameObject()?.GetComponent<CardPickup>());
         PlayTests.TakePickup();
         Assert.Equal(1, GameDataManager.GetGiftCount("RED"));
         EnterFromMap("LOC_CHURCH");

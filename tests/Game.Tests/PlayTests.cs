@@ -454,6 +454,62 @@ public class PlayTests
         Assert.False(RM.mechController.GetIsAlive());
     }
 
+    // TUT_MOVEMENT with one of each object a level designer places beside the way: each spawner holds its object;
+    // the chest and a crystal, broken, drop their card, which the player walks over to and takes; the vendor, hit, vends.
+    [Fact]
+    public void EachObjectALevelPlacesIsSpawnedAndPlaysItsPart()
+    {
+        GameHarness.Boot(GameHarness.NewDataFolder());
+        var holders = new Dictionary<CardPickupSpawner.Type, Type>
+        {
+            [CardPickupSpawner.Type.Card] = typeof(CardPickup), [CardPickupSpawner.Type.Chest] = typeof(Breakable),
+            [CardPickupSpawner.Type.Respawner] = typeof(CardPickupRespawner), [CardPickupSpawner.Type.Vendor] = typeof(CardVendor),
+            [CardPickupSpawner.Type.Crystal] = typeof(BreakableCrystal), [CardPickupSpawner.Type.Crystal_Large] = typeof(BreakableCrystal),
+            [CardPickupSpawner.Type.Crystal_Forcefield] = typeof(BreakableCrystal), [CardPickupSpawner.Type.Crystal_Explosive] = typeof(BreakableCrystal),
+            [CardPickupSpawner.Type.Crystal_Explosive_Shell] = typeof(BreakableCrystal),
+        };
+        var spawners = new Dictionary<CardPickupSpawner.Type, CardPickupSpawner>();
+        MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true, () =>
+        {
+            foreach (CardPickupSpawner.Type type in holders.Keys)
+            {
+                CardPickupSpawner spawner = new GameObject("Spawn_" + type).AddComponent<CardPickupSpawner>();
+                spawner.holderType = type;
+                spawner.card = Singleton<Game>.Instance.GetGameData().GetCard("RIFLE");
+                spawner.transform.position = new Vector3(spawners.Count % 2 == 0 ? -6f : 6f, -1f, 4f + 3f * spawners.Count);
+                spawners[type] = spawner;
+            }
+        });
+        GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
+        MainMenu.Instance().SelectLevel("TUT_MOVEMENT");
+        MenusTests.IntoPlay();
+        foreach ((CardPickupSpawner.Type type, Type component) in holders)
+        {
+            GameObject held = spawners[type].GetSpawnedGameObject();
+            Assert.True(held != null && held.GetComponent(component) != null, type + " holds no " + component.Name);
+        }
+
+        foreach (CardPickupSpawner.Type type in new[] { CardPickupSpawner.Type.Chest, CardPickupSpawner.Type.Crystal })
+        {
+            BaseDamageable holder = spawners[type].GetSpawnedGameObject().GetComponent<BaseDamageable>();
+            Assert.True(holder.OnHit(holder.transform.position, holder.CurrentHealth));
+            CardPickup card = holder.GetDroppedCard();
+            Vector3 way = card.transform.position - RM.drifter.transform.position;
+            Look(Vector3.SignedAngle(RM.drifter.transform.forward, new Vector3(way.x, 0f, way.z), Vector3.up));
+            Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+            GameHarness.RunUntil(() => card == null, 120);
+            Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+            EngineLoop.Run(100);
+            MainMenu.Instance()._screenItemShowcase.doneButton.onClick.Invoke();
+        }
+        Assert.True(spawners[CardPickupSpawner.Type.Chest].CardHasBeenCollected);
+        Assert.Equal("RIFLE:4,KATANA:10", Hand());
+
+        CardVendor vendor = spawners[CardPickupSpawner.Type.Vendor].GetSpawnedGameObject().GetComponent<CardVendor>();
+        vendor.OnHit(vendor.transform.position, 1);
+        GameHarness.RunUntil(() => GameDataManager.saveData.playerAchievementData.vendingMachineUses == 1, 300);
+    }
+
     class Vector3Comparer : IEqualityComparer<Vector3>
     {
         readonly float _tolerance;
