@@ -815,47 +815,4 @@ public class EnemiesTests
         EngineLoop.Run(30);
         Assert.True(Vector3.Distance(ball.transform.position, RM.playerPosition) < distance);
     }
-
-    // A level's object spawners hold their objects: the goal's gate, which the player walks into to finish,
-    // the barrel and the platform. The dark insight is hidden until the level is won with an ace, and is there
-    // on the replay; a level whose goal is the book of life gets the book.
-    [Fact]
-    public void ObjectSpawnersHoldTheirObjectsAndTheDarkInsightAppearsAfterAnAce()
-    {
-        GameHarness.Boot(GameHarness.NewDataFolder());
-        ObjectSpawner goal = null, barrel = null, platform = null, insight = null;
-        MenusTests.PlaceFloor("TUT_MOVEMENT", gate: false, () =>
-        {
-            new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>();
-            goal = Spawner(ObjectSpawner.Type.Goal, new Vector3(0f, -1f, 30f));
-            barrel = Spawner(ObjectSpawner.Type.ExplosiveBarrel, new Vector3(-10f, -1f, 10f));
-            platform = Spawner(ObjectSpawner.Type.BreakablePlatform, new Vector3(15f, -1f, 15f));
-            insight = Spawner(ObjectSpawner.Type.DarkInsight, new Vector3(-12f, -1f, 20f));
-        });
-        GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
-        MainMenu menu = MainMenu.Instance();
-        MenuScreenResults results = (MenuScreenResults)menu._screenResults;
-        menu.SelectLevel("TUT_MOVEMENT");
-        MenusTests.IntoPlay();
-        Assert.NotNull(goal.GetSpawnedObject().GetComponent<LevelGate>());
-        Assert.NotNull(barrel.GetSpawnedObject().GetComponent<BreakableBarrel>());
-        Assert.NotNull(platform.GetSpawnedObject().GetComponent<BreakablePlatform>());
-        Assert.Null(insight.GetSpawnedObject());
-
-        MenusTests.WinThenWaitFor(results._buttonReplay);
-        Assert.Equal(4, GameDataManager.GetLevelStats("TUT_MOVEMENT").GetMedalAchieved());
-        Singleton<Game>.Instance.GetGameData().GetLevelData("TUT_MOVEMENT").useBookOfLifeLevelGoal = true;
-        results._buttonReplay.ButtonRef.onClick.Invoke();
-        MenusTests.IntoPlay();
-        Assert.NotNull(insight.GetSpawnedObject().GetComponent<DarkInsight>());
-        Assert.NotNull(goal.GetSpawnedObject().transform.GetChild(0).GetComponent<BookOfLife>());
-
-        static ObjectSpawner Spawner(ObjectSpawner.Type type, Vector3 position)
-        {
-            ObjectSpawner spawner = new GameObject("Spawn_" + type).AddComponent<ObjectSpawner>();
-            spawner._objectType = type;
-            spawner.transform.position = position;
-            return spawner;
-        }
-    }
 }

@@ -454,8 +454,10 @@ public class PlayTests
         Assert.False(RM.mechController.GetIsAlive());
     }
 
-    // TUT_MOVEMENT with one of each object a level designer places beside the way: each spawner holds its object;
-    // the chest and a crystal, broken, drop their card, which the player walks over to and takes; the vendor, hit, vends.
+    // TUT_MOVEMENT with one of each object a level designer places: each card holder and object spawner holds its
+    // object, the goal's gate 30 m ahead finishing the level. Won at once with an ace and replayed, the dark insight,
+    // hidden before, is there, and a level whose goal is the book of life gets the book. The chest and a crystal,
+    // broken, drop their card, which the player walks over to and takes; the vendor, hit, vends.
     [Fact]
     public void EachObjectALevelPlacesIsSpawnedAndPlaysItsPart()
     {
@@ -468,16 +470,31 @@ public class PlayTests
             [CardPickupSpawner.Type.Crystal_Forcefield] = typeof(BreakableCrystal), [CardPickupSpawner.Type.Crystal_Explosive] = typeof(BreakableCrystal),
             [CardPickupSpawner.Type.Crystal_Explosive_Shell] = typeof(BreakableCrystal),
         };
-        var spawners = new Dictionary<CardPickupSpawner.Type, CardPickupSpawner>();
-        MenusTests.PlaceFloor("TUT_MOVEMENT", gate: true, () =>
+        var objects = new Dictionary<ObjectSpawner.Type, Type>
         {
+            [ObjectSpawner.Type.Goal] = typeof(LevelGate), [ObjectSpawner.Type.ExplosiveBarrel] = typeof(BreakableBarrel),
+            [ObjectSpawner.Type.BreakablePlatform] = typeof(BreakablePlatform),
+        };
+        var spawners = new Dictionary<CardPickupSpawner.Type, CardPickupSpawner>();
+        var objectSpawners = new Dictionary<ObjectSpawner.Type, ObjectSpawner>();
+        MenusTests.PlaceFloor("TUT_MOVEMENT", place: () =>
+        {
+            new GameObject("Enemy Encounter").AddComponent<EnemyEncounter>();
+            int placed = 0;
             foreach (CardPickupSpawner.Type type in holders.Keys)
             {
                 CardPickupSpawner spawner = new GameObject("Spawn_" + type).AddComponent<CardPickupSpawner>();
                 spawner.holderType = type;
                 spawner.card = Singleton<Game>.Instance.GetGameData().GetCard("RIFLE");
-                spawner.transform.position = new Vector3(spawners.Count % 2 == 0 ? -6f : 6f, -1f, 4f + 3f * spawners.Count);
+                spawner.transform.position = new Vector3(placed % 2 == 0 ? -6f : 6f, -1f, 4f + 3f * placed++);
                 spawners[type] = spawner;
+            }
+            foreach (ObjectSpawner.Type type in new[] { ObjectSpawner.Type.Goal, ObjectSpawner.Type.ExplosiveBarrel, ObjectSpawner.Type.BreakablePlatform, ObjectSpawner.Type.DarkInsight })
+            {
+                ObjectSpawner spawner = new GameObject("Spawn_" + type).AddComponent<ObjectSpawner>();
+                spawner._objectType = type;
+                spawner.transform.position = type == ObjectSpawner.Type.Goal ? new Vector3(0f, -1f, 30f) : new Vector3(placed % 2 == 0 ? -15f : 18f, -1f, 6f * (placed++ - 8));
+                objectSpawners[type] = spawner;
             }
         });
         GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
@@ -488,6 +505,21 @@ public class PlayTests
             GameObject held = spawners[type].GetSpawnedGameObject();
             Assert.True(held != null && held.GetComponent(component) != null, type + " holds no " + component.Name);
         }
+        foreach ((ObjectSpawner.Type type, Type component) in objects)
+        {
+            GameObject held = objectSpawners[type].GetSpawnedObject();
+            Assert.True(held != null && held.GetComponent(component) != null, type + " holds no " + component.Name);
+        }
+        Assert.Null(objectSpawners[ObjectSpawner.Type.DarkInsight].GetSpawnedObject());
+
+        MenuScreenResults results = (MenuScreenResults)MainMenu.Instance()._screenResults;
+        MenusTests.WinThenWaitFor(results._buttonReplay);
+        Assert.Equal(4, GameDataManager.GetLevelStats("TUT_MOVEMENT").GetMedalAchieved());
+        Singleton<Game>.Instance.GetGameData().GetLevelData("TUT_MOVEMENT").useBookOfLifeLevelGoal = true;
+        results._buttonReplay.ButtonRef.onClick.Invoke();
+        MenusTests.IntoPlay();
+        Assert.NotNull(objectSpawners[ObjectSpawner.Type.DarkInsight].GetSpawnedObject().GetComponent<DarkInsight>());
+        Assert.NotNull(objectSpawners[ObjectSpawner.Type.Goal].GetSpawnedObject().transform.GetChild(0).GetComponent<BookOfLife>());
 
         foreach (CardPickupSpawner.Type type in new[] { CardPickupSpawner.Type.Chest, CardPickupSpawner.Type.Crystal })
         {
