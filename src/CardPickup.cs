@@ -48,10 +48,6 @@ public class CardPickup : MonoBehaviour
         _initialized = true;
 
         _seed = UnityEngine.Random.Range(0.0f, 1.0f);
-        if (defaultCard != null)
-        {
-            SetCard(defaultCard);
-        }
 
         _collider = GetComponentInChildren<CapsuleCollider>();
 
@@ -59,6 +55,10 @@ public class CardPickup : MonoBehaviour
         _rigidbody.isKinematic = true;
 
         _startRadius = _collider.radius;
+        if (defaultCard != null)
+        {
+            SetCard(defaultCard);
+        }
     }
 
     public void SetPhysical(Vector3 initialVelocity)

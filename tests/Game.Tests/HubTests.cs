@@ -197,6 +197,42 @@ public class HubTests
         Assert.Equal("CONVERSATIONS_RED", menu.GetCurrentLocation().locationID);
     }
 
+    // Green's gift: TUT_SHOOTINGRANGE played again after an ace opens a portal to Green's level, whose memory item
+    // counts her gift and returns to the hub, where "Talk to Green" in the church gives it.
+    [Fact]
+    public void GreensGiftIsFoundThroughAnAcedLevelsPortalAndGivenInHerTalk()
+    {
+        BootAtMissionTwo();
+        Game game = Singleton<Game>.Instance;
+        MainMenu menu = MainMenu.Instance();
+        MenusTests.PlaceFloor("TUT_SHOOTINGRANGE", gate: true, () =>
+        {
+            CardPickupSpawner spawner = new GameObject("CollectibleSpawner").AddComponent<CardPickupSpawner>();
+            spawner.holderType = CardPickupSpawner.Type.Collectible;
+            spawner.transform.position = new Vector3(0f, -1f, 5f);
+        });
+        MenusTests.PlaceFloor("SIDEQUEST_GREEN_GIFT", place: () => new GameObject("Goal").AddComponent<ObjectSpawner>().transform.position = new Vector3(0f, -1f, 5f));
+        GameDataManager.GetLevelStats("TUT_SHOOTINGRANGE").SetHasCompletedConversationAfter(true);
+        menu.SelectLevel("TUT_SHOOTINGRANGE");
+        MenusTests.IntoPlay();
+        MenusTests.WinThenWaitFor(((MenuScreenResults)menu._screenResults)._buttonReturnToHub);
+        menu.SelectLevel("TUT_SHOOTINGRANGE");
+        MenusTests.IntoPlay();
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f, null);
+        GameHarness.RunUntil(() => game.GetCurrentLevel().levelID == "SIDEQUEST_GREEN_GIFT", 300);
+        PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f, null);
+
+        MenusTests.IntoPlay();
+        PlayTests.TakePickup();
+        Assert.Equal(1, GameDataManager.GetGiftCount("GREEN"));
+        EnterFromMap("LOC_CHURCH", playHub: false);
+        Assert.Equal(LevelData.LevelType.Hub, game.GetCurrentLevelType());
+        PressAction("Interface/HUBACTION_TALKTO_GREEN");
+        GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
+        Assert.Equal(new[] { "Green|Keep what you find for me." }, StoryTests.AdvanceToEnd());
+        Assert.Equal(new[] { 1, 0 }, new[] { GameDataManager.GetRelationshipXP("GREEN"), GameDataManager.GetGiftCount("GREEN") });
+    }
+
     // A bought side quest is listed in the archive's side jobs and in Red's side jobs in the journal.
     [Fact]
     public void ABoughtSideQuestIsListedInTheSideJobArchiveAndTheJournal()
@@ -404,6 +440,8 @@ public class HubTests
         bossEvent.EventID = "COLLAPSE";
         bossEvent.EventsToTrigger = new[] { new UnityEngine.Events.UnityEvent() };
         bossEvent.EventsToTrigger[0].AddListener(() => collapse.SetActive(true));
+        data.attackWaves[1].opensPortal = true;
+        data.crystalWaves[1].portalData = new EnvironmentPortal.EnvironmentPortalData { portalActor = Resources.Load<ActorData>("Actors/RED") };
         GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Crystal, 600);
         EnemyBoss boss = fight.Boss;
         Assert.True(boss.GetShield());
@@ -417,6 +455,8 @@ public class HubTests
         Assert.Equal(3, boss.CurrentHealth);
         EngineLoop.Run(30);
         Assert.Equal(0.5f, RM.ui.bossUI.barRenderer.material.GetFloat("_Cutoff"), 1);
+        GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Crystal, 600);
+        Assert.Same(data.crystalWaves[1].portalData, Object.FindObjectOfType<EnvironmentPortal>().data);
         GameHarness.RunUntil(() => fight.CurrentState == BossEncounter.State.Vulnerable && fight.BossDataContainer.currentWaveIndex == 2, 600);
         boss.OnHit(boss.transform.position, 5);
         Assert.True(boss.isInDeathBlowMode);

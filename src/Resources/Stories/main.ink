@@ -66,6 +66,12 @@ MIKEY: The port is clear. That was the last trial. # loc: M2_END_001
 RED: Every job waits in the archive. # loc: HUB_RED_001
 -> END
 
+=== HUB_GREEN ===
+# actors: , , GREEN
+# gift: GREEN
+GREEN: Keep what you find for me. # loc: HUB_GREEN_001
+-> END
+
 === memory_1 ===
 # actors: , , RED
 RED: I remember the first day I came here. # loc: MEMORY_1_001
@@ -79,4 +85,9 @@ RED: The job is done. You have my thanks. # loc: SIDEQUEST_RED_1_END_001
 === GREEN_MEMORY ===
 # actors: , , GREEN
 GREEN: I remember the garden before the fire. # loc: GREEN_MEMORY_001
+-> END
+
+=== GREEN_MEMORY_2 ===
+# actors: , , GREEN
+GREEN: I remember the seeds we saved from it. # loc: GREEN_MEMORY_2_001
 -> END
