@@ -473,7 +473,7 @@ public class PlayTests
         var objects = new Dictionary<ObjectSpawner.Type, Type>
         {
             [ObjectSpawner.Type.Goal] = typeof(LevelGate), [ObjectSpawner.Type.ExplosiveBarrel] = typeof(BreakableBarrel),
-            [ObjectSpawner.Type.BreakablePlatform] = typeof(BreakablePlatform),
+            [ObjectSpawner.Type.BreakablePlatform] = typeof(BreakablePlatform), [ObjectSpawner.Type.EnvironmentPortal] = typeof(EnvironmentPortal),
         };
         var spawners = new Dictionary<CardPickupSpawner.Type, CardPickupSpawner>();
         var objectSpawners = new Dictionary<ObjectSpawner.Type, ObjectSpawner>();
@@ -489,10 +489,11 @@ public class PlayTests
                 spawner.transform.position = new Vector3(placed % 2 == 0 ? -6f : 6f, -1f, 4f + 3f * placed++);
                 spawners[type] = spawner;
             }
-            foreach (ObjectSpawner.Type type in new[] { ObjectSpawner.Type.Goal, ObjectSpawner.Type.ExplosiveBarrel, ObjectSpawner.Type.BreakablePlatform, ObjectSpawner.Type.DarkInsight })
+            foreach (ObjectSpawner.Type type in new List<ObjectSpawner.Type>(objects.Keys) { ObjectSpawner.Type.DarkInsight })
             {
                 ObjectSpawner spawner = new GameObject("Spawn_" + type).AddComponent<ObjectSpawner>();
                 spawner._objectType = type;
+                spawner._environmentPortalData = new EnvironmentPortal.EnvironmentPortalData { portalActor = Resources.Load<ActorData>("Actors/RED") };
                 spawner.transform.position = type == ObjectSpawner.Type.Goal ? new Vector3(0f, -1f, 30f) : new Vector3(placed % 2 == 0 ? -15f : 18f, -1f, 6f * (placed++ - 8));
                 objectSpawners[type] = spawner;
             }
