@@ -166,7 +166,7 @@ public class GameData : ScriptableObject
     {
         LevelInformation root = GetLevelInformation(levelData);
 
-        if(levelData.isSidequest)
+        if(levelData != null && levelData.isSidequest)
         {
             return true;
         }
