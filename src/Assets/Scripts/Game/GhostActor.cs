@@ -302,6 +302,7 @@ public class GhostActor : MonoBehaviour
 			m_flashTime = m_flashDuration;
 			gameObject.transform.position = pos;
 			gameObject.transform.forward = Quaternion.Euler(0f, angle + 30f, 0f) * Vector3.forward;
+			gameObject.GetComponent<GhostActor>().m_ghostPlayback = m_ghostPlayback;
 			gameObject.GetComponent<GhostActor>().m_Shoot(shoulderTransform.position + Quaternion.Euler(pitch, angle, 0f) * Vector3.forward * 100f);
 			gameObject.GetComponent<GhostActor>().Init();
 			gameObject.GetComponent<GhostActor>().animator.SetTrigger("Shoot");
