@@ -115,7 +115,7 @@ public class Green_GhostActor : GhostActor
         moveTime += Time.deltaTime * 1.5f;
 
         Vector3 heading = RM.drifter.GetFeetPosition() - transform.position;
-        delta[1] = 0;
+        heading[1] = 0;
 
         Quaternion rotation = Quaternion.LookRotation(heading);
         m_rotation = Quaternion.Slerp(m_rotation, rotation, 5 * Time.deltaTime);
