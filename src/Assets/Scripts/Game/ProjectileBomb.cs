@@ -85,7 +85,7 @@ public class ProjectileBomb : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		if ((bool)collision.gameObject.GetComponent<Enemy>())
+		if (_isAlive && (bool)collision.gameObject.GetComponent<Enemy>())
 		{
 			_explosionCoroutine = StartCoroutine(OnExplode());
 		}
