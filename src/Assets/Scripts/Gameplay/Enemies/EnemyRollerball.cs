@@ -82,7 +82,7 @@ public class EnemyRollerball : Enemy
             Debug.Log("hit player at vel " + _r.velocity.magnitude);
             c.collider.gameObject.GetComponent<MechController>().OnHit(bumpDamage, transform.position);
             OnSetAlerted();
-            Vector3 knockbackDir = (attackTarget.position - transform.position);
+            Vector3 knockbackDir = ((attackTarget != null ? attackTarget.position : c.transform.position) - transform.position);
             knockbackDir = knockbackDir.normalized;
             knockbackDir.y = 0;
             _r.AddForce(-knockbackDir * knockback, ForceMode.Impulse);
@@ -105,7 +105,7 @@ public class EnemyRollerball : Enemy
             }
             e.OnHit(_r.velocity.normalized, _damage);
             OnSetAlerted();
-            Vector3 knockbackDir = (attackTarget.position - transform.position);
+            Vector3 knockbackDir = ((attackTarget != null ? attackTarget.position : c.transform.position) - transform.position);
             knockbackDir = knockbackDir.normalized;
             knockbackDir.y = 0;
             _r.AddForce(-knockbackDir * knockback, ForceMode.Impulse);
