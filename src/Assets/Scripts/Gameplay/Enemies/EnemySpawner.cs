@@ -216,6 +216,7 @@ public class EnemySpawner : MonoBehaviour
 
     public GameObject SpawnDelay(float delay)
     {
+        _cancelSpawnRoutine = false;
         StartCoroutine(SpawnRoutine(Spawn(), delay));
         return _enemyObj;
     }
