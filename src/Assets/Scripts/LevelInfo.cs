@@ -137,7 +137,7 @@ public class LevelInfo : MonoBehaviour, TorvaBexLocalizedTextObject_Interface
     {
         _levelPreviewImage.sprite = null;
 
-        _levelNameText.text = TITLE_STRING_LEVEL_RUSH;
+        _levelNameText_Localized.SetKey(TITLE_STRING_LEVEL_RUSH);
         _levelMedal.gameObject.SetActive(false);
         _crystalHolder.gameObject.SetActive(false);
         _medalInfoHolder.gameObject.SetActive(false);
