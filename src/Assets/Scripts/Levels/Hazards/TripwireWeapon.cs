@@ -323,6 +323,7 @@ public class TripwireWeapon : EnemyWeapon
         StopCoroutine(_tripRoutine);
         _tripRoutine = null;
         _hasTripped = false;
+        _isTripped = false;
 
         UpdateBeam();
     }
