@@ -20,6 +20,8 @@ namespace TMPro
             set { m_text = value ?? string.Empty; }
         }
 
+        public int maxVisibleCharacters { get; set; } = 99999;
+
         public TMP_FontAsset font
         {
             get { return m_fontAsset; }

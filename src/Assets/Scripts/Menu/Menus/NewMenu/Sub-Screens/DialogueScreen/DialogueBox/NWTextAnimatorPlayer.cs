@@ -36,6 +36,7 @@ public class NWTextAnimatorPlayer : MonoBehaviour
         if (_text != null)
         {
             _text.text = _fullText;
+            _text.maxVisibleCharacters = 0;
         }
     }
 
@@ -67,6 +68,10 @@ public class NWTextAnimatorPlayer : MonoBehaviour
             _timer -= wait;
             char c = _fullText[_visibleCount];
             _visibleCount++;
+            if (_text != null)
+            {
+                _text.maxVisibleCharacters = _visibleCount;
+            }
             onCharacterVisible.Invoke(c);
             if (_visibleCount >= _fullText.Length)
             {
@@ -83,6 +88,10 @@ public class NWTextAnimatorPlayer : MonoBehaviour
     private void Finish()
     {
         _typing = false;
+        if (_text != null)
+        {
+            _text.maxVisibleCharacters = _visibleCount;
+        }
         onTextShowed.Invoke();
     }
 }
