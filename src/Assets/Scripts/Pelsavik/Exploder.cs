@@ -96,8 +96,8 @@ public class Exploder : MonoBehaviour
         SpawnParticlePoolable(smokeParticles.gameObject, pos);
         SpawnParticlePoolable(sparkParticles.gameObject, pos);
 
-        Screenshake();
-        TimeStun();
+        Screenshake(pos);
+        TimeStun(pos);
     }
 
     public void ExplodeBomb(Vector3 pos, float scale)
@@ -105,8 +105,8 @@ public class Exploder : MonoBehaviour
         ParticlePoolable explosion = SpawnParticlePoolable(explosionTripwireParticles.gameObject, pos);
         explosion.transform.localScale = Vector3.one * scale;
 
-        Screenshake();
-        TimeStun();
+        Screenshake(pos);
+        TimeStun(pos);
     }
 
     public void ExplodeRocket(Vector3 pos, float scale)
@@ -114,8 +114,8 @@ public class Exploder : MonoBehaviour
         ParticlePoolable explosion = SpawnParticlePoolable(explosionRocketParticles.gameObject, pos);
         explosion.transform.localScale = Vector3.one * scale;
 
-        Screenshake();
-        TimeStun();
+        Screenshake(pos);
+        TimeStun(pos);
     }
 
     public void ExplodeFire(Vector3 pos, float scale)
@@ -123,8 +123,8 @@ public class Exploder : MonoBehaviour
         ParticlePoolable explosion = SpawnParticlePoolable(explosionFireParticles.gameObject, pos);
         explosion.transform.localScale = Vector3.one * scale;
 
-        Screenshake();
-        TimeStun();
+        Screenshake(pos);
+        TimeStun(pos);
     }
 
     public void ExplodeTripwire(Vector3 pos, float scale)
@@ -132,15 +132,15 @@ public class Exploder : MonoBehaviour
         ParticlePoolable explosion = SpawnParticlePoolable(explosionTripwireParticles.gameObject, pos);
         explosion.transform.localScale = Vector3.one * scale;
 
-        Screenshake();
-        TimeStun();
+        Screenshake(pos);
+        TimeStun(pos);
     }
 
     public void Rapture(Vector3 pos)
     {
         SpawnParticlePoolable(raptureParticles.gameObject, pos);
 
-        Screenshake();
+        Screenshake(pos);
     }
 
     public void TelefragTarget(Vector3 pos, float scale)
@@ -157,7 +157,12 @@ public class Exploder : MonoBehaviour
 
     private void Screenshake()
     {
-        float dist = Vector3.Distance(transform.position, RM.playerPosition);
+        Screenshake(transform.position);
+    }
+
+    private void Screenshake(Vector3 pos)
+    {
+        float dist = Vector3.Distance(pos, RM.playerPosition);
 
         float strength = Mathf.Lerp(0, 5, 1f - Mathf.Clamp01(dist / 7f));
 
@@ -166,7 +171,12 @@ public class Exploder : MonoBehaviour
 
     private void TimeStun()
     {
-        if (Vector3.Distance(transform.position, RM.playerPosition) < minPlayerDistForTimeStun)
+        TimeStun(transform.position);
+    }
+
+    private void TimeStun(Vector3 pos)
+    {
+        if (Vector3.Distance(pos, RM.playerPosition) < minPlayerDistForTimeStun)
         {
             RM.time.DoTimeStun(.075f);
         }
@@ -252,7 +262,7 @@ public class Exploder : MonoBehaviour
     public void Landing(Vector3 pos)
     {
         SpawnParticlePoolable(landingParticles.gameObject, pos);
-        Screenshake();
+        Screenshake(pos);
     }
 
     public void BalloonPop(Vector3 pos)
@@ -263,7 +273,7 @@ public class Exploder : MonoBehaviour
     public void Liftoff(Vector3 pos)
     {
         SpawnParticlePoolable(liftoffParticles.gameObject, pos);
-        Screenshake();
+        Screenshake(pos);
     }
 
     public void DemonDie(Vector3 pos)
