@@ -654,6 +654,7 @@ public class FirstPersonDrifter : MonoBehaviour
         StopZipline(false, 1f, float.MaxValue, false);
         _isDashing = false;
         _isStomping = false;
+        _isGhostJumping = false;
         _telefragTarget = target;
         _isTelefragging = true;
         ForceZeroVelocity();
@@ -687,6 +688,7 @@ public class FirstPersonDrifter : MonoBehaviour
         CancelTelefrag();
         _isDashing = false;
         _isStomping = false;
+        _isGhostJumping = false;
         _isZiplining = true;
         _ziplineTarget = point.point;
         _ziplineDamageable = point.damageable;
