@@ -1710,7 +1710,7 @@ public class MechController : MonoBehaviour {
 
                                     //if we hit within the critical area
                                     if (GS.critsEnabled && Physics.Raycast(ray, out _raycastHits[j], card.data.hitScanDist, criticalHitLayerMask, QueryTriggerInteraction.Ignore)) {
-                                        if (_raycastHits[j].collider.gameObject.GetComponent<EnemyCriticalArea>() && _raycastHits[j].collider.transform.IsChildOf(normalEnemy.transform)) {
+                                        if (_raycastHits[j].collider.gameObject.GetComponent<EnemyCriticalArea>() && normalEnemy != null && _raycastHits[j].collider.transform.IsChildOf(normalEnemy.transform)) {
                                             enemy.OnHit(point, card.data.hitScanDamage + 1);
                                             AudioController.Play("ENEMY_HIT_MELEE");
                                             AudioController.Play("ENEMY_HIT_CRITICAL");
