@@ -83,6 +83,7 @@ public class DemonSpawnerWeapon : EnemyWeapon
             {
                 // there are no spawners marked, so we spawn default
                 enemySpawnerToUse.Add(enemySpawner);
+                _currentWaveSpawnIndex = (_currentWaveSpawnIndex + 1) % 2;
             }            
 
             SpawnEnemy(enemySpawnerToUse);
