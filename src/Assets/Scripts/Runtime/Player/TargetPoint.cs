@@ -69,7 +69,18 @@ public class TargetPoint : MonoBehaviour
 		_isStatic = isStatic;
 		_damageable = GetComponent<BaseDamageable>();
 		_collider = GetComponent<Collider>();
-		_targets.Add(this);
+		if (!_targets.Contains(this))
+		{
+			_targets.Add(this);
+		}
+	}
+
+	private void OnEnable()
+	{
+		if (_collider != null && !_targets.Contains(this))
+		{
+			_targets.Add(this);
+		}
 	}
 
 	private void OnDisable()
@@ -148,7 +159,7 @@ public class TargetPoint : MonoBehaviour
 		{
 			return 180f;
 		}
-		return Mathf.Tan(extents / distance);
+		return Mathf.Atan(extents / distance);
 	}
 
 	public float Extents
