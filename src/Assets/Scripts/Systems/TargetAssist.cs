@@ -300,7 +300,7 @@ public class TargetAssist : MonoBehaviour
           if (Physics.Raycast(ray, out var hit, 999, mask))
           {
             Debug.DrawLine(ray.origin, hit.point, Color.yellow, 10);
-            isObstructed = hit.transform == targetValues.Target.transform;
+            isObstructed = hit.transform != targetValues.Target.transform && hit.distance < (targetValues.Target.Center - aim_pos).magnitude - targetValues.Target.Extents;
           }
           m_targetWasLocked = true;
           if (IsInLockOnRange(_targetsInView[0].Target) && _targetsInView[0].Distance < 75f && !isObstructed)
