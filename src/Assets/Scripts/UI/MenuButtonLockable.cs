@@ -136,8 +136,11 @@ public class MenuButtonLockable : MonoBehaviour, IPointerEnterHandler, IEventSys
         totalHubActions.AddRange(missionHubActions);
         totalHubActions.AddRange(hubActions);
         ColorBlock cb = _button.colors;
-        cb.normalColor = Color.white;
-        _button.colors = cb;
+        if (!calledRecursively)
+        {
+            cb.normalColor = Color.white;
+            _button.colors = cb;
+        }
 
         if (totalHubActions.Count == 0)
         {
