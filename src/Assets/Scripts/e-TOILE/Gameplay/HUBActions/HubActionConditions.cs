@@ -18,7 +18,7 @@ public class HubActionConditions
 
     public bool HasConditions()
     {
-        return (conditions != null && conditions.Length > 1); 
+        return (conditions != null && conditions.Length > 0); 
     }
 
     public bool GetAreConditionsMet()
