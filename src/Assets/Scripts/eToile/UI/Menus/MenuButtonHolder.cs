@@ -58,6 +58,7 @@ public class MenuButtonHolder : MonoBehaviour
 
     private bool m_queuedAction;
     private float m_delay;
+    private Action<string> m_queuedReadyCallback;
     #endregion
 
     public UnityEngine.UI.Button ButtonRef
@@ -165,7 +166,7 @@ public class MenuButtonHolder : MonoBehaviour
         if(m_queuedAction)
         {
             m_queuedAction = false;
-            buttonAnimRoutine = StartCoroutine(LoadButtonWithDelay(m_delay));
+            buttonAnimRoutine = StartCoroutine(LoadButtonWithDelay(m_delay, m_queuedReadyCallback));
         }
     }
 
@@ -455,6 +456,7 @@ public class MenuButtonHolder : MonoBehaviour
         {
             m_queuedAction = true;
             m_delay = delay;
+            m_queuedReadyCallback = readyCallback;
         }
         else
         {
