@@ -58,7 +58,7 @@ public class MenuButtonHubAction : MenuButtonLockable
                 {
                     localizedText.SetKey(hubAction.customActionText);
                 }
-                else
+                else if (hubAction.conversationDisplayActor != null)
                 {
                     localizedText.SetKey(hubAction.conversationDisplayActor.talkToKey);
                 }
