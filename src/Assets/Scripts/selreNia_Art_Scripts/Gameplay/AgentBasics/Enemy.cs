@@ -604,7 +604,7 @@ public class Enemy : BaseDamageable, GameplayAudioManager.IGameplayAudioInstance
 		// the head should look at the target and
 		// to drift as given by head drift values
 		Quaternion headRotDest = Quaternion.identity;
-		if (rotateHead) {
+		if (rotateHead && head != null) {
 			if (attackTarget != null) {
 				headRotDest = Quaternion.LookRotation(
 					(Utils.GetShakeOffsetPosition(
@@ -734,7 +734,7 @@ public class Enemy : BaseDamageable, GameplayAudioManager.IGameplayAudioInstance
 					CurrentWeapon.Reload();
 
 					// update head rotation on castObject x offset
-					if (rotateHead && attackTarget != null) {
+					if (rotateHead && head != null && attackTarget != null) {
 						headRotDest = Quaternion.LookRotation(
 							(Utils.GetShakeOffsetPosition(
 								attackTarget.position,
@@ -791,7 +791,7 @@ public class Enemy : BaseDamageable, GameplayAudioManager.IGameplayAudioInstance
         // update enemy state behaviors/rotations?
         bool isStateUpdateable = currentState != State.Frozen && currentState != State.Stunned;
         // update head
-        if (rotateHead && isStateUpdateable)
+        if (rotateHead && head != null && isStateUpdateable)
         {
             // rotate the head to head destination
             Quaternion headRot = lastHeadRot;
