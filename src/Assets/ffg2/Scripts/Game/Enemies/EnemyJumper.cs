@@ -103,7 +103,7 @@ public class EnemyJumper : Enemy
 
         for (int i = 0; i < nodeNetwork.Length; i++)
         {
-            float distToTarget = Vector3.Distance(nodeNetwork[i].transform.position, target.position);
+            float distToTarget = Vector3.Distance(nodeNetwork[i].transform.position, target != null ? target.position : transform.position);
             if (Vector3.Distance(transform.position, nodeNetwork[i].transform.position) < jumpRadius)
             {
                 if (distToTarget < closestNodeDist && !nodeNetwork[i].HasOccupant())
