@@ -56,7 +56,7 @@ public class EnemyEyeAnimator : MonoBehaviour
             Vector3 shakeLookOffset = Utils.GetShakeOffsetPosition(lookPos, eyeDriftValues.x, eyeDriftValues.y, 1.0f, _eyeDriftSeed);
 
             Vector3 tmp = (shakeLookOffset - transform.position).normalized;
-            newRot = tmp;
+            newRot = Quaternion.LookRotation(tmp, Vector3.up).eulerAngles;
 
             newRot.z = newRot.z > 180.0f ? (newRot.z - 360.0f) : newRot.z;
             newRot.z = Mathf.Clamp(newRot.z, -eyeRotateConstraints.z, eyeRotateConstraints.z);
@@ -67,7 +67,7 @@ public class EnemyEyeAnimator : MonoBehaviour
             newRot.x = newRot.x > 180.0f ? (newRot.x - 360.0f) : newRot.x;
             newRot.x = Mathf.Clamp(newRot.x, -eyeRotateConstraints.x, eyeRotateConstraints.x);
 
-            targetEyeRot = Quaternion.LookRotation(newRot, Vector3.up);
+            targetEyeRot = Quaternion.Euler(newRot);
             transform.rotation = Quaternion.Slerp(lastEyeRot, targetEyeRot * Quaternion.Euler(eyeRotateOffset), 20.0f * Time.deltaTime);
             lastEyeRot = transform.rotation;
         }
