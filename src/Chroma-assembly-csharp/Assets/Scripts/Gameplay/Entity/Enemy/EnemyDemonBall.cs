@@ -89,7 +89,7 @@ public class EnemyDemonBall : Enemy
 
     private void UpdateAttack()
     {
-        if (!_armed && attackTarget != null)
+        if (!_armed && !_disabled && attackTarget != null)
         {
             if (distanceToTarget <= armDistance)
             {
