@@ -430,6 +430,7 @@ public class ProjectileBase : BaseDamageable, IManagedFixedUpdateBehaviour
             if (hitDamageable || hit.HitPlayer())
             {
                 OnProjectileHit(hit);
+                result = true;
             }
         }
         else
@@ -446,7 +447,6 @@ public class ProjectileBase : BaseDamageable, IManagedFixedUpdateBehaviour
                 AudioController.Play("IMPACT_PROJECTILE_BOUNCE", transform.position);
             }
         }
-        result = false;
         return result;
     }
 
