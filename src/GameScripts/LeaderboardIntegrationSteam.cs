@@ -552,6 +552,7 @@ public static class LeaderboardIntegrationSteam
     {
         if (pCallback.m_bLeaderboardFound != 1 || bIOFailure)
         {
+            OnLoadComplete2(false);
             Debug.LogError("No leaderboard fetched!");
             return;
         }
