@@ -94,14 +94,15 @@ public class ObjectSpawner : MonoBehaviour
 					associatedCard = gameData.GetCard(sidequestCardMemory);
 			}
 			_spawnedObject = SpawnObject(_objectType, transform.position, transform.rotation, _environmentPortalData, associatedCard, barrelType, this);
-			_hasSpawnedObject = true;
+			if (_spawnedObject != null)
+				_hasSpawnedObject = true;
 		}
 		else
 		{
 			Debug.Log("Attempted to spawn " + _objectType.ToString() + " but there already exists one");
 		}
 
-		if (followTransformOnSpawn)
+		if (followTransformOnSpawn && _spawnedObject != null)
         {
 			m_spring = _spawnedObject.AddComponent<FollowSpring>();
 			m_spring.transformToFollow = followTransformOnSpawn;
