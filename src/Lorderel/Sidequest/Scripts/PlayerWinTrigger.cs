@@ -3,7 +3,7 @@ public class PlayerWinTrigger : MonoBehaviour
 {
 	void OnTriggerEnter(Collider other)
 	{
-		if (RM.mechController != null && RM.mechController.GetIsAlive())
+		if (other.CompareTag("Player") && RM.mechController != null && RM.mechController.GetIsAlive())
 		{
 			Singleton<Game>.Instance.OnLevelWin();
 			gameObject.SetActive(false);
