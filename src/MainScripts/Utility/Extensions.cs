@@ -15,7 +15,7 @@ public static class Extensions
 		return Mathf.Atan2(v.x, v.z);
 	}
  
-	public static void RotateX(this Vector3 v, float angle)
+	public static void RotateX(this ref Vector3 v, float angle)
 	{
 		float sin = Mathf.Sin(angle);
 		float cos = Mathf.Cos(angle);
@@ -25,7 +25,7 @@ public static class Extensions
 		v.z = (cos * tz) + (sin * ty);
 	}
  
-	public static void RotateY(this Vector3 v, float angle)
+	public static void RotateY(this ref Vector3 v, float angle)
 	{
 		float sin = Mathf.Sin(angle);
 		float cos = Mathf.Cos(angle);
@@ -35,7 +35,7 @@ public static class Extensions
 		v.z = (cos * tz) - (sin * tx);
 	}
  
-	public static void RotateZ(this Vector3 v, float angle)
+	public static void RotateZ(this ref Vector3 v, float angle)
 	{
 		float sin = Mathf.Sin(angle);
 		float cos = Mathf.Cos(angle);
