@@ -83,7 +83,7 @@ public class ObjectCoaster : MonoBehaviour
                 --i;
 
                 //Increase boss speed.
-                if (followBoss)
+                if (followBoss && RM.bossEncounter != null && RM.bossEncounter.Boss != null)
                 {
                     RM.bossEncounter.Boss.SetFlySpeedMultiplier(2.5f);
                 }
