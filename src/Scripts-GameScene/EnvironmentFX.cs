@@ -97,5 +97,10 @@ public class EnvironmentFX : MonoBehaviour
     private void OnDisable()
     {
         StopAllCoroutines();
+        if (_playEventRoutine != null)
+        {
+            directionalLight.intensity = directionalLightStartingIntensity;
+            _playEventRoutine = null;
+        }
     }
 }
