@@ -43,7 +43,7 @@ public class EnvironmentFXEventSchedule : ScriptableObject
         viableIndices.Clear();
         for (int i = 0; i < fxEvents.Length; i++)
         {
-            if (i != _lastIndex)
+            if (i != _lastIndex || fxEvents.Length == 1)
             {
                 viableIndices.Add(i);
             }
