@@ -219,7 +219,7 @@ public class FailStateDetector_Deluxe : MonoBehaviour
 
             for (int i = 0; i < availableResources_Enemies.Length; i++)
             {
-                if (availableResources_Enemies[i] != null && availableResources_Enemies[i].GetSpawnedEnemy() != null)
+                if (!m_processedEnemy[i] && availableResources_Enemies[i] != null && availableResources_Enemies[i].GetSpawnedEnemy() != null)
                 {
                     if (DEBUG)
                     {
@@ -396,8 +396,10 @@ public class FailStateDetector_Deluxe : MonoBehaviour
             m_foundNeededCards[i] = false;
         }
 
+        for (int pass = 0; pass < 2; pass++)
         for (int i = 0; i < neededCards.Length; i++)
         {
+            if ((neededCards[i] == CardTypes.Any) != (pass == 1)) continue;
             for (int j = 0; j < totalCards.Count; j++)
             {
                 if (neededCards[i] == totalCards[j] || neededCards[i] == CardTypes.Any)
