@@ -90,7 +90,8 @@ public class MenuScreenPopup : MenuScreen
 
 		if(onPressButtonNo == null)
 		{
-			_onGamepadCancel = _onPressButtonYes;
+			if ( onPressButtonCancel == null )
+				_onGamepadCancel = _onPressButtonYes;
 			SetYesButtonStyle(YesButtonStyle.Accept);
 		}
 		else
