@@ -148,7 +148,7 @@ public class EnemyWeapon : MonoBehaviour, IManagedFixedUpdateBehaviour
         {
             weaponHolder.SetActive(visible);
 
-            if (visible)
+            if (visible && _hasReloadSpot)
             {
                 weaponSpring.TargetValue = reloadSpot.position;
                 weaponSpring.CurrentPos = weaponSpring.TargetValue;
