@@ -64,7 +64,7 @@ public static partial class GameStart
             TripwireWeapon weapon = (TripwireWeapon)Child(enemy.transform, "TripwireWeapon", typeof(TripwireWeapon));
             weapon._tripwireEnemy = tripwire;
             weapon._tripwireLayerMask = ~0;
-            weapon._tripwireLayerMaskNoPlayer = Physics.DefaultRaycastLayers;
+            weapon._tripwireLayerMaskNoPlayer = Physics.DefaultRaycastLayers & ~(1 << PlayerLayer);
             tripwire.capCollider = enemy.GetComponent<CapsuleCollider>();
             tripwire.rotateBody = false;
             weapon._tripwireBeam = (TripwireBeam)Child(weapon.transform, "TripwireBeam", typeof(TripwireBeam));
