@@ -21,6 +21,8 @@ public class UIColorCopy : MonoBehaviour {
   }
 
   void OnValidate() {
-    target = GetComponent<Graphic>();
+    if (target == null) {
+      target = GetComponent<Graphic>();
+    }
   }
 }
