@@ -68,7 +68,7 @@ public class UICardAesthetics : MonoBehaviour, IManagedUpdateBehaviour {
   }
 
   private void RetrieveDefaultTextures() {
-    _defaultCardDesignTexture = CardMat.GetTexture(UICard._IDTexture);
+    _defaultCardDesignTexture = CardDesignMat.GetTexture(UICard._IDTexture);
     _defaultCardBGTexture = CardMat.GetTexture(UICard._IDTexture);
     _defaultColorMaskTexture = CardMat.GetTexture(UICard._IDColorMask);
   }
@@ -84,7 +84,7 @@ public class UICardAesthetics : MonoBehaviour, IManagedUpdateBehaviour {
 
   private void ResetMaterials() {
     if (_cardDesignTextureOverridden) {
-      CardMat.SetTexture(UICard._IDTexture, _defaultCardDesignTexture);
+      CardDesignMat.SetTexture(UICard._IDTexture, _defaultCardDesignTexture);
     }
 
     if (_cardBGTextureOverridden) {
