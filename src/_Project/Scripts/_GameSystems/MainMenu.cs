@@ -612,6 +612,7 @@ public class MainMenu : MonoBehaviour
         {
             // the results stayed up beneath their dialogue: back to them without playing their sequence again
             _currentState = State.Results;
+            PauseGameNoStateChange(true);
             return;
         }
         SetState(_stateBeforeDialogue, true, true);
