@@ -106,7 +106,7 @@ public class AudioObjectSplineMover : MonoBehaviour
 
 			// assign idle objects to spawned sfx
 			int count = 0;
-			while(s_distances.Count > 0 && count < objectCount)
+			while(count < objectCount)
 			{
 				AudioObject currentAO = objects[count];
 				
