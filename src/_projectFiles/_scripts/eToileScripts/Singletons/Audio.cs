@@ -243,6 +243,8 @@ public class AudioControllerData
 		if (audioControllerRef == null)
 		{
 			audioControllerRef = Singleton<Audio>.Instance.FindAudioController(controllers, resourceID, isPersistent);
+			if (audioControllerRef == null)
+				return;
 			Singleton<Audio>.Instance.OnChangeVoiceoverVolume += SetVolume;
 			Singleton<Audio>.Instance.RefreshVoiceoverVolume();
 		}
