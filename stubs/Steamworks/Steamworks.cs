@@ -125,9 +125,15 @@ namespace Steamworks
         public int m_cEntryCount;
     }
 
+    public enum EResult
+    {
+        k_EResultOK = 1
+    }
+
     public struct UserStatsReceived_t
     {
         public ulong m_nGameID;
+        public EResult m_eResult;
         public CSteamID m_steamIDUser;
     }
 

@@ -73,6 +73,9 @@ public static class SteamAchievements
 
 			if (!SteamUserStats.RequestCurrentStats())
 				return false;
+
+			statsRequested = true;
+			return false;
 		}
 
 		return true;
@@ -88,6 +91,7 @@ public static class SteamAchievements
 			{
 				if(statRequests[i].statID == statID)
 				{
+					statRequests[i] = new StatStoreRequest(statID, statValue);
 					found = true;
 					break;
 				}
@@ -144,6 +148,12 @@ public static class SteamAchievements
 
 		if (pCallback.m_nGameID != appID.m_AppId)
 			return;
+
+		if (pCallback.m_eResult != EResult.k_EResultOK)
+		{
+			Debug.LogWarning("Receiving steam stats failed: " + pCallback.m_eResult);
+			return;
+		}
 
         bool achievementUnlocked;
 
