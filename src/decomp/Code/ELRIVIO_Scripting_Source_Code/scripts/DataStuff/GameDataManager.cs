@@ -463,9 +463,10 @@ public class GameDataManager
     static void ReadPlayerSaveData(Action<string> callback)
     {
         string path;
-        if (powerPrefs.DMG_useNonEncryptedSave)
+        string plainPath = GetPlayerSaveDataPath().Replace(PLAYERSAVEDATA_KEY, PLAYERSAVEDATA_KEY.Replace(".dat", "_NoEncryption.dat"));
+        if (powerPrefs.DMG_useNonEncryptedSave && FileManagement.FileExists(plainPath, true, false))
         {
-            path = GetPlayerSaveDataPath().Replace(PLAYERSAVEDATA_KEY, PLAYERSAVEDATA_KEY.Replace(".dat", "_NoEncryption.dat"));
+            path = plainPath;
             callback(FileManagement.GetString(path));
         }
         else
