@@ -80,6 +80,10 @@ public class Breakable : BaseDamageable
 		{
 			maxHealth = BREAKABLE_HEALTH;
 		}
+		else
+		{
+			maxHealth = breakableHealthOverride;
+		}
 
 		base.Setup();
 	}
