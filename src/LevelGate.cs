@@ -116,7 +116,7 @@ public class LevelGate : MonoBehaviour
     void OnTriggerStay(Collider other)
     {
 
-        if (!_playerWon && _unlocked)
+        if (!_playerWon && _unlocked && other.CompareTag("Player"))
         {
             OnWin();
         }

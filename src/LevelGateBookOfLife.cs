@@ -15,7 +15,7 @@ public class LevelGateBookOfLife : MonoBehaviour
 
     void OnTriggerStay(Collider other)
     {
-        if (!_playerWon)
+        if (!_playerWon && other.CompareTag("Player"))
         {
             OnWin();
         }
