@@ -202,5 +202,10 @@ public class SaveTests
         GameHarness.Boot(data);
         Assert.True(GameDataManager.powerPrefs.DMG_useNonEncryptedSave);
         Assert.Equal(9, GameDataManager.GetHubVariable("HAS_MET_GREEN"));
+
+        File.Delete(plain);
+        GameHarness.Boot(data);
+        Assert.False(GameDataManager.saveData.freshFile);
+        Assert.Equal(4, GameDataManager.GetHubVariable("HAS_MET_GREEN"));
     }
 }
