@@ -289,6 +289,13 @@ public class HubTests
         });
         Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
         EngineLoop.Run(30);
+        GameObject crate = new GameObject("Crate");
+        crate.transform.position = goal.transform.position;
+        crate.AddComponent<BoxCollider>();
+        crate.AddComponent<Rigidbody>().isKinematic = true;
+        EngineLoop.Run(3);
+        Assert.True(goal.activeSelf);
+        Assert.False(GameDataManager.GetLevelStats(level.levelID).GetCompleted());
         RM.mechController.transform.position = goal.transform.position;
         GameHarness.RunUntil(() => GameDataManager.GetLevelStats(level.levelID).HasCompletedConversationAfter(), 600);
         Assert.Equal(MainMenu.State.Results, MainMenu.Instance().GetCurrentState());

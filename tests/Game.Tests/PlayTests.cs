@@ -455,9 +455,10 @@ public class PlayTests
     }
 
     // TUT_MOVEMENT with one of each object a level designer places: each card holder and object spawner holds its
-    // object, the goal's gate 30 m ahead finishing the level. Won at once with an ace and replayed, the dark insight,
-    // hidden before, is there, and a level whose goal is the book of life gets the book. The chest and a crystal,
-    // broken, drop their card, which the player walks over to and takes; the vendor, hit, vends.
+    // object, the goal's gate 30 m ahead finishing the level when the player, not a crate in it, enters. Won at once
+    // with an ace and replayed, the dark insight, hidden before, is there, and a level whose goal is the book of life
+    // gets the book. The chest and a crystal, broken, drop their card, which the player walks over to and takes; the
+    // vendor, hit, vends.
     [Fact]
     public void EachObjectALevelPlacesIsSpawnedAndPlaysItsPart()
     {
@@ -497,10 +498,15 @@ public class PlayTests
                 spawner.transform.position = type == ObjectSpawner.Type.Goal ? new Vector3(0f, -1f, 30f) : new Vector3(placed % 2 == 0 ? -15f : 18f, -1f, 6f * (placed++ - 8));
                 objectSpawners[type] = spawner;
             }
+            GameObject crate = new GameObject("Crate");
+            crate.transform.position = new Vector3(0f, -1f, 30f);
+            crate.AddComponent<BoxCollider>().isTrigger = true;
+            crate.AddComponent<Rigidbody>().isKinematic = true;
         });
         GameDataManager.GetLevelStats("TUT_MOVEMENT").SetHasCompletedConversationBefore(true);
         MainMenu.Instance().SelectLevel("TUT_MOVEMENT");
         MenusTests.IntoPlay();
+        Assert.Equal(0, GameDataManager.GetLevelStats("TUT_MOVEMENT").GetMedalAchieved());
         foreach ((CardPickupSpawner.Type type, Type component) in holders)
         {
             GameObject held = spawners[type].GetSpawnedGameObject();
