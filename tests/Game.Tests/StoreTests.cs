@@ -66,7 +66,8 @@ public class StoreTests
 
     // The shop's side-job shop sells side quests for side-job money: refused without it; with the money won at a
     // level's results, bought, played at once, won by breaking its goal's lore collectible and taking the card it
-    // drops in the giver's insight ball, and back from the results to the shop, which no longer lists it.
+    // drops in the giver's insight ball, the results paused again after the giver's word, and back from them to the
+    // shop, which no longer lists it.
     [Fact]
     public void TheSideJobShopSellsASideQuestThatIsPlayedAndWonFromIt()
     {
@@ -106,6 +107,8 @@ public class StoreTests
         MenusTests.WinThenWaitFor(results._buttonReturnToSidequestShop);
         GameHarness.RunUntil(() => menu.GetIsPlayingDialogue(), 600);
         Assert.Equal(new[] { "Red|The job is done. You have my thanks." }, StoryTests.AdvanceToEnd());
+        Assert.Equal(MainMenu.State.Results, menu.GetCurrentState());
+        Assert.Equal(0f, Time.timeScale);
         results._buttonReturnToSidequestShop.ButtonRef.onClick.Invoke();
         EngineLoop.Run(5);
         Assert.Equal(MainMenu.State.StoreSidequest, menu.GetCurrentState());
