@@ -85,7 +85,7 @@ public class EnemiesTests
     [Fact]
     public void AShotBarrelExplodesAndBreaksWhatIsInItsRadiusOnly()
     {
-        BreakableBarrel barrel = null;
+        BreakableBarrel barrel = null, farBarrel = null;
         Breakable crate = null, farCrate = null;
         EnemySpawner beside = null;
         PlayLevelWith(encounter =>
@@ -96,6 +96,7 @@ public class EnemiesTests
             barrel.GetComponent<BoxCollider>().size = new Vector3(1.2f, 2.7f, 1.2f);
             crate = Placed<Breakable>("Crate", new Vector3(3f, 0f, 6f));
             farCrate = Placed<Breakable>("FarCrate", new Vector3(30f, 0f, 3f));
+            farBarrel = Placed<BreakableBarrel>("FarBarrel", new Vector3(-30f, 0f, 3f));
             beside = PlayTests.Enemy(encounter, Enemy.Type.jock, new Vector3(-3f, 0f, 5f));
         });
         Assert.Equal(40, crate.CurrentHealth);
@@ -107,6 +108,11 @@ public class EnemiesTests
         Assert.Equal(40, farCrate.CurrentHealth);
         Assert.False(beside.GetSpawnedEnemy() != null && beside.GetSpawnedEnemy().GetIsAlive());
         Assert.Equal(0, Wave().GetEnemiesRemaining());
+
+        Assert.Equal(1f, Time.timeScale);
+        Assert.True(farBarrel.OnHit(farBarrel.transform.position, farBarrel.CurrentHealth));
+        EngineLoop.Step();
+        Assert.Equal(1f, Time.timeScale);
     }
 
     // Damage and death: health drops by each hit, the hit that takes it to zero kills and reports it, and a
