@@ -311,6 +311,7 @@ public class EnemiesTests
 
         Assert.True(RunUntilPlayerHurt(300));
         Assert.Equal(type == Enemy.Type.barnacle, UnityEngine.Object.FindObjectsOfType<ProjectileBase>().Length > 0);
+        Assert.False(ClockStone.AudioController.IsPlaying("IMPACT_PROJECTILE_BOUNCE"));
     }
 
     // The ringer's particle weapon starts its particles after its delay when it attacks; its particles reach
