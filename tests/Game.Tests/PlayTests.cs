@@ -454,6 +454,39 @@ public class PlayTests
         Assert.False(RM.mechController.GetIsAlive());
     }
 
+    // A resurrection that cuts a tripwire's discharge short leaves the wire armed: the player, back at the
+    // portal, who walks into its beam again trips it again.
+    [Fact]
+    public void ATripwireCutShortByAResurrectionTripsAgain()
+    {
+        EnemySpawner spawner = null;
+        PlayLevel(encounter =>
+        {
+            Pickup("RESURRECT", new Vector3(0f, -1f, 5f));
+            spawner = Enemy(encounter, global::Enemy.Type.tripwire, new Vector3(10f, 0f, 12f));
+            spawner.transform.rotation = Quaternion.Euler(0f, -90f, 0f);
+        });
+        TripwireWeapon wire = (TripwireWeapon)spawner.GetSpawnedEnemy().CurrentWeapon;
+        TakePickup();
+        Vector3 portal = RM.drifter.transform.position;
+        Discard();
+
+        Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() => wire.IsRunningTripRoutine, 60);
+        GameHarness.RunUntil(() => RM.drifter.transform.position.z > 14f, 10);
+        Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+        Assert.True(wire.IsRunningTripRoutine);
+        RM.mechController.OnHit(1, RM.drifter.transform.position + Vector3.forward);
+        EngineLoop.Run(60);
+        Assert.True(RM.mechController.GetIsAlive());
+        Assert.Equal(portal, RM.drifter.transform.position, new Vector3Comparer(0.1f));
+        Assert.False(wire.IsRunningTripRoutine);
+
+        Act(GameInput.GameActions.MoveVertical).SetValue(1f);
+        GameHarness.RunUntil(() => wire.IsRunningTripRoutine, 60);
+        Act(GameInput.GameActions.MoveVertical).SetValue(0f);
+    }
+
     // TUT_MOVEMENT with one of each object a level designer places: each card holder and object spawner holds its
     // object, the goal's gate 30 m ahead finishing the level when the player, not a crate in it, enters. Won at once
     // with an ace and replayed, the dark insight, hidden before, is there, and a level whose goal is the book of life
