@@ -106,13 +106,13 @@ public class ShockWeapon : EnemyWeapon
 	{
 		if (on)
 		{
-			if ((bool)_chargeLoop)
+			if (_chargeLoop)
 			{
 				_chargeLoop.DestroyAudioObject();
 			}
 			_chargeLoop = AudioController.Play("ENEMY_SHOCKER_CHARGE", base.transform);
 		}
-		else if ((bool)_chargeLoop)
+		else if (_chargeLoop)
 		{
 			_chargeLoop.DestroyAudioObject();
 		}
@@ -130,35 +130,35 @@ public class ShockWeapon : EnemyWeapon
 
 	private float Angle360(Vector3 from, Vector3 to, Vector3 right)
 	{
-		float num = Vector3.Angle(from, to);
+		float angle = Vector3.Angle(from, to);
 		if (Vector3.Angle(right, to) > 90f)
 		{
-			return 360f - num;
+			return 360f - angle;
 		}
-		return num;
+		return angle;
 	}
 
 	public bool GetIsPlayerInRange()
 	{
-		float sqrMagnitude = (RM.playerPosition - base.transform.position).sqrMagnitude;
-		Vector3 normalized = RM.playerPosition - base.transform.position;
+		float sqrDistanceToPlayer = (RM.playerPosition - base.transform.position).sqrMagnitude;
+		Vector3 toPlayer = RM.playerPosition - base.transform.position;
 		Vector3 forward = base.transform.forward;
 		forward.y = 0f;
-		normalized.y = 0f;
-		float num = Angle360(base.transform.forward, normalized, base.transform.right);
-		float t = num / 360f;
-		float num2 = shockDistanceCurve.Evaluate(t);
-		float num3 = shockDistance * num2;
-		if (sqrMagnitude < num3 * num3)
+		toPlayer.y = 0f;
+		float angle = Angle360(base.transform.forward, toPlayer, base.transform.right);
+		float t = angle / 360f;
+		float rangeFactor = shockDistanceCurve.Evaluate(t);
+		float shockRange = shockDistance * rangeFactor;
+		if (sqrDistanceToPlayer < shockRange * shockRange)
 		{
 			if (Physics.Raycast(origin: base.transform.position, direction: RM.drifter.m_cameraHolder.position - base.transform.position, hitInfo: out var _, maxDistance: Vector3.Distance(base.transform.position, RM.drifter.m_cameraHolder.position), layerMask: shockLineOfSightMask, queryTriggerInteraction: QueryTriggerInteraction.Ignore))
 			{
 				return false;
 			}
-			float num4 = RM.playerPosition.y - base.transform.position.y;
-			if (sqrMagnitude > shockDistanceToIgnoreHeightDifference * shockDistanceToIgnoreHeightDifference)
+			float heightDifference = RM.playerPosition.y - base.transform.position.y;
+			if (sqrDistanceToPlayer > shockDistanceToIgnoreHeightDifference * shockDistanceToIgnoreHeightDifference)
 			{
-				if (Mathf.Abs(num4) < shockHeightDifference)
+				if (Mathf.Abs(heightDifference) < shockHeightDifference)
 				{
 					return true;
 				}
@@ -176,13 +176,13 @@ public class ShockWeapon : EnemyWeapon
 
 	public void DoShock(Vector3 forcedDirection, bool useForcedDirection = false, bool ignorePosition = false)
 	{
-		Vector3 vector = SnapDirection(base.transform, ignorePosition ? (base.transform.position + forcedDirection.normalized * 2f) : RM.playerPosition, directions);
+		Vector3 pushDirection = SnapDirection(base.transform, ignorePosition ? (base.transform.position + forcedDirection.normalized * 2f) : RM.playerPosition, directions);
 		if (useForcedDirection)
 		{
-			vector = forcedDirection;
+			pushDirection = forcedDirection;
 		}
 		RM.drifter.ForceJump(shockPlayerUpForce);
-		RM.drifter.AddExternalVelocity(vector * shockPlayerForce);
+		RM.drifter.AddExternalVelocity(pushDirection * shockPlayerForce);
 		RM.ui.screenFader.FadeScreen(UIScreenFader.FadeType.FadeIn, Color.white, 0.333f, TorvaBexEasing.EaseType.Linear);
 		if (_shockHurtsPlayer)
 		{
@@ -200,7 +200,7 @@ public class ShockWeapon : EnemyWeapon
 
 	private void DoShockHurtDamageables()
 	{
-		ProjectileBase.Explode(_colliderHits, base.transform.position + Vector3.up * 0.75f, shockDistance, RM.mechController._stompDamage, RM.mechController._stompLayerMask, ProjectileBase.DamageTarget.Damageable, base.gameObject);
+		ProjectileBase.Explode(_colliderHits, base.transform.position + Vector3.up * HALF_HEIGHT, shockDistance, RM.mechController._stompDamage, RM.mechController._stompLayerMask, ProjectileBase.DamageTarget.Damageable, base.gameObject);
 	}
 
 	private IEnumerator ShockRoutine()
@@ -228,14 +228,14 @@ public class ShockWeapon : EnemyWeapon
 		base.WeaponUpdate();
 		_shockAreaAttackSpring.Update();
 		SetShockerPetalsAttackAmount(_shockAreaAttackSpring.CurrentValue);
-		float num = Vector3.Distance(base.transform.position, RM.playerPosition);
+		float distanceToPlayer = Vector3.Distance(base.transform.position, RM.playerPosition);
 		int directionIndex = GetDirectionIndex(base.transform, RM.playerPosition, directions);
-		bool flag = num <= dialFadeDist.y;
+		bool playerInDialRange = distanceToPlayer <= dialFadeDist.y;
 		for (int i = 0; i < shockerPetals.Length; i++)
 		{
 			if (shockerPetals[i].IsGlowing)
 			{
-				if (flag && directionIndex == i)
+				if (playerInDialRange && directionIndex == i)
 				{
 					continue;
 				}
@@ -245,7 +245,7 @@ public class ShockWeapon : EnemyWeapon
 				}
 				shockerPetals[i].GlowCoroutine = StartCoroutine(shockerPetals[i].SetGlow(glowOn: false));
 			}
-			else if (flag && directionIndex == i)
+			else if (playerInDialRange && directionIndex == i)
 			{
 				if (shockerPetals[i].GlowCoroutine != null)
 				{
@@ -258,54 +258,54 @@ public class ShockWeapon : EnemyWeapon
 
 	public static void GetShockDirections(Transform t, Vector3[] directions)
 	{
-		float num = ((float)Math.PI / 180f) * (0f - Vector3.SignedAngle(Vector3.forward, t.forward, Vector3.up));
+		float yawOffset = ((float)Math.PI / 180f) * (0f - Vector3.SignedAngle(Vector3.forward, t.forward, Vector3.up));
 		for (int i = 0; i < NUM_SIDES; i++)
 		{
-			float num2 = 6.28318548f / (float)NUM_SIDES * (float)i;
-			num2 += num;
-			Vector3 vector = new Vector3(Mathf.Cos(num2), 0f, Mathf.Sin(num2));
-			directions[i] = vector;
+			float angle = 6.28318548f / NUM_SIDES * i;
+			angle += yawOffset;
+			Vector3 direction = new Vector3(Mathf.Cos(angle), 0f, Mathf.Sin(angle));
+			directions[i] = direction;
 		}
 	}
 
 	public static Vector3 SnapDirection(Transform t, Vector3 input, Vector3[] directions)
 	{
-		Vector3 vector = input - t.position;
-		vector.y = 0f;
-		vector.Normalize();
-		float num = -1f;
-		int num2 = -1;
+		Vector3 toInput = input - t.position;
+		toInput.y = 0f;
+		toInput.Normalize();
+		float bestDot = -1f;
+		int bestIndex = -1;
 		GetShockDirections(t, directions);
 		for (int i = 0; i < directions.Length; i++)
 		{
-			float num3 = Vector3.Dot(vector, directions[i]);
-			if (num3 > num)
+			float dot = Vector3.Dot(toInput, directions[i]);
+			if (dot > bestDot)
 			{
-				num = num3;
-				num2 = i;
+				bestDot = dot;
+				bestIndex = i;
 			}
 		}
-		return directions[num2];
+		return directions[bestIndex];
 	}
 
 	public static int GetDirectionIndex(Transform t, Vector3 input, Vector3[] directions)
 	{
-		Vector3 vector = input - t.position;
-		vector.y = 0f;
-		vector.Normalize();
-		float num = -1f;
-		int result = -1;
+		Vector3 toInput = input - t.position;
+		toInput.y = 0f;
+		toInput.Normalize();
+		float bestDot = -1f;
+		int bestIndex = -1;
 		GetShockDirections(t, directions);
 		for (int i = 0; i < directions.Length; i++)
 		{
-			float num2 = Vector3.Dot(vector, directions[i]);
-			if (num2 > num)
+			float dot = Vector3.Dot(toInput, directions[i]);
+			if (dot > bestDot)
 			{
-				num = num2;
-				result = i;
+				bestDot = dot;
+				bestIndex = i;
 			}
 		}
-		return result;
+		return bestIndex;
 	}
 
 	public override void OnDrawGizmosSelected()
