@@ -96,50 +96,50 @@ public class TargetPoint : MonoBehaviour
 			_inView = false;
 			return false;
 		}
-		int num = Physics.RaycastNonAlloc(new Ray(origin, (_collider.bounds.center - origin).normalized), _raycasts, 500f, _mask, QueryTriggerInteraction.Ignore);
-		if (num == 0)
+		int hitCount = Physics.RaycastNonAlloc(new Ray(origin, (_collider.bounds.center - origin).normalized), _raycasts, MaxDist, _mask, QueryTriggerInteraction.Ignore);
+		if (hitCount == 0)
 		{
 			_inView = false;
 			return false;
 		}
-		PopClosestHits(num, _raycasts, out var first, out var second);
-		bool flag = first.collider != null && first.collider.transform == _collider.transform;
-		if (!flag && second.collider != null && first.collider.gameObject.layer != 0)
+		PopClosestHits(hitCount, _raycasts, out var first, out var second);
+		bool isVisible = first.collider != null && first.collider.transform == _collider.transform;
+		if (!isVisible && second.collider != null && first.collider.gameObject.layer != 0)
 		{
-			flag = second.collider.transform == _collider.transform;
+			isVisible = second.collider.transform == _collider.transform;
 		}
-		for (int i = 0; i < num; i++)
+		for (int i = 0; i < hitCount; i++)
 		{
 			_raycasts[i] = default(RaycastHit);
 		}
-		_inView = flag;
-		return flag;
+		_inView = isVisible;
+		return isVisible;
 	}
 
 	private static void PopClosestHits(int count, RaycastHit[] hits, out RaycastHit first, out RaycastHit second)
 	{
-		float num = 500f;
-		float num2 = 500f;
-		int num3 = -1;
-		int num4 = -1;
+		float closestDistance = MaxDist;
+		float secondDistance = MaxDist;
+		int closestIndex = -1;
+		int secondIndex = -1;
 		for (int i = 0; i < count; i++)
 		{
 			float distance = hits[i].distance;
-			if (distance < num)
+			if (distance < closestDistance)
 			{
-				num2 = num;
-				num = distance;
-				num4 = num3;
-				num3 = i;
+				secondDistance = closestDistance;
+				closestDistance = distance;
+				secondIndex = closestIndex;
+				closestIndex = i;
 			}
-			else if (distance < num2)
+			else if (distance < secondDistance)
 			{
-				num2 = distance;
-				num4 = i;
+				secondDistance = distance;
+				secondIndex = i;
 			}
 		}
-		first = ((num3 < 0) ? default(RaycastHit) : hits[num3]);
-		second = ((num4 < 0) ? default(RaycastHit) : hits[num4]);
+		first = ((closestIndex < 0) ? default(RaycastHit) : hits[closestIndex]);
+		second = ((secondIndex < 0) ? default(RaycastHit) : hits[secondIndex]);
 	}
 
 	public bool IsOver(Vector3 origin, Vector3 dir)
