@@ -201,14 +201,14 @@ public class MenuScreenLoading : MenuScreen
         if (m_dots != null && m_dots.Length != 0 && levelProgressHolder.activeSelf)
         {
             int screenHeight = 900;
-            float num = screenHeight * 0.09f;
-            float num2 = screenHeight * 0.025f;
-            float num3 = screenHeight * 0.01f;
+            float dotSpacing = screenHeight * 0.09f;
+            float wobbleHeight = screenHeight * 0.025f;
+            float wobbleWidth = screenHeight * 0.01f;
 
             for (int i = 0; i < m_dots.Length; i++)
             {
-                m_dotsStartPositions[i] = new Vector3((m_dots.Length - 1) * (-num) * 0.5f + i * num, -200f, 0f);
-                m_dots[i].localPosition = m_dotsStartPositions[i] + new Vector3(Mathf.PerlinNoise(Time.time * 0.5f, (float)(i * 2)) * num3, Mathf.PerlinNoise(Time.time * 0.5f + 10f, (float)(i * 2)) * num2, 0f) * 3f;
+                m_dotsStartPositions[i] = new Vector3((m_dots.Length - 1) * (-dotSpacing) * 0.5f + i * dotSpacing, -200f, 0f);
+                m_dots[i].localPosition = m_dotsStartPositions[i] + new Vector3(Mathf.PerlinNoise(Time.time * 0.5f, i * 2) * wobbleWidth, Mathf.PerlinNoise(Time.time * 0.5f + 10f, i * 2) * wobbleHeight, 0f) * 3f;
                 m_dots[i].sizeDelta = new Vector2(screenHeight / 25f, screenHeight / 25f);
 
                 if (i == m_levelIndex)
@@ -216,7 +216,7 @@ public class MenuScreenLoading : MenuScreen
                     currentMissionIdicator.GetComponent<RectTransform>().localPosition = m_dots[i].localPosition + Vector3.up * (m_dots[i].sizeDelta.y + 2f);
                     m_progressDot.localPosition = m_dots[i].localPosition;
                     m_progressDot.sizeDelta = new Vector2(screenHeight / 25f, screenHeight / 25f);
-                    m_progressDot.localScale = Vector3.one * Mathf.Clamp01(m_timer / 3.5f - 0.9f) * 10f;
+                    m_progressDot.localScale = Vector3.one * Mathf.Clamp01(m_timer / LOAD_TIME_CHARACTER - 0.9f) * 10f;
                 }
             }
 
@@ -227,25 +227,25 @@ public class MenuScreenLoading : MenuScreen
             }
 
             m_timer += Time.deltaTime;
-            m_timer = Mathf.Clamp(m_timer, 0f, 3.5f);
+            m_timer = Mathf.Clamp(m_timer, 0f, LOAD_TIME_CHARACTER);
 
             for (int k = 0; k < m_lines.Length; k++)
             {
                 m_lines[k].localPosition = m_dots[k].localPosition + Vector3.forward * 4f;
-                Vector3 vector = Vector3.Normalize(m_dots[k + 1].localPosition - m_dots[k].localPosition);
-                float num4 = Vector3.Distance(m_dots[k].localPosition, m_dots[k + 1].localPosition);
-                m_lines[k].eulerAngles = new Vector3(0f, 0f, Mathf.Atan2(vector.y, vector.x) * 57.29578f);
-                m_lines[k].localScale = new Vector3(num4, 1f, 1f);
+                Vector3 lineDirection = Vector3.Normalize(m_dots[k + 1].localPosition - m_dots[k].localPosition);
+                float lineLength = Vector3.Distance(m_dots[k].localPosition, m_dots[k + 1].localPosition);
+                m_lines[k].eulerAngles = new Vector3(0f, 0f, Mathf.Atan2(lineDirection.y, lineDirection.x) * 57.29578f);
+                m_lines[k].localScale = new Vector3(lineLength, 1f, 1f);
                 m_lines[k].sizeDelta = new Vector2(1f, screenHeight / 100f);
 
                 if (k == m_levelIndex - 1)
                 {
-                    Vector2 vector2 = new Vector2(Mathf.InverseLerp(0f, num4, m_dots[k].sizeDelta.x * 0.5f), Mathf.InverseLerp(0f, num4, num4 - m_dots[k + 1].sizeDelta.x * 0.25f));
-                    float num5 = Remap(Mathf.Clamp01(m_timer / 3.5f) * 1.1f, 0f, 1f, vector2.x, vector2.y);
+                    Vector2 progressRange = new Vector2(Mathf.InverseLerp(0f, lineLength, m_dots[k].sizeDelta.x * 0.5f), Mathf.InverseLerp(0f, lineLength, lineLength - m_dots[k + 1].sizeDelta.x * 0.25f));
+                    float progressFill = Remap(Mathf.Clamp01(m_timer / LOAD_TIME_CHARACTER) * 1.1f, 0f, 1f, progressRange.x, progressRange.y);
                     m_progressBar.localPosition = m_dots[k].localPosition + Vector3.forward * 2f;
                     m_progressBar.eulerAngles = m_lines[k].eulerAngles;
                     m_progressBar.sizeDelta = new Vector2(1f, screenHeight / 100f);
-                    m_progressBar.localScale = Vector3.Scale(m_lines[k].localScale, new Vector3(num5, 1f, 1f));
+                    m_progressBar.localScale = Vector3.Scale(m_lines[k].localScale, new Vector3(progressFill, 1f, 1f));
                 }
             }
         }
@@ -261,12 +261,12 @@ public class MenuScreenLoading : MenuScreen
         int sceneCount = SceneManager.sceneCount;
         for (int i = 0; i < sceneCount; i++)
         {
-            Scene sceneAt = SceneManager.GetSceneAt(i);
-            if (sceneAt.name != sceneName)
+            Scene scene = SceneManager.GetSceneAt(i);
+            if (scene.name != sceneName)
             {
-                for (int j = 0; j < sceneAt.GetRootGameObjects().Length; j++)
+                for (int j = 0; j < scene.GetRootGameObjects().Length; j++)
                 {
-                    sceneAt.GetRootGameObjects()[j].SetActive(false);
+                    scene.GetRootGameObjects()[j].SetActive(false);
                 }
             }
         }
@@ -313,26 +313,26 @@ public class MenuScreenLoading : MenuScreen
             timer = 0f;
             while (characterTimer <= LOAD_TIME_CHARACTER)
             {
-                float num2 = 0f;
+                float fadeAmount = 0f;
                 if (characterTimer <= LOAD_TIME_CHARACTER_FADE_IN)
                 {
-                    num2 = Mathf.InverseLerp(LOAD_TIME_CHARACTER_FADE_IN, 0f, characterTimer);
-                    postProcessVol.weight = num2;
-                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, num2);
-                    background.SetAlpha(num2);
+                    fadeAmount = Mathf.InverseLerp(LOAD_TIME_CHARACTER_FADE_IN, 0f, characterTimer);
+                    postProcessVol.weight = fadeAmount;
+                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, fadeAmount);
+                    background.SetAlpha(fadeAmount);
                 }
                 else if (characterTimer >= LOAD_TIME_CHARACTER - LOAD_TIME_CHARACTER_FADE_OUT)
                 {
-                    num2 = Mathf.InverseLerp(LOAD_TIME_CHARACTER - LOAD_TIME_CHARACTER_FADE_OUT, LOAD_TIME_CHARACTER, characterTimer);
-                    postProcessVol.weight = num2;
-                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, num2);
-                    background.SetAlpha(num2);
+                    fadeAmount = Mathf.InverseLerp(LOAD_TIME_CHARACTER - LOAD_TIME_CHARACTER_FADE_OUT, LOAD_TIME_CHARACTER, characterTimer);
+                    postProcessVol.weight = fadeAmount;
+                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, fadeAmount);
+                    background.SetAlpha(fadeAmount);
                 }
                 else
                 {
-                    postProcessVol.weight = num2;
-                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, num2);
-                    background.SetAlpha(num2);
+                    postProcessVol.weight = fadeAmount;
+                    newPostProcessVol.weight = Mathf.Lerp(minNewPostProcessWeight, 1, fadeAmount);
+                    background.SetAlpha(fadeAmount);
                 }
                 yield return null;
                 characterTimer += 1f * Time.deltaTime;
