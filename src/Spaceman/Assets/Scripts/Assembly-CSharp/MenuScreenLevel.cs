@@ -17,42 +17,42 @@ public class MenuScreenLevel : MenuScreen
 		_levelButtonTemplate.gameObject.SetActive(value: true);
 		for (int i = 0; i < levels.Length; i++)
 		{
-			MenuButtonHolder component = Utils.InstantiateUI(_levelButtonTemplate.gameObject, "Level Button", _levelButtonTemplate.transform.parent).GetComponent<MenuButtonHolder>();
-			component.onClickEvent.AddListener(SetupNavigation);
-			_levelButtons.Add(component);
-			buttonsToLoad.Add(component);
-			component.SetLevelData(levels[i], i + 1);
+			MenuButtonHolder levelButton = Utils.InstantiateUI(_levelButtonTemplate.gameObject, "Level Button", _levelButtonTemplate.transform.parent).GetComponent<MenuButtonHolder>();
+			levelButton.onClickEvent.AddListener(SetupNavigation);
+			_levelButtons.Add(levelButton);
+			buttonsToLoad.Add(levelButton);
+			levelButton.SetLevelData(levels[i], i + 1);
 			LevelStats levelStats = GameDataManager.GetLevelStats(levels[i].levelID);
 			if (levels[i].isSidequest)
 			{
 				if (GameDataManager.GetLevelStats(levels[i].levelID).GetForceUnlocked())
 				{
-					component.SetLocked(false);
+					levelButton.SetLocked(false);
 				}
 				else
 				{
-					component.SetLocked(true);
-					component.gameObject.SetActive(value: false);
+					levelButton.SetLocked(true);
+					levelButton.gameObject.SetActive(value: false);
 				}
 				continue;
 			}
-			bool flag = levelStats.GetCompleted();
+			bool levelCompleted = levelStats.GetCompleted();
 			GameData gameData = Singleton<Game>.Instance.GetGameData();
-			bool flag2 = GameDataManager.GetFarthestMission() >= gameData.GetLevelInformation(levels[i]).mission;
-			if (flag || flag2 || GS.unlockLevels)
+			bool missionReached = GameDataManager.GetFarthestMission() >= gameData.GetLevelInformation(levels[i]).mission;
+			if (levelCompleted || missionReached || GS.unlockLevels)
 			{
-				component.SetLocked(false);
+				levelButton.SetLocked(false);
 			}
 			else
 			{
-				component.SetLocked(true);
+				levelButton.SetLocked(true);
 			}
 		}
 		if (_levelButtons.Count > 0)
 		{
-			int num = 0;
+			int firstActiveIndex = 0;
 			Toggle personalGhostToggle = MainMenu.Instance()._screenInspector.leaderboardsAndLevelInfoRef.insightInfoRef.personalGhostToggle;
-			Toggle toggle = (personalGhostToggle.interactable ? personalGhostToggle : null);
+			Toggle interactableGhostToggle = (personalGhostToggle.interactable ? personalGhostToggle : null);
 			for (int j = 0; j < _levelButtons.Count; j++)
 			{
 				Navigation navigation = _levelButtons[j].ButtonRef.navigation;
@@ -65,26 +65,26 @@ public class MenuScreenLevel : MenuScreen
 					navigation.mode = Navigation.Mode.Explicit;
 					navigation.selectOnUp = null;
 					navigation.selectOnDown = Singleton<BackButtonAccessor>.Instance.BackButton;
-					for (int num2 = j - 1; num2 >= 0; num2--)
+					for (int above = j - 1; above >= 0; above--)
 					{
-						if (!_levelButtons[num2].GetLocked())
+						if (!_levelButtons[above].GetLocked())
 						{
-							navigation.selectOnUp = _levelButtons[num2].ButtonRef;
+							navigation.selectOnUp = _levelButtons[above].ButtonRef;
 							break;
 						}
 					}
-					for (int num3 = j + 1; num3 < levels.Length; num3++)
+					for (int below = j + 1; below < levels.Length; below++)
 					{
-						if (!_levelButtons[num3].GetLocked())
+						if (!_levelButtons[below].GetLocked())
 						{
-							navigation.selectOnDown = _levelButtons[num3].ButtonRef;
+							navigation.selectOnDown = _levelButtons[below].ButtonRef;
 							break;
 						}
 					}
-					navigation.selectOnRight = toggle;
+					navigation.selectOnRight = interactableGhostToggle;
 				}
 				_levelButtons[j].ButtonRef.navigation = navigation;
-				if (j == num && _levelButtons[j].gameObject.activeSelf)
+				if (j == firstActiveIndex && _levelButtons[j].gameObject.activeSelf)
 				{
 					_firstNavElement = _levelButtons[j].gameObject;
 					MainMenu.Instance()._screenInspector.SetVisible(true, true, true);
@@ -92,7 +92,7 @@ public class MenuScreenLevel : MenuScreen
 				}
 				else
 				{
-					num++;
+					firstActiveIndex++;
 				}
 			}
 		}
@@ -139,11 +139,11 @@ public class MenuScreenLevel : MenuScreen
 	private void SetupNavigation()
 	{
 		Toggle personalGhostToggle = MainMenu.Instance()._screenInspector.leaderboardsAndLevelInfoRef.insightInfoRef.personalGhostToggle;
-		Toggle toggle = (personalGhostToggle.interactable ? personalGhostToggle : null);
+		Toggle interactableGhostToggle = (personalGhostToggle.interactable ? personalGhostToggle : null);
 		for (int i = 0; i < _levelButtons.Count; i++)
 		{
 			Navigation navigation = _levelButtons[i].ButtonRef.navigation;
-			navigation.selectOnRight = toggle;
+			navigation.selectOnRight = interactableGhostToggle;
 			_levelButtons[i].ButtonRef.navigation = navigation;
 		}
 	}
@@ -152,10 +152,10 @@ public class MenuScreenLevel : MenuScreen
 	{
 		if (_levelButtons.Count > 0)
 		{
-			int num = _levelButtons.IndexOf(levelButton);
-			if (num > -1)
+			int buttonIndex = _levelButtons.IndexOf(levelButton);
+			if (buttonIndex > -1)
 			{
-				_firstNavElement = _levelButtons[num].gameObject;
+				_firstNavElement = _levelButtons[buttonIndex].gameObject;
 				TrySelectActiveElementByPriority(MenuScreen.SelectionPriority.FIRST_NAV);
 			}
 		}
