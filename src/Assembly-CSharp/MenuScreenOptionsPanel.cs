@@ -50,14 +50,14 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 
 	private void Start()
 	{
-		foreach (GameObject gameObject in this._spacerPrefabs)
+		foreach (GameObject spacer in this._spacerPrefabs)
 		{
-			UnityEngine.Object.Destroy(gameObject);
+			UnityEngine.Object.Destroy(spacer);
 		}
 		this._spacerPrefabs.Clear();
-		foreach (GameObject gameObject2 in this._subHeaderPrefabs)
+		foreach (GameObject subHeader in this._subHeaderPrefabs)
 		{
-			UnityEngine.Object.Destroy(gameObject2);
+			UnityEngine.Object.Destroy(subHeader);
 		}
 		this._subHeaderPrefabs.Clear();
 		this._applyButton.ShouldBeInteractable = false;
@@ -217,9 +217,9 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				break;
 			case OptionMenuSetting.GamepadResponseCurve:
 			{
-				List<string> list = new List<string>(this._possibleJoystickCurves);
+				List<string> curveKeys = new List<string>(this._possibleJoystickCurves);
 				this._responseCurveSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
-				this._responseCurveSelector.SetStrings(list, true);
+				this._responseCurveSelector.SetStrings(curveKeys, true);
 				this._responseCurveSelector.SetSelectionIndex(GameDataManager.prefs.joystickResponseCurve);
 				this._responseCurveSelector.SetTitleKey("Interface/OPTIONS_08_JOYSTICK_CURVE", delegate
 				{
@@ -237,12 +237,12 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 			}
 			case OptionMenuSetting.Fullscreen:
 			{
-				List<string> list2 = new List<string>();
-				list2.Add("Interface/OPTIONS_SCREENMODE_FULLSCREEN_EXCLUSIVE");
-				list2.Add("Interface/OPTIONS_SCREENMODE_FULLSCREEN_BORDERLESS");
-				list2.Add("Interface/OPTIONS_SCREENMODE_WINDOWED");
+				List<string> screenModeKeys = new List<string>();
+				screenModeKeys.Add("Interface/OPTIONS_SCREENMODE_FULLSCREEN_EXCLUSIVE");
+				screenModeKeys.Add("Interface/OPTIONS_SCREENMODE_FULLSCREEN_BORDERLESS");
+				screenModeKeys.Add("Interface/OPTIONS_SCREENMODE_WINDOWED");
 				this._fullscreenSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
-				this._fullscreenSelector.SetStrings(list2, true);
+				this._fullscreenSelector.SetStrings(screenModeKeys, true);
 				this._fullscreenSelector.SetSelectionIndex(GameDataManager.prefs.fullscreen);
 				this._fullscreenSelector.SetTitleKey("Interface/OPTIONS_SCREENMODE", delegate
 				{
@@ -277,11 +277,11 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				{
 					return;
 				}
-				List<string> list3 = new List<string>();
-				list3.Add("Interface/REBIND_NONE");
-				list3.Add("Interface/OPTIONS_GRAPHICS_PERFORMANCE");
-				list3.Add("Interface/OPTIONS_GRAPHICS_BALANCED");
-				list3.Add("Interface/OPTIONS_GRAPHICS_FIDELITY");
+				List<string> antiAliasingKeys = new List<string>();
+				antiAliasingKeys.Add("Interface/REBIND_NONE");
+				antiAliasingKeys.Add("Interface/OPTIONS_GRAPHICS_PERFORMANCE");
+				antiAliasingKeys.Add("Interface/OPTIONS_GRAPHICS_BALANCED");
+				antiAliasingKeys.Add("Interface/OPTIONS_GRAPHICS_FIDELITY");
 				this._antiAliasingSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
 				this._antiAliasingSelector.SetTitleKey("Interface/OPTIONS_14_ANTIALIAS", delegate
 				{
@@ -290,7 +290,7 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				{
 					this._TipWindow.ResetWindow();
 				}, null);
-				this._antiAliasingSelector.SetStrings(list3, true);
+				this._antiAliasingSelector.SetStrings(antiAliasingKeys, true);
 				this._antiAliasingSelector.SetSelectionIndex(GameDataManager.prefs.aa2);
 				this._antiAliasingSelector.OnSelectorValueChanged += new Action(this.OnUpdateAntiAliasingSelector);
 				this._navList.Add(this._antiAliasingSelector.SelectableItem);
@@ -336,14 +336,14 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				break;
 			case OptionMenuSetting.Resolution:
 			{
-				List<string> list4 = new List<string>();
-				int num = 0;
+				List<string> resolutionNames = new List<string>();
+				int resolutionIndex = 0;
 				for (int j = 0; j < this._possibleResolutions.Count; j++)
 				{
-					list4.Add(string.Format("{0} x {1}", this._possibleResolutions[j].width, this._possibleResolutions[j].height));
+					resolutionNames.Add(string.Format("{0} x {1}", this._possibleResolutions[j].width, this._possibleResolutions[j].height));
 					if (this._possibleResolutions[j].width == GameDataManager.prefs.resWidth && this._possibleResolutions[j].height == GameDataManager.prefs.resHeight)
 					{
-						num = j;
+						resolutionIndex = j;
 					}
 				}
 				this._resolutionSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
@@ -354,29 +354,29 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				{
 					this._TipWindow.ResetWindow();
 				}, null);
-				this._resolutionSelector.SetStrings(list4, false);
-				this._resolutionSelector.SetSelectionIndex(num);
+				this._resolutionSelector.SetStrings(resolutionNames, false);
+				this._resolutionSelector.SetSelectionIndex(resolutionIndex);
 				this._resolutionSelector.OnSelectorValueChanged += new Action(this.OnUpdateResolutionSelector);
 				this._navList.Add(this._resolutionSelector.SelectableItem);
 				break;
 			}
 			case OptionMenuSetting.FrameCap:
 			{
-				int num2 = 0;
-				List<string> list5 = new List<string>();
+				int frameCapIndex = 0;
+				List<string> frameCapNames = new List<string>();
 				for (int k = 0; k < this._possibleFrameCaps.Count; k++)
 				{
 					if (this._possibleFrameCaps[k] == GameDataManager.prefs.frameRateCap)
 					{
-						num2 = k;
+						frameCapIndex = k;
 					}
 					if (this._possibleFrameCaps[k] == -1)
 					{
-						list5.Add(LocalizationManager.GetTranslation("Interface/OPTIONS_FRAMERATE_LIMIT_UNLIMITED", true, 0, true, false, null, null, true));
+						frameCapNames.Add(LocalizationManager.GetTranslation("Interface/OPTIONS_FRAMERATE_LIMIT_UNLIMITED", true, 0, true, false, null, null, true));
 					}
 					else
 					{
-						list5.Add(LocalizationManager.GetTranslation("Interface/OPTIONS_FRAMERATE_LIMIT_FPS", true, 0, true, false, null, null, true).Replace("[{0}]", this._possibleFrameCaps[k].ToString()));
+						frameCapNames.Add(LocalizationManager.GetTranslation("Interface/OPTIONS_FRAMERATE_LIMIT_FPS", true, 0, true, false, null, null, true).Replace("[{0}]", this._possibleFrameCaps[k].ToString()));
 					}
 				}
 				this._frameCapSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
@@ -387,18 +387,18 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				{
 					this._TipWindow.ResetWindow();
 				}, null);
-				this._frameCapSelector.SetStrings(list5, false);
-				this._frameCapSelector.SetSelectionIndex(num2);
+				this._frameCapSelector.SetStrings(frameCapNames, false);
+				this._frameCapSelector.SetSelectionIndex(frameCapIndex);
 				this._frameCapSelector.OnSelectorValueChanged += new Action(this.OnUpdateFrameCapSelector);
 				this._navList.Add(this._frameCapSelector.SelectableItem);
 				break;
 			}
 			case OptionMenuSetting.Shadows:
 			{
-				List<string> list6 = new List<string>();
-				list6.Add("Interface/OPTIONS_GRAPHICS_PERFORMANCE");
-				list6.Add("Interface/OPTIONS_GRAPHICS_BALANCED");
-				list6.Add("Interface/OPTIONS_GRAPHICS_FIDELITY");
+				List<string> shadowQualityKeys = new List<string>();
+				shadowQualityKeys.Add("Interface/OPTIONS_GRAPHICS_PERFORMANCE");
+				shadowQualityKeys.Add("Interface/OPTIONS_GRAPHICS_BALANCED");
+				shadowQualityKeys.Add("Interface/OPTIONS_GRAPHICS_FIDELITY");
 				this._shadowQualitySelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
 				this._shadowQualitySelector.SetTitleKey("Interface/OPTIONS_GRAPHICS_SHADOW", delegate
 				{
@@ -407,7 +407,7 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				{
 					this._TipWindow.ResetWindow();
 				}, null);
-				this._shadowQualitySelector.SetStrings(list6, true);
+				this._shadowQualitySelector.SetStrings(shadowQualityKeys, true);
 				this._shadowQualitySelector.SetSelectionIndex(GameDataManager.prefs.shadowQuality);
 				this._shadowQualitySelector.OnSelectorValueChanged += new Action(this.OnUpdateShadowQualitySelector);
 				this._navList.Add(this._shadowQualitySelector.SelectableItem);
@@ -463,20 +463,20 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				break;
 			case OptionMenuSetting.Language:
 			{
-				List<string> list7 = new List<string>(this._possibleLanguagesKeys);
-				int num3 = 0;
+				List<string> languageKeys = new List<string>(this._possibleLanguagesKeys);
+				int languageIndex = 0;
 				for (int k = 0; k < this._possibleLanguages.Length; k++)
 				{
 					if (LocalizationManager.CurrentLanguage == this._possibleLanguages[k])
 					{
-						num3 = k;
+						languageIndex = k;
 						break;
 					}
 				}
 				this._languageSelector = UnityEngine.Object.Instantiate<StringListSelectorPrefab>(this._stringListPrefab, parentTransform);
 				this._languageSelector.GetComponentInChildren<TorvaBexLocalizedText>().fontBehavior = TorvaBexLocalizedText.FontBehavior.None;
-				this._languageSelector.SetStrings(list7, true);
-				this._languageSelector.SetSelectionIndex(num3);
+				this._languageSelector.SetStrings(languageKeys, true);
+				this._languageSelector.SetSelectionIndex(languageIndex);
 				this._languageSelector.SetTitleKey("Interface/LANG_LANG", delegate
 				{
 					this._TipWindow.SetWindowTip("Interface/LANG_LANG", "Interface/LANG_LANG_DESC");
@@ -490,12 +490,12 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 			}
 			case OptionMenuSetting.SubHeading:
 			{
-				GameObject gameObject = UnityEngine.Object.Instantiate<GameObject>(this._subHeaderPrefab, parentTransform);
-				this._subHeaderPrefabs.Add(gameObject);
-				TorvaBexLocalizedText componentInChildren = gameObject.GetComponentInChildren<TorvaBexLocalizedText>(true);
-				if (componentInChildren != null)
+				GameObject subHeader = UnityEngine.Object.Instantiate<GameObject>(this._subHeaderPrefab, parentTransform);
+				this._subHeaderPrefabs.Add(subHeader);
+				TorvaBexLocalizedText headerText = subHeader.GetComponentInChildren<TorvaBexLocalizedText>(true);
+				if (headerText != null)
 				{
-					componentInChildren.SetKey(settings[i].TextLocalisationKey);
+					headerText.SetKey(settings[i].TextLocalisationKey);
 				}
 				break;
 			}
@@ -511,8 +511,8 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 				break;
 			case OptionMenuSetting.Spacer:
 			{
-				GameObject gameObject2 = UnityEngine.Object.Instantiate<GameObject>(this._spacerPrefab, parentTransform);
-				this._spacerPrefabs.Add(gameObject2);
+				GameObject spacer = UnityEngine.Object.Instantiate<GameObject>(this._spacerPrefab, parentTransform);
+				this._spacerPrefabs.Add(spacer);
 				break;
 			}
 			}
@@ -558,33 +558,33 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 	{
 		if (!this._applyButton.ShouldBeInteractable)
 		{
-			Navigation navigation = this._navList[this._navList.Count - 1].navigation;
-			navigation.selectOnDown = this._revertToDefaultsButton.ButtonRef;
-			this._navList[this._navList.Count - 1].navigation = navigation;
+			Navigation lastItemNavigation = this._navList[this._navList.Count - 1].navigation;
+			lastItemNavigation.selectOnDown = this._revertToDefaultsButton.ButtonRef;
+			this._navList[this._navList.Count - 1].navigation = lastItemNavigation;
 		}
 		else
 		{
-			Navigation navigation2 = this._navList[this._navList.Count - 1].navigation;
-			navigation2.selectOnDown = this._applyButton.ButtonRef;
-			this._navList[this._navList.Count - 1].navigation = navigation2;
+			Navigation lastItemNavigation = this._navList[this._navList.Count - 1].navigation;
+			lastItemNavigation.selectOnDown = this._applyButton.ButtonRef;
+			this._navList[this._navList.Count - 1].navigation = lastItemNavigation;
 		}
-		Navigation navigation3 = this._applyButton.ButtonRef.navigation;
-		navigation3.mode = Navigation.Mode.Explicit;
-		navigation3.selectOnUp = this._navList[this._navList.Count - 1];
-		navigation3.selectOnDown = this._revertToDefaultsButton.ButtonRef;
-		this._applyButton.ButtonRef.navigation = navigation3;
-		Navigation navigation4 = this._revertToDefaultsButton.ButtonRef.navigation;
-		navigation4.mode = Navigation.Mode.Explicit;
+		Navigation applyNavigation = this._applyButton.ButtonRef.navigation;
+		applyNavigation.mode = Navigation.Mode.Explicit;
+		applyNavigation.selectOnUp = this._navList[this._navList.Count - 1];
+		applyNavigation.selectOnDown = this._revertToDefaultsButton.ButtonRef;
+		this._applyButton.ButtonRef.navigation = applyNavigation;
+		Navigation revertNavigation = this._revertToDefaultsButton.ButtonRef.navigation;
+		revertNavigation.mode = Navigation.Mode.Explicit;
 		if (!this._applyButton.ShouldBeInteractable)
 		{
-			navigation4.selectOnUp = this._navList[this._navList.Count - 1];
+			revertNavigation.selectOnUp = this._navList[this._navList.Count - 1];
 		}
 		else
 		{
-			navigation4.selectOnUp = this._applyButton.ButtonRef;
+			revertNavigation.selectOnUp = this._applyButton.ButtonRef;
 		}
-		navigation4.selectOnDown = Singleton<BackButtonAccessor>.Instance.BackButton;
-		this._revertToDefaultsButton.ButtonRef.navigation = navigation4;
+		revertNavigation.selectOnDown = Singleton<BackButtonAccessor>.Instance.BackButton;
+		this._revertToDefaultsButton.ButtonRef.navigation = revertNavigation;
 	}
 
 	public void ApplyChanges(bool forceApply = false)
@@ -605,11 +605,11 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 			}
 			if (this._masterVolumeSlider)
 			{
-				GameDataManager.prefs.volMaster = (float)Math.Round((double)this._masterVolumeSlider.Value, 2);
+				GameDataManager.prefs.volMaster = (float)Math.Round(this._masterVolumeSlider.Value, 2);
 			}
 			if (this._mouseSensitivitySlider)
 			{
-				GameDataManager.prefs.mouseSensitivity = (float)Math.Round((double)this._mouseSensitivitySlider.Value, 2);
+				GameDataManager.prefs.mouseSensitivity = (float)Math.Round(this._mouseSensitivitySlider.Value, 2);
 			}
 			if (this._mouseSmoothingToggle)
 			{
@@ -617,11 +617,11 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 			}
 			if (this._gamepadSensitivityHorizontalSlider)
 			{
-				GameDataManager.prefs.joystickSensitivityX = (float)Math.Round((double)this._gamepadSensitivityHorizontalSlider.Value, 2);
+				GameDataManager.prefs.joystickSensitivityX = (float)Math.Round(this._gamepadSensitivityHorizontalSlider.Value, 2);
 			}
 			if (this._gamepadSensitivityVerticalSlider)
 			{
-				GameDataManager.prefs.joystickSensitivityY = (float)Math.Round((double)this._gamepadSensitivityVerticalSlider.Value, 2);
+				GameDataManager.prefs.joystickSensitivityY = (float)Math.Round(this._gamepadSensitivityVerticalSlider.Value, 2);
 			}
 			if (this._aimAssistSlider)
 			{
@@ -663,8 +663,8 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 			}
 			if (this._frameCapSelector)
 			{
-				int num = this._possibleFrameCaps[this._frameCapSelector.GetCurrentSelectionIndex()];
-				GameDataManager.prefs.frameRateCap = num;
+				int frameRateCap = this._possibleFrameCaps[this._frameCapSelector.GetCurrentSelectionIndex()];
+				GameDataManager.prefs.frameRateCap = frameRateCap;
 			}
 			if (this._shadowQualitySelector)
 			{
@@ -978,7 +978,7 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 		{
 			this._vSyncToggle.Value = GameDataManager.prefs.vSync;
 		}
-		int currentSelectionIndex = 0;
+		int resolutionIndex = 0;
 		if (this._possibleResolutions.Count == 0)
 		{
 			this.CalculateResolutionsAvailable();
@@ -987,22 +987,22 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 		{
 			if (this._possibleResolutions[i].width == GameDataManager.prefs.resWidth && this._possibleResolutions[i].height == GameDataManager.prefs.resHeight)
 			{
-				currentSelectionIndex = i;
+				resolutionIndex = i;
 				break;
 			}
 		}
 		if (this._frameCapSelector)
 		{
-			int currentSelectionIndex2 = 0;
+			int frameCapIndex = 0;
 			for (int j = 0; j < this._possibleFrameCaps.Count; j++)
 			{
 				if (this._possibleFrameCaps[j] == GameDataManager.prefs.frameRateCap)
 				{
-					currentSelectionIndex2 = j;
+					frameCapIndex = j;
 					break;
 				}
 			}
-			this._frameCapSelector.SetSelectionIndex(currentSelectionIndex2);
+			this._frameCapSelector.SetSelectionIndex(frameCapIndex);
 		}
 		if (this._shadowQualitySelector != null)
 		{
@@ -1010,20 +1010,20 @@ public class MenuScreenOptionsPanel : MonoBehaviour
 		}
 		if (this._resolutionSelector != null)
 		{
-			this._resolutionSelector.SetSelectionIndex(currentSelectionIndex);
+			this._resolutionSelector.SetSelectionIndex(resolutionIndex);
 		}
-		int currentSelectionIndex3 = 0;
+		int languageIndex = 0;
 		for (int i = 0; i < this._possibleLanguages.Length; i++)
 		{
 			if (LocalizationManager.CurrentLanguage == this._possibleLanguages[i])
 			{
-				currentSelectionIndex3 = i;
+				languageIndex = i;
 				break;
 			}
 		}
 		if (this._languageSelector != null)
 		{
-			this._languageSelector.SetSelectionIndex(currentSelectionIndex3);
+			this._languageSelector.SetSelectionIndex(languageIndex);
 		}
 		if (this._responseCurveSelector != null)
 		{
