@@ -30,15 +30,15 @@ public class ProjectileMine : ProjectileBase
 
 	public override bool OnCollide(ProjectileHit hit, bool testDamageable)
 	{
-		bool flag = false;
+		bool hitTarget = false;
 		if (testDamageable)
 		{
-			flag = hit.Damageable != null || hit.HitPlayer();
+			hitTarget = hit.Damageable != null || hit.HitPlayer();
 			if (hit.Damageable != null && hit.Damageable.GetDamageableType() == BaseDamageable.DamageableType.Forcefield && Vector3.Dot(base.Velocity.normalized, (base.transform.position - hit.Damageable.transform.position).normalized) > 0f)
 			{
 				return false;
 			}
-			if (flag && !base._freezeMovement)
+			if (hitTarget && !base._freezeMovement)
 			{
 				Stick(hit);
 			}
@@ -49,9 +49,9 @@ public class ProjectileMine : ProjectileBase
 			{
 				Stick(hit);
 			}
-			flag = false;
+			hitTarget = false;
 		}
-		return flag;
+		return hitTarget;
 	}
 
 	private void Stick(ProjectileHit hit)
