@@ -60,22 +60,22 @@ public class ProjectileBomb : MonoBehaviour
 		_r.isKinematic = true;
 		RM.exploder.ExplodeBomb(base.transform.position, _explosionRadius * 0.5f);
 		AudioController.Play("EXPLOSION_LARGE", base.transform.position);
-		int num = Physics.SphereCastNonAlloc(base.transform.position, _explosionRadius, base.transform.forward * 1f, _sphereCastHits, 0.1f, _explosionLayerMask);
-		if (num > 0)
+		int hitCount = Physics.SphereCastNonAlloc(base.transform.position, _explosionRadius, base.transform.forward * 1f, _sphereCastHits, 0.1f, _explosionLayerMask);
+		if (hitCount > 0)
 		{
-			for (int i = 0; i < num; i++)
+			for (int i = 0; i < hitCount; i++)
 			{
 				if (_sphereCastHits[i].collider != null)
 				{
-					Vector3 normalized = (_sphereCastHits[i].collider.transform.position - base.transform.position).normalized;
-					if ((bool)_sphereCastHits[i].collider.GetComponent<Enemy>())
+					Vector3 hitDirection = (_sphereCastHits[i].collider.transform.position - base.transform.position).normalized;
+					if (_sphereCastHits[i].collider.GetComponent<Enemy>())
 					{
-						_sphereCastHits[i].collider.GetComponent<Enemy>().OnHitBomb(normalized, _explosionDamage);
+						_sphereCastHits[i].collider.GetComponent<Enemy>().OnHitBomb(hitDirection, _explosionDamage);
 					}
 				}
 			}
 		}
-		for (int j = 0; j < num; j++)
+		for (int j = 0; j < hitCount; j++)
 		{
 			Debug.Log("Spherecast Hit " + j + " = " + _sphereCastHits[j].collider.name);
 		}
@@ -85,7 +85,7 @@ public class ProjectileBomb : MonoBehaviour
 
 	private void OnCollisionEnter(Collision collision)
 	{
-		if (_isAlive && (bool)collision.gameObject.GetComponent<Enemy>())
+		if (_isAlive && collision.gameObject.GetComponent<Enemy>())
 		{
 			_explosionCoroutine = StartCoroutine(OnExplode());
 		}
