@@ -58,24 +58,24 @@ public class MenuScreenInventory : MenuScreen
 			_itemButtonTemplate.transform.parent.gameObject.SetActive(value: true);
 			for (int i = 0; i < sidearmInventory.Length; i++)
 			{
-				MenuButtonHolder component = Utils.InstantiateUI(_itemButtonTemplate.transform.parent.gameObject, "Inventory Button", _itemButtonTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
-				_itemButtons.Add(component);
-				buttonsToLoad.Add(component);
-				component.SetCard(Singleton<Game>.Instance.GetGameData().GetCard(sidearmInventory[i]), _currentMode);
-				component.SetLocked(false);
+				MenuButtonHolder itemButton = Utils.InstantiateUI(_itemButtonTemplate.transform.parent.gameObject, "Inventory Button", _itemButtonTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
+				_itemButtons.Add(itemButton);
+				buttonsToLoad.Add(itemButton);
+				itemButton.SetCard(Singleton<Game>.Instance.GetGameData().GetCard(sidearmInventory[i]), _currentMode);
+				itemButton.SetLocked(false);
 				if (GameDataManager.saveData.currentSidearm == sidearmInventory[i])
 				{
-					component.SetEquipped(equipped: true);
-					MainMenu.Instance()._screenInspector.SetCard(component.GetCardData());
-					_firstNavElement = component.gameObject;
+					itemButton.SetEquipped(equipped: true);
+					MainMenu.Instance()._screenInspector.SetCard(itemButton.GetCardData());
+					_firstNavElement = itemButton.gameObject;
 				}
 				else
 				{
-					component.SetEquipped(equipped: false);
+					itemButton.SetEquipped(equipped: false);
 				}
-				component.onClickEvent.AddListener(delegate
+				itemButton.onClickEvent.AddListener(delegate
 				{
-					OnClickButton(component.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
+					OnClickButton(itemButton.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
 				});
 			}
 			_buyButton.SetActive(value: false);
@@ -85,34 +85,34 @@ public class MenuScreenInventory : MenuScreen
 		{
 			_titleText.text = "Store";
 			_itemButtonTemplate.transform.parent.gameObject.SetActive(value: true);
-			List<PlayerCardData> list = new List<PlayerCardData>();
+			List<PlayerCardData> availableCards = new List<PlayerCardData>();
 			List<PlayerCardData> storeCards = Singleton<Game>.Instance.GetGameData().GetStoreCards();
 			for (int j = 0; j < storeCards.Count; j++)
 			{
 				if (Array.IndexOf(sidearmInventory, storeCards[j].cardID) == -1)
 				{
-					list.Add(storeCards[j]);
+					availableCards.Add(storeCards[j]);
 				}
 			}
-			list.Sort((PlayerCardData x, PlayerCardData y) => x.storePrice.CompareTo(y.storePrice));
-			for (int k = 0; k < list.Count; k++)
+			availableCards.Sort((PlayerCardData x, PlayerCardData y) => x.storePrice.CompareTo(y.storePrice));
+			for (int k = 0; k < availableCards.Count; k++)
 			{
-				MenuButtonHolder component2 = Utils.InstantiateUI(_itemButtonTemplate.transform.parent.gameObject, "Inventory Button", _itemButtonTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
-				_itemButtons.Add(component2);
-				buttonsToLoad.Add(component2);
-				component2.SetCard(list[k], _currentMode);
-				component2.SetLocked(false);
-				component2.onClickEvent.AddListener(delegate
+				MenuButtonHolder itemButton = Utils.InstantiateUI(_itemButtonTemplate.transform.parent.gameObject, "Inventory Button", _itemButtonTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
+				_itemButtons.Add(itemButton);
+				buttonsToLoad.Add(itemButton);
+				itemButton.SetCard(availableCards[k], _currentMode);
+				itemButton.SetLocked(false);
+				itemButton.onClickEvent.AddListener(delegate
 				{
-					OnClickButton(component2.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
+					OnClickButton(itemButton.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
 				});
-				if (GameDataManager.saveData.GetMoney() >= list[k].storePrice)
+				if (GameDataManager.saveData.GetMoney() >= availableCards[k].storePrice)
 				{
-					component2.SetMode(MenuButtonInventoryItem.Mode.Normal);
+					itemButton.SetMode(MenuButtonInventoryItem.Mode.Normal);
 				}
 				else
 				{
-					component2.SetMode(MenuButtonInventoryItem.Mode.Unavailable);
+					itemButton.SetMode(MenuButtonInventoryItem.Mode.Unavailable);
 				}
 			}
 			_equipButton.SetActive(value: false);
@@ -128,34 +128,34 @@ public class MenuScreenInventory : MenuScreen
 		{
 			_titleText.text = "Sidequests";
 			_itemButtonSidequestTemplate.transform.parent.gameObject.SetActive(value: true);
-			List<LevelData> list2 = new List<LevelData>();
+			List<LevelData> availableSidequests = new List<LevelData>();
 			List<LevelData> sidequestData = Singleton<Game>.Instance.GetGameData().GetSidequestData();
 			for (int l = 0; l < sidequestData.Count; l++)
 			{
 				if (!GameDataManager.levelStats[sidequestData[l].levelID].GetForceUnlocked())
 				{
-					list2.Add(sidequestData[l]);
+					availableSidequests.Add(sidequestData[l]);
 				}
 			}
-			list2.Sort((LevelData x, LevelData y) => x.storePrice.CompareTo(y.storePrice));
-			for (int m = 0; m < list2.Count; m++)
+			availableSidequests.Sort((LevelData x, LevelData y) => x.storePrice.CompareTo(y.storePrice));
+			for (int m = 0; m < availableSidequests.Count; m++)
 			{
-				MenuButtonHolder component3 = Utils.InstantiateUI(_itemButtonSidequestTemplate.transform.parent.gameObject, "Sidequest Button", _itemButtonSidequestTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
-				_itemButtons.Add(component3);
-				buttonsToLoad.Add(component3);
-				component3.SetSidequest(list2[m], _currentMode);
-				component3.SetLocked(false);
-				component3.onClickEvent.AddListener(delegate
+				MenuButtonHolder sidequestButton = Utils.InstantiateUI(_itemButtonSidequestTemplate.transform.parent.gameObject, "Sidequest Button", _itemButtonSidequestTemplate.transform.parent.parent).GetComponent<MenuButtonHolder>();
+				_itemButtons.Add(sidequestButton);
+				buttonsToLoad.Add(sidequestButton);
+				sidequestButton.SetSidequest(availableSidequests[m], _currentMode);
+				sidequestButton.SetLocked(false);
+				sidequestButton.onClickEvent.AddListener(delegate
 				{
-					OnClickButton(component3.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
+					OnClickButton(sidequestButton.transform.GetChild(0).GetComponent<MenuButtonInventoryItem>());
 				});
-				if (GameDataManager.saveData.GetMoneySidequest() >= list2[m].storePrice)
+				if (GameDataManager.saveData.GetMoneySidequest() >= availableSidequests[m].storePrice)
 				{
-					component3.SetMode(MenuButtonInventoryItem.Mode.Normal);
+					sidequestButton.SetMode(MenuButtonInventoryItem.Mode.Normal);
 				}
 				else
 				{
-					component3.SetMode(MenuButtonInventoryItem.Mode.Unavailable);
+					sidequestButton.SetMode(MenuButtonInventoryItem.Mode.Unavailable);
 				}
 			}
 			_equipButton.SetActive(value: false);
@@ -276,9 +276,9 @@ public class MenuScreenInventory : MenuScreen
 	{
 		if (_currentMode == MenuScreenInventory.Mode.Store)
 		{
-			string text = "Do you want to purchase " + MainMenu.Instance()._screenInspector.GetCard().cardName + " for $";
-			int num = MainMenu.Instance()._screenInspector.GetCard().storePrice;
-			MainMenu.Instance()._popup.SetPopup(text + num.ToString() + "?", delegate
+			string promptStart = "Do you want to purchase " + MainMenu.Instance()._screenInspector.GetCard().cardName + " for $";
+			int price = MainMenu.Instance()._screenInspector.GetCard().storePrice;
+			MainMenu.Instance()._popup.SetPopup(promptStart + price.ToString() + "?", delegate
 			{
 				PlayerCardData card = MainMenu.Instance()._screenInspector.GetCard();
 				GameDataManager.saveData.ModifyMoney(-card.storePrice);
@@ -298,9 +298,9 @@ public class MenuScreenInventory : MenuScreen
 		}
 		else if (_currentMode == MenuScreenInventory.Mode.SidequestStore)
 		{
-			string text2 = "Do you want to purchase " + MainMenu.Instance()._screenInspector.GetSidequest().GetLevelDisplayName() + " for $";
-			int num2 = MainMenu.Instance()._screenInspector.GetSidequest().storePrice;
-			MainMenu.Instance()._popup.SetPopup(text2 + num2.ToString() + "?", delegate
+			string promptStart = "Do you want to purchase " + MainMenu.Instance()._screenInspector.GetSidequest().GetLevelDisplayName() + " for $";
+			int price = MainMenu.Instance()._screenInspector.GetSidequest().storePrice;
+			MainMenu.Instance()._popup.SetPopup(promptStart + price.ToString() + "?", delegate
 			{
 				LevelData sidequest = MainMenu.Instance()._screenInspector.GetSidequest();
 				GameDataManager.saveData.ModifyMoneySidequest(-sidequest.storePrice);
