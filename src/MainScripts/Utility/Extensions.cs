@@ -166,10 +166,10 @@ public static class Extensions
     public static bool EqualsIgnoreCase(this string s, string other) => string.Equals(s, other, System.StringComparison.OrdinalIgnoreCase);
 
     public static Color Saturation(this Color col, float amount) {
-        float num, num2, num3;
-        Color.RGBToHSV(col, out num, out num2, out num3);
-        num2 = Mathf.Clamp01(amount);
-        return Color.HSVToRGB(num, num2, num3);
+        float hue, saturation, value;
+        Color.RGBToHSV(col, out hue, out saturation, out value);
+        saturation = Mathf.Clamp01(amount);
+        return Color.HSVToRGB(hue, saturation, value);
     }
     public static Color Alpha(this Color col, float alpha) {
         Color result = col;
