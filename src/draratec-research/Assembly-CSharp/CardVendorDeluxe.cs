@@ -144,15 +144,15 @@ public class CardVendorDeluxe : BaseDamageable
         AudioController.Play("ITEM_CARDVENDOR_WINDUP", this.transform);
 
         //EFFECT
-        int num = 0;
+        int cardIndex = 0;
         int numCards = RM.mechController.GetCurrentDeck().Count + RM.mechController.GetCurrentHand().Count;
         for (int i = 0; i < RM.mechController.GetCurrentDeck().Count; i++)
         {
-            SpawnCard(RM.mechController.GetCurrentDeck()[i], num++, numCards);
+            SpawnCard(RM.mechController.GetCurrentDeck()[i], cardIndex++, numCards);
         }
         for (int i = 0; i < RM.mechController.GetCurrentHand().Count; i++)
         {
-            SpawnCard(RM.mechController.GetCurrentHand()[i], num++, numCards);
+            SpawnCard(RM.mechController.GetCurrentHand()[i], cardIndex++, numCards);
         }
 
         RM.mechController.OnCurseDeck();
