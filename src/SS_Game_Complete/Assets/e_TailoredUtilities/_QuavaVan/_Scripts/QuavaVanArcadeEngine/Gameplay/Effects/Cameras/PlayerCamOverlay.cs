@@ -59,12 +59,12 @@ public class PlayerCamOverlay : MonoBehaviour
 
 	private void SetFallOverlay(float value)
 	{
-		bool flag = value >= 0.25f;
-		if (flag)
+		bool isVisible = value >= 0.25f;
+		if (isVisible)
 		{
 			_fallMaterial.SetFloat(_amountID, value);
 		}
-		fallOverlay.gameObject.SetActive(flag);
+		fallOverlay.gameObject.SetActive(isVisible);
 	}
 
 	private void SetDashOverlay(float value)
