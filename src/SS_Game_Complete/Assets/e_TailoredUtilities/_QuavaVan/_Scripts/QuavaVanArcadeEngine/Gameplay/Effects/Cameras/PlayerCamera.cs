@@ -27,7 +27,7 @@ public class PlayerCamera : MonoBehaviour
 	{
 		get
 		{
-			if ((bool)_faderMat)
+			if (_faderMat)
 			{
 				return _faderMat;
 			}
@@ -62,9 +62,9 @@ public class PlayerCamera : MonoBehaviour
 		if (!GameDataManager.prefs.mainCameraAA || GameDataManager.prefs.aa2 <= 0)
 		{
 			universalAdditionalCameraData.renderPostProcessing = false;
-			if (TryGetComponent<PostProcessLayer>(out var component))
+			if (TryGetComponent<PostProcessLayer>(out var postProcessLayer))
 			{
-				component.antialiasingMode = PostProcessLayer.Antialiasing.None;
+				postProcessLayer.antialiasingMode = PostProcessLayer.Antialiasing.None;
 			}
 			universalAdditionalCameraData.antialiasing = AntialiasingMode.None;
 		}
@@ -120,8 +120,8 @@ public class PlayerCamera : MonoBehaviour
 
 	public static void LoadPrefsForAllPlayerCameras()
 	{
-		PlayerCamera[] array = Object.FindObjectsOfType<PlayerCamera>();
-		foreach (PlayerCamera playerCamera in array)
+		PlayerCamera[] playerCameras = Object.FindObjectsOfType<PlayerCamera>();
+		foreach (PlayerCamera playerCamera in playerCameras)
 		{
 			playerCamera.LoadPrefs();
 		}
