@@ -89,13 +89,13 @@ public class TripwireBeam : MonoBehaviour
 		float timer = 0f;
 		while (true)
 		{
-			float num = barbAnimateTime * _beamLength;
+			float barbTravelTime = barbAnimateTime * _beamLength;
 			timer += 1f * Time.deltaTime;
-			if (timer >= num)
+			if (timer >= barbTravelTime)
 			{
 				timer = 0f;
 			}
-			transformBarb.position = transformOrigin.position + transformOrigin.forward * (_beamLength * (timer / num));
+			transformBarb.position = transformOrigin.position + transformOrigin.forward * (_beamLength * (timer / barbTravelTime));
 			yield return null;
 		}
 	}
@@ -131,11 +131,11 @@ public class TripwireBeam : MonoBehaviour
 		shellMaterial.SetColor(_shellColorID, shell);
 		blastMaterial.SetColor(_blastColorID, beam);
 		blastMaterial.SetColor(_blastAltColorID, shell);
-		Material[] materials2 = new Material[2] { shellMaterial, beamMaterial };
+		Material[] shellAndBeam = new Material[2] { shellMaterial, beamMaterial };
 		rendererBarb.material = beamMaterial;
-		rendererBeam.materials = materials2;
+		rendererBeam.materials = shellAndBeam;
 		rendererEnergyFlow.material = shellMaterial;
-		rendererHitPoint.materials = materials2;
+		rendererHitPoint.materials = shellAndBeam;
 		rendererOrigin.material = beamMaterial;
 		rendererBlast.material = blastMaterial;
 	}
@@ -146,7 +146,7 @@ public class TripwireBeam : MonoBehaviour
 		{
 			_beamLength = newBeamLength;
 			Vector3 localScale = transformBeam.localScale;
-			localScale.z = _beamLength * 0.0625f;
+			localScale.z = _beamLength * _beamStartLength;
 			transformBeam.localScale = localScale;
 			transformHitPoint.position = transformOrigin.position + transformOrigin.forward * _beamLength;
 			if (_beamSFXMover == null)
@@ -191,6 +191,6 @@ public class TripwireBeam : MonoBehaviour
 	{
 		StopCoroutine(_animateBarbRoutine);
 		transformBarb.gameObject.SetActive(value: false);
-		SetBeamWidth(2.5f);
+		SetBeamWidth(_beamDischargeWidth);
 	}
 }
