@@ -376,16 +376,16 @@ public class EnemySpawner : MonoBehaviour
         // Also show wave
         if (transform.parent != null && transform.parent.parent != null && transform.parent.parent.gameObject.GetComponent<EnemyEncounter>())
         {
-            int num = 0;
+            int waveNumber = 0;
             for (int i = 0, c = transform.parent.parent.childCount; i < c; i++)
             {
                 if (transform.parent.parent.GetChild(i).GetComponent<EnemyWave>())
                 {
-                    num++;
+                    waveNumber++;
 
                     if (transform.parent.parent.GetChild(i) == transform.parent)
                     {
-                        DrawWaveGizmos(num);
+                        DrawWaveGizmos(waveNumber);
                     }
                 }
             }
