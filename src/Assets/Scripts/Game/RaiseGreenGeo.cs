@@ -120,7 +120,7 @@ public class RaiseGreenGeo : MonoBehaviour
 		{
 			return;
 		}
-		bool flag = true;
+		bool allChunksRaised = true;
 		for (int j = 0; j < m_chunks.Length; j++)
 		{
 			m_chunks[j].Update(curve);
@@ -131,10 +131,10 @@ public class RaiseGreenGeo : MonoBehaviour
 			}
 			if (m_chunks[j].IsStillRaising())
 			{
-				flag = false;
+				allChunksRaised = false;
 			}
 		}
-		if (flag)
+		if (allChunksRaised)
 		{
 			if (nextGreen != null)
 			{
@@ -149,7 +149,7 @@ public class RaiseGreenGeo : MonoBehaviour
 		m_raising = true;
 		for (int i = 0; i < m_chunks.Length; i++)
 		{
-			m_chunks[i].Raise((float)i * 0.4f);
+			m_chunks[i].Raise(i * 0.4f);
 		}
 	}
 }
