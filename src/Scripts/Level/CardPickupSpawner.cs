@@ -103,11 +103,11 @@ public class CardPickupSpawner : MonoBehaviour {
 
     private void OnDrawGizmosSelected() {
         if (holderType == Type.Collectible && collectibleSFXRadiusOverride > 0f) {
-            Vector3 a = Vector3.zero;
+            Vector3 heightOffset = Vector3.zero;
             if (offsetHeightFromGround) {
-                a += Vector3.up * 3f;
+                heightOffset += Vector3.up * 3f;
             }
-            Gizmos.DrawWireSphere(base.transform.position + a, collectibleSFXRadiusOverride * 0.75f);
+            Gizmos.DrawWireSphere(base.transform.position + heightOffset, collectibleSFXRadiusOverride * 0.75f);
         }
     }
 
@@ -120,9 +120,9 @@ public class CardPickupSpawner : MonoBehaviour {
         }
         if (holderType == Type.Chest) {
             Utils.DrawText(GUI.skin, "Chest: " + ((card != null) ? card.cardName : "No Card Selected"), base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT + Vector3.up * 1.5f, Color.white);
-            Color color = Gizmos.color;
-            color.a = 0.5f;
-            Gizmos.color = color;
+            Color gizmoColor = Gizmos.color;
+            gizmoColor.a = 0.5f;
+            Gizmos.color = gizmoColor;
             Gizmos.matrix = base.transform.localToWorldMatrix;
             Gizmos.DrawCube(Vector3.up * 1.25f, new Vector3(3.5f, 2.5f, 2.5f));
             Gizmos.DrawCube(new Vector3(0f, 1.25f, 1f), new Vector3(0.5f, 0.5f, 0.5f));
@@ -132,9 +132,9 @@ public class CardPickupSpawner : MonoBehaviour {
             Utils.DrawCircle(base.transform.position + Vector3.up * 0.1f, 2f);
         } else if (holderType == Type.Vendor) {
             Utils.DrawText(GUI.skin, "CardVendor: " + ((card != null) ? card.cardName : "No Card Selected"), base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT + Vector3.up * 3f, Color.white);
-            Color color2 = Gizmos.color;
-            color2.a = 0.5f;
-            Gizmos.color = color2;
+            Color gizmoColor = Gizmos.color;
+            gizmoColor.a = 0.5f;
+            Gizmos.color = gizmoColor;
             Gizmos.matrix = base.transform.localToWorldMatrix;
             Gizmos.DrawCube(Vector3.up * 2f, new Vector3(2.5f, 4f, 2.5f));
             Gizmos.DrawCube(new Vector3(0f, 2f, 1.25f), new Vector3(2f, 3f, 0.25f));
@@ -142,34 +142,34 @@ public class CardPickupSpawner : MonoBehaviour {
                 Gizmos.DrawCube(Vector3.forward * 2f, new Vector3(0.5f, 1f, 0.5f));
             }
         } else if (holderType == Type.Crystal || holderType == Type.Crystal_Large || holderType == Type.Crystal_Forcefield || holderType == Type.Crystal_Explosive) {
-            string text = "Crystal: ";
+            string label = "Crystal: ";
             if (holderType == Type.Crystal_Large) {
-                text = "Crystal Large: ";
+                label = "Crystal Large: ";
             }
             else if (holderType == Type.Crystal_Forcefield) {
-                text = "Crystal Forcefield: ";
+                label = "Crystal Forcefield: ";
             } else if (holderType == Type.Crystal_Explosive) {
-                text = "Crystal Explosive: ";
+                label = "Crystal Explosive: ";
             }
-            Utils.DrawText(GUI.skin, text + ((card != null) ? card.cardName : "No Card Selected"), base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT + Vector3.up * 3f, Color.white);
-            Color color3 = Gizmos.color;
-            color3.a = 0.5f;
-            Gizmos.color = color3;
+            Utils.DrawText(GUI.skin, label + ((card != null) ? card.cardName : "No Card Selected"), base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT + Vector3.up * 3f, Color.white);
+            Color gizmoColor = Gizmos.color;
+            gizmoColor.a = 0.5f;
+            Gizmos.color = gizmoColor;
             Gizmos.matrix = base.transform.localToWorldMatrix;
             Gizmos.DrawCube(Vector3.up * 3f, new Vector3(2.5f, 4f, 2.5f));
         } else if (holderType == Type.Collectible) {
-            Vector3 a2 = Vector3.zero;
+            Vector3 heightOffset = Vector3.zero;
             if (offsetHeightFromGround) {
-                a2 += Vector3.up * 3f;
+                heightOffset += Vector3.up * 3f;
             }
-            Utils.DrawText(GUI.skin, "Lore Collectible: ", base.transform.position + (a2 + Vector3.up * 3f), Color.white);
-            Color color4 = Gizmos.color;
-            color4.a = 0.5f;
-            Gizmos.color = color4;
+            Utils.DrawText(GUI.skin, "Lore Collectible: ", base.transform.position + (heightOffset + Vector3.up * 3f), Color.white);
+            Color gizmoColor = Gizmos.color;
+            gizmoColor.a = 0.5f;
+            Gizmos.color = gizmoColor;
             Gizmos.matrix = base.transform.localToWorldMatrix;
-            Gizmos.DrawCube(a2, new Vector3(2.5f, 4f, 2.5f));
+            Gizmos.DrawCube(heightOffset, new Vector3(2.5f, 4f, 2.5f));
         } else {
-            string text2 = ((card != null) ? card.cardName : "No Card Selected");
+            string label = ((card != null) ? card.cardName : "No Card Selected");
             if (GetIsTutorialCard()) {
                 if (isAlternateTutorialCard) {
                     Gizmos.color *= new Color(1f, 1f, 1f, 0.5f);
@@ -178,7 +178,7 @@ public class CardPickupSpawner : MonoBehaviour {
                     Utils.DrawText(GUI.skin, "TUTORIAL", base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT * 0.7f, Color.green);
                 }
             }
-            Utils.DrawText(GUI.skin, text2, base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT, Color.white);
+            Utils.DrawText(GUI.skin, label, base.transform.position + Vector3.up * GROUND_OFFSET_HEIGHT, Color.white);
             Gizmos.DrawCube(base.transform.position, new Vector3(0.5f, 1f, 0.5f));
             if (cardIsPhysicsBased) {
                 Vector3 direction = base.transform.TransformDirection(physicsBasedInitialVelocity);
@@ -231,11 +231,11 @@ public class CardPickupSpawner : MonoBehaviour {
             if (card.cardID == "TUTORIAL_CONTROLS_MOVEMENT") {
                 base.transform.position = RM.playerPosition;
             }
-            Vector3 vector = base.transform.position;
+            Vector3 spawnPosition = base.transform.position;
             if (offsetHeightFromGround) {
-                vector += Vector3.up * 2.2f;
+                spawnPosition += Vector3.up * GROUND_OFFSET_HEIGHT;
             }
-            if (CardPickup.Spawn(card, vector, out CardPickup spawnedCard, () => {
+            if (CardPickup.Spawn(card, spawnPosition, out CardPickup spawnedCard, () => {
                 _cardHasBeenCollected = true;
             }, false, overrideStartingAmmo)) {
                 OnSpawnCard?.Invoke(spawnedCard);
@@ -247,73 +247,73 @@ public class CardPickupSpawner : MonoBehaviour {
             }
         } else {
             if (holderType == Type.Chest) {
-                Vector3 vector2 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector2 += Vector3.up * 2f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_HEIGHT_CHEST;
                 }
-                BaseDamageable baseDamageable = CardPickup.SpawnPickupChest(card, vector2, base.transform.rotation, delegate {
+                BaseDamageable chest = CardPickup.SpawnPickupChest(card, spawnPosition, base.transform.rotation, delegate {
                     _cardHasBeenCollected = true;
                 });
-                baseDamageable.SpawnCardAction += OnSpawnCard;
-                ProcessObject(baseDamageable.gameObject);
+                chest.SpawnCardAction += OnSpawnCard;
+                ProcessObject(chest.gameObject);
             } else if (holderType == Type.Respawner) {
-                Vector3 position = base.transform.position;
-                CardPickupRespawner cardPickupRespawner = CardPickup.SpawnPickupRespawner(card, position, base.transform.rotation);
+                Vector3 spawnPosition = base.transform.position;
+                CardPickupRespawner cardPickupRespawner = CardPickup.SpawnPickupRespawner(card, spawnPosition, base.transform.rotation);
                 ProcessObject(cardPickupRespawner.gameObject);
             } else if (holderType == Type.Vendor) {
-                Vector3 position2 = base.transform.position;
-                CardVendor cardVendor = CardPickup.SpawnPickupVendor(card, position2, base.transform.rotation, vendOnStart, vendingStock);
+                Vector3 spawnPosition = base.transform.position;
+                CardVendor cardVendor = CardPickup.SpawnPickupVendor(card, spawnPosition, base.transform.rotation, vendOnStart, vendingStock);
                 cardVendor.OnVendAction += OnSpawnCard;
                 ProcessObject(cardVendor.gameObject);
             } else if (holderType == Type.Crystal) {
-                Vector3 vector3 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector3 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_CRYSTAL;
                 }
-                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystal(card, vector3, base.transform.rotation);
+                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystal(card, spawnPosition, base.transform.rotation);
                 ProcessObject(breakableCrystal.gameObject);
-                if ((bool)RM.bossEncounter) {
+                if (RM.bossEncounter) {
                     RM.bossEncounter.OnSpawnCrystal(breakableCrystal);
                 }
             } else if (holderType == Type.Crystal_Large) {
-                Vector3 vector4 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector4 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_CRYSTAL;
                 }
-                BreakableCrystal breakableCrystal2 = CardPickup.SpawnPickupCrystalLarge(card, vector4, base.transform.rotation);
-                ProcessObject(breakableCrystal2.gameObject);
-                if ((bool)RM.bossEncounter) {
-                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal2);
+                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystalLarge(card, spawnPosition, base.transform.rotation);
+                ProcessObject(breakableCrystal.gameObject);
+                if (RM.bossEncounter) {
+                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal);
                 }
             } else if (holderType == Type.Crystal_Forcefield) {
-                Vector3 vector5 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector5 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_CRYSTAL;
                 }
-                BreakableCrystal breakableCrystal3 = CardPickup.SpawnPickupCrystalForcefield(card, vector5, base.transform.rotation);
-                ProcessObject(breakableCrystal3.gameObject);
-                if ((bool)RM.bossEncounter) {
-                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal3);
+                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystalForcefield(card, spawnPosition, base.transform.rotation);
+                ProcessObject(breakableCrystal.gameObject);
+                if (RM.bossEncounter) {
+                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal);
                 }
             } else if (holderType == Type.Crystal_Explosive) {
-                Vector3 vector6 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector6 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_CRYSTAL;
                 }
-                BreakableCrystal breakableCrystal4 = CardPickup.SpawnPickupCrystalExplosive(card, vector6, base.transform.rotation);
-                ProcessObject(breakableCrystal4.gameObject);
-                if ((bool)RM.bossEncounter) {
-                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal4);
+                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystalExplosive(card, spawnPosition, base.transform.rotation);
+                ProcessObject(breakableCrystal.gameObject);
+                if (RM.bossEncounter) {
+                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal);
                 }
             } else if (holderType == Type.Crystal_Explosive_Shell) {
-                Vector3 vector7 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector7 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * GROUND_OFFSET_CRYSTAL;
                 }
-                BreakableCrystal breakableCrystal5 = CardPickup.SpawnPickupCrystalExplosiveShell(card, vector7, base.transform.rotation);
-                ProcessObject(breakableCrystal5.gameObject);
-                if ((bool)RM.bossEncounter) {
-                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal5);
+                BreakableCrystal breakableCrystal = CardPickup.SpawnPickupCrystalExplosiveShell(card, spawnPosition, base.transform.rotation);
+                ProcessObject(breakableCrystal.gameObject);
+                if (RM.bossEncounter) {
+                    RM.bossEncounter.OnSpawnCrystal(breakableCrystal);
                 }
             } else if (holderType == Type.Collectible) {
                 if (LevelRush.IsLevelRush()) {
@@ -325,21 +325,21 @@ public class CardPickupSpawner : MonoBehaviour {
                         return;
                     }
                 }
-                Vector3 vector8 = base.transform.position;
+                Vector3 spawnPosition = base.transform.position;
                 if (offsetHeightFromGround) {
-                    vector8 += Vector3.up * 3f;
+                    spawnPosition += Vector3.up * 3f;
                 }
                 if (currentLevel != null && currentLevel.collectibleGiftForCharacter != null) {
                     if (currentLevel.collectibleGiftForCharacter.ID == "GREEN") {
-                        ObjectSpawner.SpawnObject(ObjectSpawner.Type.EnvironmentPortal, vector8, base.transform.rotation, currentLevel.collectiblePortalData, null, BreakableBarrel.BarrelType.Standard);
+                        ObjectSpawner.SpawnObject(ObjectSpawner.Type.EnvironmentPortal, spawnPosition, base.transform.rotation, currentLevel.collectiblePortalData, null, BreakableBarrel.BarrelType.Standard);
                     }
                     else {
-                        CardPickup cardPickup = CardPickup.SpawnPickupCollectible(currentLevel.collectibleGiftForCharacter, vector8, base.transform.rotation);
+                        CardPickup cardPickup = CardPickup.SpawnPickupCollectible(currentLevel.collectibleGiftForCharacter, spawnPosition, base.transform.rotation);
                         cardPickup.GetComponent<AudioObjectAmbience>().UpdateSFXRadiusOverride(collectibleSFXRadiusOverride);
                         ProcessObject(cardPickup.gameObject);
                     }
                 } else {
-                    BreakableLoreCollectible breakableLoreCollectible = CardPickup.SpawnPickupLoreCollectible(card, vector8, base.transform.rotation);
+                    BreakableLoreCollectible breakableLoreCollectible = CardPickup.SpawnPickupLoreCollectible(card, spawnPosition, base.transform.rotation);
                     breakableLoreCollectible.GetComponent<AudioObjectAmbience>().UpdateSFXRadiusOverride(collectibleSFXRadiusOverride);
                     ProcessObject(breakableLoreCollectible.gameObject);
                 }
@@ -352,9 +352,9 @@ public class CardPickupSpawner : MonoBehaviour {
         if (followTransformOnSpawn) {
             m_spring = obj.AddComponent<FollowSpring>();
             m_spring.transformToFollow = followTransformOnSpawn;
-            TargetPoint component = obj.GetComponent<TargetPoint>();
-            if (component != null) {
-                component.isStatic = false;
+            TargetPoint targetPoint = obj.GetComponent<TargetPoint>();
+            if (targetPoint != null) {
+                targetPoint.isStatic = false;
             }
             return;
         }
