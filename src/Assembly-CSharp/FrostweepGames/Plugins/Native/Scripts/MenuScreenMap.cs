@@ -22,16 +22,16 @@ public class MenuScreenMap : MenuScreen
 	{
 		get
 		{
-			if ((bool)_ppAnim)
+			if (_ppAnim)
 			{
 				return _ppAnim;
 			}
-			PostProcessingAnimator[] array = Object.FindObjectsOfType<PostProcessingAnimator>();
-			for (int i = 0; i < array.Length; i++)
+			PostProcessingAnimator[] animators = Object.FindObjectsOfType<PostProcessingAnimator>();
+			for (int i = 0; i < animators.Length; i++)
 			{
-				if (array[i]._type == PostProcessingAnimator.Type.Map)
+				if (animators[i]._type == PostProcessingAnimator.Type.Map)
 				{
-					_ppAnim = array[i];
+					_ppAnim = animators[i];
 				}
 			}
 			return _ppAnim;
@@ -74,7 +74,7 @@ public class MenuScreenMap : MenuScreen
 		if (_mapMusic != "")
 		{
 			AudioObject currentMusic = AudioController.GetCurrentMusic();
-			if ((bool)currentMusic && currentMusic.audioID == _mapMusic && (!currentMusic.isFadingOutOrScheduled || !currentMusic.stopAfterFadeOut))
+			if (currentMusic && currentMusic.audioID == _mapMusic && (!currentMusic.isFadingOutOrScheduled || !currentMusic.stopAfterFadeOut))
 			{
 				if (currentMusic.IsPaused(true))
 				{
