@@ -155,11 +155,6 @@ public class Exploder : MonoBehaviour
         SpawnParticlePoolable(characterTeleportParticles.gameObject, pos, Quaternion.identity);
     }
 
-    private void Screenshake()
-    {
-        Screenshake(transform.position);
-    }
-
     private void Screenshake(Vector3 pos)
     {
         float dist = Vector3.Distance(pos, RM.playerPosition);
@@ -167,11 +162,6 @@ public class Exploder : MonoBehaviour
         float strength = Mathf.Lerp(0, 5, 1f - Mathf.Clamp01(dist / 7f));
 
         RM.drifter.headBob.Shake(strength, true);
-    }
-
-    private void TimeStun()
-    {
-        TimeStun(transform.position);
     }
 
     private void TimeStun(Vector3 pos)
