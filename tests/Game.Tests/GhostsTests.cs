@@ -299,6 +299,13 @@ public class GhostsTests
             Assert.InRange(Follow(hint, recorded, 20), 0f, 0.02f);
             PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(0f);
 
+            // back in the origin while the hint shows, the cycles wait for the player to leave again
+            Vector3 left = RM.mechController.transform.position;
+            RM.mechController.transform.position = new Vector3(origin.x, left.y, origin.z);
+            EngineLoop.Run(300);
+            Assert.Equal(Vector3.one, eye.localScale);
+            RM.mechController.transform.position = left;
+
             GameHarness.RunUntil(() => eye.localScale == Vector3.zero, 400);
             Assert.Equal(1.6f, hint.GetPlaybackTime(), 3);
         }

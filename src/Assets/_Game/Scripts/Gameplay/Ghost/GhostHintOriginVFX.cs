@@ -18,11 +18,11 @@ public class GhostHintOriginVFX : MonoBehaviour
 
     private void OnTriggerEnter(Collider other)
     {
+        _playerInsideTrigger = true;
         if (_activated)
             return;
 
         SetActivated(true);
-        _playerInsideTrigger = true;
     }
 
     private void OnTriggerExit(Collider other)
