@@ -661,7 +661,12 @@ public static class LeaderboardIntegrationSteam
 
         if (nextRequest != null)
         {
+            LeaderboardRequest request = nextRequest.Value;
             nextRequest = null;
+            if (request._levelRushType != LevelRush.LevelRushType.None)
+                SetupLeaderboardForLevelRush(request._leaderboardsRef, request._levelRushType, request._heavenRush, request._newCallback);
+            else
+                SetupLeaderboardForGlobalRankings(request._leaderboardsRef, request._newCallback);
         }
     }
 

@@ -2,6 +2,7 @@
 // program's own start, the first scene, and frames until a condition holds.
 using System;
 using System.IO;
+using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -25,6 +26,17 @@ public static class GameHarness
         GameStart.Register();
         SceneManager.LoadScene(GameStart.FirstScene);
         RunUntil(() => Singleton<Game>.Instance.Initialized && MainMenu.Instance().GetCurrentState() == MainMenu.State.Title);
+    }
+
+    // Sets a type's statics to their initial values again, as a new process would: the type initializer is
+    // called from IL, as reflection's Invoke runs it only the first time.
+    public static void RunStaticConstructor(Type type)
+    {
+        DynamicMethod rerun = new DynamicMethod("Rerun" + type.Name, null, Type.EmptyTypes, type.Module, true);
+        ILGenerator il = rerun.GetILGenerator();
+        il.Emit(OpCodes.Call, type.TypeInitializer);
+        il.Emit(OpCodes.Ret);
+        rerun.Invoke(null, null);
     }
 
     public static void RunUntil(Func<bool> condition, int maxFrames = 3000)

@@ -382,7 +382,7 @@ public class HubTests
             {
                 field.SetValue(null, System.Activator.CreateInstance(field.FieldType));
             }
-            type.TypeInitializer.Invoke(null, null);
+            GameHarness.RunStaticConstructor(type);
         }
         GameHarness.Boot(GameHarness.NewDataFolder());
         LevelData level = Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT");

@@ -28,7 +28,7 @@ public class RushTests : IDisposable
             {
                 field.SetValue(null, Activator.CreateInstance(field.FieldType));
             }
-            type.TypeInitializer?.Invoke(null, null);
+            GameHarness.RunStaticConstructor(type);
         }
         foreach (string name in new[] { "m_currentLevelRush", "m_completedLevelRushStats" })
         {

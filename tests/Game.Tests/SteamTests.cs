@@ -25,7 +25,7 @@ public class SteamTests
             {
                 field.SetValue(null, Activator.CreateInstance(field.FieldType));
             }
-            type.TypeInitializer.Invoke(null, null);
+            GameHarness.RunStaticConstructor(type);
         }
     }
 
@@ -109,6 +109,13 @@ public class SteamTests
         Assert.Equal(2, board.GetUserRanking());
         Assert.False(board.startButton.interactable);
         Assert.False(board.endButton.interactable);
+
+        // a board asked for while another is loading waits its turn, then loads
+        board.SetLevel(Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT"), true);
+        bool loaded = false;
+        LeaderboardIntegrationSteam.SetupLeaderboardForGlobalRankings(board, (result, offline) => loaded = result);
+        Assert.False(loaded);
+        GameHarness.RunUntil(() => loaded, 200);
     }
 
     // The neon score screen opens from a location's action in the hub, as its hub action does.
