@@ -75,7 +75,7 @@ public static partial class GameStart
 
         MenuScreenTitle title = menu._screenTitle;
         title.continueGameButton.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.PlayCurrentLevelFromContinue());
-        title.newGameButton.AddComponent<Button>().onClick.AddListener(() => Singleton<Game>.Instance.PlayCurrentLevelFromContinue());
+        title.newGameButton.AddComponent<Button>().onClick.AddListener(() => { GameDataManager.DeleteSaveGameData(); Singleton<Game>.Instance.PlayCurrentLevelFromContinue(); });
         title.quitButton.AddComponent<Button>().onClick.AddListener(Application.Quit);
         title.levelRushButton.AddComponent<Button>().onClick.AddListener(() => MainMenu.Instance().SetState(MainMenu.State.LevelRush));
 

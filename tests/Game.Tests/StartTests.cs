@@ -39,6 +39,8 @@ public class StartTests
         Assert.True(EngineLoop.QuitRequested);
         GameHarness.Boot(data);
         Assert.True(MainMenu.Instance()._screenTitle.continueGameButton.activeSelf);
+        MainMenu.Instance()._screenTitle.newGameButton.GetComponent<Button>().onClick.Invoke();
+        GameHarness.RunUntil(() => MainMenu.Instance().GetIsPlayingDialogue(), 600);
 
         MainMenu.Instance()._screenTitle.quitButton.GetComponent<Button>().onClick.Invoke();
         Assert.True(EngineLoop.QuitRequested);
