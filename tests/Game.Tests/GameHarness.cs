@@ -2,6 +2,8 @@
 // program's own start, the first scene, and frames until a condition holds.
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Reflection.Emit;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -28,15 +30,22 @@ public static class GameHarness
         RunUntil(() => Singleton<Game>.Instance.Initialized && MainMenu.Instance().GetCurrentState() == MainMenu.State.Title);
     }
 
-    // Sets a type's statics to their initial values again, as a new process would: the type initializer is
-    // called from IL, as reflection's Invoke runs it only the first time.
-    public static void RunStaticConstructor(Type type)
+    // The game's static Steam state starts over as in a new process: value-type statics cleared, then the type
+    // initializer called from IL, as reflection's Invoke runs it only the first time.
+    public static void NewProcess()
     {
-        DynamicMethod rerun = new DynamicMethod("Rerun" + type.Name, null, Type.EmptyTypes, type.Module, true);
-        ILGenerator il = rerun.GetILGenerator();
-        il.Emit(OpCodes.Call, type.TypeInitializer);
-        il.Emit(OpCodes.Ret);
-        rerun.Invoke(null, null);
+        foreach (Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
+        {
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
+            {
+                field.SetValue(null, Activator.CreateInstance(field.FieldType));
+            }
+            DynamicMethod rerun = new DynamicMethod("Rerun" + type.Name, null, Type.EmptyTypes, type.Module, true);
+            ILGenerator il = rerun.GetILGenerator();
+            il.Emit(OpCodes.Call, type.TypeInitializer);
+            il.Emit(OpCodes.Ret);
+            rerun.Invoke(null, null);
+        }
     }
 
     public static void RunUntil(Func<bool> condition, int maxFrames = 3000)

@@ -376,14 +376,7 @@ public class HubTests
     // boss spawner, the waypoint set the boss flies between in front of the player, and the crystal wave.
     static BossData BossFight(int health, params int[] stageDamage)
     {
-        foreach (System.Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
-        {
-            foreach (var field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
-            {
-                field.SetValue(null, System.Activator.CreateInstance(field.FieldType));
-            }
-            GameHarness.RunStaticConstructor(type);
-        }
+        GameHarness.NewProcess();
         GameHarness.Boot(GameHarness.NewDataFolder());
         LevelData level = Singleton<Game>.Instance.GetGameData().GetLevelData("GRID_PORT");
         level.isBossFight = true;

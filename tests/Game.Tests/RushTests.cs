@@ -22,14 +22,7 @@ public class RushTests : IDisposable
     // Each boot is a new launch of the program: the game's static rush and Steam state start over.
     static void Relaunch()
     {
-        foreach (Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
-            {
-                field.SetValue(null, Activator.CreateInstance(field.FieldType));
-            }
-            GameHarness.RunStaticConstructor(type);
-        }
+        GameHarness.NewProcess();
         foreach (string name in new[] { "m_currentLevelRush", "m_completedLevelRushStats" })
         {
             typeof(LevelRush).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, new LevelRushStats());

@@ -12,27 +12,15 @@ public class SteamTests
     // Each boot is a new launch of the program: the game's static Steam state starts over as in a new process.
     static void Launch()
     {
-        NewProcess();
+        GameHarness.NewProcess();
         GameHarness.Boot(GameHarness.NewDataFolder());
         EngineLoop.Run(3);
-    }
-
-    static void NewProcess()
-    {
-        foreach (Type type in new[] { typeof(Achievements), typeof(SteamAchievements), typeof(LeaderboardIntegrationSteam) })
-        {
-            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).Where(f => !f.IsLiteral && !f.IsInitOnly && f.FieldType.IsValueType))
-            {
-                field.SetValue(null, Activator.CreateInstance(field.FieldType));
-            }
-            GameHarness.RunStaticConstructor(type);
-        }
     }
 
     // Plays GRID_PORT from staging and walks into the open gate; the results screen's routine shows the board.
     static Leaderboards WinGridPort(Action whilePlaying)
     {
-        NewProcess();
+        GameHarness.NewProcess();
         PlayTests.PlayLevel();
         whilePlaying();
         PlayTests.Act(GameInput.GameActions.MoveVertical).SetValue(1f);
